@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GT.Core.Models;
-using GT.Windows.Services;
+using static GT.Windows.Services;
 
 namespace GT.Windows.Views
 {
@@ -17,7 +17,7 @@ namespace GT.Windows.Views
         readonly WrapPanel _chips = new WrapPanel { Margin = new Thickness(0, 12, 0, 8) };
         readonly TextBox _search;
         readonly WrapPanel _grid = new WrapPanel();
-        readonly TextBlock _status = Ui.Text(L.T("Loading tests…", "टेस्ट लोड हो रहे हैं…"), 15, color: "Muted", wrap: true);
+        readonly TextBlock _status = Ui.Text(L.T("Loading tests…", "टेस्ट लोड हो रहे हैं…"), 15, brush: "Muted", wrap: true);
 
         public ExamsView(string query = null)
         {
@@ -30,7 +30,7 @@ namespace GT.Windows.Views
 
             _search = new TextBox { Style = Ui.S("Field"), MinWidth = 420 };
             _search.TextChanged += (s, e) => Render();
-            var hint = Ui.Text(L.T("Search: UPSSSC, CHSL, high court, हेड कांस्टेबल…", "खोजें: UPSSSC, CHSL, हाई कोर्ट, हेड कांस्टेबल…"), 15, color: "Muted", wrap: true);
+            var hint = Ui.Text(L.T("Search: UPSSSC, CHSL, high court, हेड कांस्टेबल…", "खोजें: UPSSSC, CHSL, हाई कोर्ट, हेड कांस्टेबल…"), 15, brush: "Muted", wrap: true);
             hint.IsHitTestVisible = false;
             hint.Margin = new Thickness(14, 0, 0, 0);
             hint.VerticalAlignment = VerticalAlignment.Center;
@@ -94,11 +94,11 @@ namespace GT.Windows.Views
             var name = Ui.Text(e.ShortName, 19, FontWeights.Black, "InkStrong", true);
             name.Margin = new Thickness(0, 4, 0, 2);
             stack.Children.Add(name);
-            stack.Children.Add(Ui.Text(e.Name, 13, color: "Muted", wrap: true));
+            stack.Children.Add(Ui.Text(e.Name, 13, brush: "Muted", wrap: true));
             var chips = new WrapPanel { Margin = new Thickness(0, 10, 0, 0) };
             foreach (var v in e.Variants)
                 chips.Children.Add(Ui.Chip(string.Format("{0} · {1} {2} · {3} wpm",
-                    Labels.Language(v.Language, L.Code), Math.Round(v.DurationSec / 60.0), L.T("min", "मिनट"), v.TargetWpm), "Muted", border: "Line"));
+                    Labels.Language(v.Language, L.Code), Math.Round(v.DurationSec / 60.0), L.T("min", "मिनट"), v.TargetWpm), "Muted", line: "Line"));
             stack.Children.Add(chips);
 
             var card = Ui.Card(stack);
@@ -126,7 +126,7 @@ namespace GT.Windows.Views
         readonly StackPanel _facts = new StackPanel { Margin = new Thickness(0, 14, 0, 0) };
         readonly StackPanel _keyboards = new StackPanel { Margin = new Thickness(0, 14, 0, 0) };
         readonly ListBox _list = new ListBox { MaxHeight = 380, BorderThickness = new Thickness(2), Margin = new Thickness(0, 8, 0, 0) };
-        readonly TextBlock _listStatus = Ui.Text("", 14, color: "Muted", wrap: true);
+        readonly TextBlock _listStatus = Ui.Text("", 14, brush: "Muted", wrap: true);
         readonly Button _start;
 
         public ExamView(Exam exam)
@@ -190,11 +190,11 @@ namespace GT.Windows.Views
 
             _facts.Children.Clear();
             var chips = new WrapPanel();
-            chips.Children.Add(Ui.Chip(L.T(string.Format("{0} min", Math.Round(v.DurationSec / 60.0)), string.Format("{0} मिनट", Math.Round(v.DurationSec / 60.0))), "Muted", border: "Line"));
-            chips.Children.Add(Ui.Chip(Labels.PassageSize(v, L.Code), "Muted", border: "Line"));
-            chips.Children.Add(Ui.Chip(L.T("Target", "लक्ष्य") + string.Format(" {0} wpm", v.TargetWpm), "Muted", border: "Line"));
-            chips.Children.Add(Ui.Chip(Labels.Language(v.Language, L.Code), "Muted", border: "Line"));
-            if (v.Profiles.Count > 0) chips.Children.Add(Ui.Chip(v.Profiles[0].Label, "Muted", border: "Line"));
+            chips.Children.Add(Ui.Chip(L.T(string.Format("{0} min", Math.Round(v.DurationSec / 60.0)), string.Format("{0} मिनट", Math.Round(v.DurationSec / 60.0))), "Muted", line: "Line"));
+            chips.Children.Add(Ui.Chip(Labels.PassageSize(v, L.Code), "Muted", line: "Line"));
+            chips.Children.Add(Ui.Chip(L.T("Target", "लक्ष्य") + string.Format(" {0} wpm", v.TargetWpm), "Muted", line: "Line"));
+            chips.Children.Add(Ui.Chip(Labels.Language(v.Language, L.Code), "Muted", line: "Line"));
+            if (v.Profiles.Count > 0) chips.Children.Add(Ui.Chip(v.Profiles[0].Label, "Muted", line: "Line"));
             _facts.Children.Add(chips);
 
             BuildKeyboards();
@@ -219,7 +219,7 @@ namespace GT.Windows.Views
                 if (p.WordCount.HasValue) parts.Add(p.WordCount + " " + L.T("words", "शब्द"));
                 if (p.CharCount.HasValue) parts.Add(Labels.IndianNumber(p.CharCount.Value) + " " + L.T("keystrokes", "की-स्ट्रोक"));
                 if (!string.IsNullOrEmpty(p.Difficulty)) parts.Add(p.Difficulty == "easy" ? L.T("easy", "आसान") : p.Difficulty == "medium" ? L.T("medium", "मध्यम") : p.Difficulty == "hard" ? L.T("hard", "कठिन") : p.Difficulty);
-                row.Children.Add(Ui.Text(string.Join(" · ", parts), 12, color: "Muted", wrap: true));
+                row.Children.Add(Ui.Text(string.Join(" · ", parts), 12, brush: "Muted", wrap: true));
                 _list.Items.Add(new ListBoxItem { Content = row, Tag = p });
             }
             _start.IsEnabled = passages.Count > 0;

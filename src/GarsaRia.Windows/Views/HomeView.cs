@@ -103,7 +103,7 @@ namespace GT.Windows.Views
                 foreach (var (test, board) in ready)
                 {
                     var panel = new StackPanel();
-                    panel.Children.Add(Learn.P.Hi(Ui.Text(((test.Language == "hindi" ? T("Hindi", "हिन्दी") : T("English", "अंग्रेज़ी")) + " · " + test.ExamName + " · " + T($"{board.People} students", $"{board.People} छात्र")).ToUpperInvariant(), 12, FontWeights.Black, "Muted", del: true)));
+                    panel.Children.Add(Learn.P.Hi(Ui.Text(((test.Language == "hindi" ? T("Hindi", "हिन्दी") : T("English", "अंग्रेज़ी")) + " · " + test.ExamName + " · " + T($"{board.People} students", $"{board.People} छात्र")).ToUpperInvariant(), 12, FontWeights.Black, "Muted", wrap: true)));
                     int r = 0;
                     foreach (var e in board.Top.Take(3))
                     {
@@ -196,7 +196,7 @@ namespace GT.Windows.Views
 
         static TextBlock H2(string text, double size = 30, bool center = false)
         {
-            var t = Ui.Text(text, size, FontWeights.Black, "InkStrong", del: true);
+            var t = Ui.Text(text, size, FontWeights.Black, "InkStrong", wrap: true);
             t.Margin = new Thickness(0, 12, 0, 0);
             if (center) t.TextAlignment = TextAlignment.Center;
             return t;
@@ -204,7 +204,7 @@ namespace GT.Windows.Views
 
         static TextBlock P(string text, double max = 672, bool center = false)
         {
-            var t = Ui.Text(text, 16, FontWeights.SemiBold, "Muted", del: true);
+            var t = Ui.Text(text, 16, FontWeights.SemiBold, "Muted", wrap: true);
             t.Margin = new Thickness(0, 12, 0, 0);
             t.MaxWidth = max;
             t.HorizontalAlignment = center ? HorizontalAlignment.Center : HorizontalAlignment.Left;
@@ -216,7 +216,7 @@ namespace GT.Windows.Views
         {
             var row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 8) };
             row.Children.Add(Ui.Text("✓", 15, FontWeights.Black, "Primary"));
-            var t = Ui.Text(text, 14, FontWeights.Bold, "Ink", del: true);
+            var t = Ui.Text(text, 14, FontWeights.Bold, "Ink", wrap: true);
             t.Margin = new Thickness(8, 0, 0, 0);
             row.Children.Add(t);
             return row;
@@ -232,7 +232,7 @@ namespace GT.Windows.Views
 
         static TextBlock Link(string text, string href, string brush = "Blue", double size = 14)
         {
-            var t = Ui.Text(text, size, FontWeights.Black, brush, del: false);
+            var t = Ui.Text(text, size, FontWeights.Black, brush, wrap: false);
             t.Cursor = Cursors.Hand;
             t.MouseEnter += (_, _) => t.TextDecorations = System.Windows.TextDecorations.Underline;
             t.MouseLeave += (_, _) => t.TextDecorations = null;
@@ -407,11 +407,11 @@ namespace GT.Windows.Views
             {
                 Style = Ui.S("Field"), FontSize = 16, Padding = new Thickness(44, 14, 16, 14),
             };
-            var hint = Ui.Text(T("Search your exam: UPSSSC, SSC, RRB…", "अपनी परीक्षा खोजें: UPSSSC, SSC, RRB…"), 16, FontWeights.SemiBold, "Muted", del: false);
+            var hint = Ui.Text(T("Search your exam: UPSSSC, SSC, RRB…", "अपनी परीक्षा खोजें: UPSSSC, SSC, RRB…"), 16, FontWeights.SemiBold, "Muted", wrap: false);
             hint.IsHitTestVisible = false;
             hint.VerticalAlignment = VerticalAlignment.Center;
             hint.Margin = new Thickness(46, 0, 0, 0);
-            var icon = Ui.Text("🔍", 16, FontWeights.Bold, "Muted", del: false);
+            var icon = Ui.Text("🔍", 16, FontWeights.Bold, "Muted", wrap: false);
             icon.IsHitTestVisible = false;
             icon.VerticalAlignment = VerticalAlignment.Center;
             icon.Margin = new Thickness(16, 0, 0, 0);
@@ -603,12 +603,12 @@ namespace GT.Windows.Views
                 nameStack.Children.Add(Ui.Text(first.Name, 14, FontWeights.Bold, "Muted"));
             name.Children.Add(nameStack);
             meta.Children.Add(name);
-            var formatted = Ui.Text(NextTests.FormatDates(first.NextTest, L.Hi), 14, FontWeights.ExtraBold, "InkStrong", del: true);
+            var formatted = Ui.Text(NextTests.FormatDates(first.NextTest, L.Hi), 14, FontWeights.ExtraBold, "InkStrong", wrap: true);
             formatted.Margin = new Thickness(0, 12, 0, 0);
             meta.Children.Add(formatted);
             if (!string.IsNullOrEmpty(first.NextTest.Note))
             {
-                var noteText = Ui.Text(first.NextTest.Note, 14, FontWeights.SemiBold, "Muted", del: true);
+                var noteText = Ui.Text(first.NextTest.Note, 14, FontWeights.SemiBold, "Muted", wrap: true);
                 noteText.Margin = new Thickness(0, 4, 0, 0);
                 meta.Children.Add(noteText);
             }
@@ -665,7 +665,7 @@ namespace GT.Windows.Views
                     short_.VerticalAlignment = VerticalAlignment.Center;
                     emblem.Children.Add(short_);
                     meta2.Children.Add(emblem);
-                    var formatted2 = Ui.Text(NextTests.FormatDates(e.NextTest, L.Hi), 12, FontWeights.Bold, "Muted", del: true);
+                    var formatted2 = Ui.Text(NextTests.FormatDates(e.NextTest, L.Hi), 12, FontWeights.Bold, "Muted", wrap: true);
                     formatted2.Margin = new Thickness(0, 4, 0, 8);
                     meta2.Children.Add(formatted2);
                     meta2.Children.Add(Badge(d, sp));
@@ -675,7 +675,7 @@ namespace GT.Windows.Views
                     card.Children.Add(row);
                     if (!string.IsNullOrEmpty(e.NextTest.Note))
                     {
-                        var n = Ui.Text(e.NextTest.Note, 14, FontWeights.SemiBold, "Muted", del: true);
+                        var n = Ui.Text(e.NextTest.Note, 14, FontWeights.SemiBold, "Muted", wrap: true);
                         n.MaxHeight = 40;
                         n.TextTrimming = TextTrimming.WordEllipsis;
                         n.Margin = new Thickness(0, 12, 0, 0);
@@ -699,7 +699,7 @@ namespace GT.Windows.Views
                 col.Children.Add(rest);
             }
 
-            var foot = Ui.Text(T("Check your admit card or e-call letter for your own date and shift. Logos identify the recruiting body only; we are not affiliated with any government organisation.", "अपनी तारीख और शिफ़्ट अपने एडमिट कार्ड या ई-कॉल लेटर में देखें। लोगो सिर्फ़ भर्ती करने वाली संस्था की पहचान के लिए हैं; हम किसी सरकारी संस्था से संबद्ध नहीं हैं।"), 12, FontWeights.SemiBold, "Muted", del: true);
+            var foot = Ui.Text(T("Check your admit card or e-call letter for your own date and shift. Logos identify the recruiting body only; we are not affiliated with any government organisation.", "अपनी तारीख और शिफ़्ट अपने एडमिट कार्ड या ई-कॉल लेटर में देखें। लोगो सिर्फ़ भर्ती करने वाली संस्था की पहचान के लिए हैं; हम किसी सरकारी संस्था से संबद्ध नहीं हैं।"), 12, FontWeights.SemiBold, "Muted", wrap: true);
             foot.Margin = new Thickness(0, 20, 0, 56);
             col.Children.Add(foot);
 
@@ -725,7 +725,7 @@ namespace GT.Windows.Views
             var head = new TextBlock { FontSize = 44, FontWeight = FontWeights.Black, Foreground = Ui.B("ScreenInk"), TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 12, 0, 0) };
             head.Inlines.Add(new Run(T("Your exam screen. ", "आपकी परीक्षा की स्क्रीन। "))); head.Inlines.Add(new Run(T("Exactly.", "हूबहू।")) { Foreground = Ui.B("Primary") });
             shell.Children.Add(head);
-            var p = Ui.Text(T("TCS iON, UPSSSC, High Court and the standard exam software. Kruti Dev, Remington Gail, Inscript and English keyboards. The same timer, backspace rule and scoring formula you will get at the exam centre.", "TCS iON, UPSSSC, हाई कोर्ट और सामान्य परीक्षा सॉफ़्टवेयर। कृतिदेव, रेमिंगटन गेल, इनस्क्रिप्ट और अंग्रेज़ी कीबोर्ड। वही टाइमर, बैकस्पेस नियम और अंक देने का फ़ॉर्मूला जो परीक्षा केंद्र पर मिलेगा।"), 16, FontWeights.SemiBold, "ScreenMuted", del: true);
+            var p = Ui.Text(T("TCS iON, UPSSSC, High Court and the standard exam software. Kruti Dev, Remington Gail, Inscript and English keyboards. The same timer, backspace rule and scoring formula you will get at the exam centre.", "TCS iON, UPSSSC, हाई कोर्ट और सामान्य परीक्षा सॉफ़्टवेयर। कृतिदेव, रेमिंगटन गेल, इनस्क्रिप्ट और अंग्रेज़ी कीबोर्ड। वही टाइमर, बैकस्पेस नियम और अंक देने का फ़ॉर्मूला जो परीक्षा केंद्र पर मिलेगा।"), 16, FontWeights.SemiBold, "ScreenMuted", wrap: true);
             p.MaxWidth = 672; p.HorizontalAlignment = HorizontalAlignment.Left; p.Margin = new Thickness(0, 16, 0, 40);
             shell.Children.Add(p);
 
@@ -735,7 +735,7 @@ namespace GT.Windows.Views
             var tabs = new StackPanel { Margin = new Thickness(0, 0, 32, 0) };
             split.Children.Add(tabs);
 
-            var caption = Ui.Text("", 14, FontWeights.SemiBold, "ScreenMuted", del: true);
+            var caption = Ui.Text("", 14, FontWeights.SemiBold, "ScreenMuted", wrap: true);
             var cta = Ui.Text(T("Try this screen →", "यह स्क्रीन आज़माएँ →"), 14, FontWeights.Black, "ScreenAccent");
             cta.Cursor = Cursors.Hand;
             int active = 0; cta.MouseLeftButtonUp += (_, _) => Nav.Go(Screens[active].Href);
@@ -841,7 +841,7 @@ namespace GT.Windows.Views
             headRow.Children.Add(new Border { Width = 44, Height = 44, CornerRadius = new CornerRadius(16), BorderThickness = new Thickness(2, 2, 2, 4), BorderBrush = new SolidColorBrush(Color.FromArgb(77, 43, 151, 221)), Background = Ui.B("PrimarySoft"),
                 Child = new TextBlock { Text = "🛣", FontSize = 20, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center } });
             var pathText = new StackPanel { Margin = new Thickness(12, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
-            pathText.Children.Add(Ui.Eyebrow(T("Your path", "आपका रास्ता"))); pathText.Children.Add(Ui.Text(T("From the first key to exam speed", "पहले बटन से परीक्षा की स्पीड तक"), 15, FontWeights.Black, "InkStrong", del: true)); headRow.Children.Add(pathText);
+            pathText.Children.Add(Ui.Eyebrow(T("Your path", "आपका रास्ता"))); pathText.Children.Add(Ui.Text(T("From the first key to exam speed", "पहले बटन से परीक्षा की स्पीड तक"), 15, FontWeights.Black, "InkStrong", wrap: true)); headRow.Children.Add(pathText);
             path.Children.Add(headRow);
 
             var steps = new[]
@@ -882,8 +882,8 @@ namespace GT.Windows.Views
             finish.ColumnDefinitions.Add(new ColumnDefinition());
             finish.Children.Add(new Border { Width = 40, Height = 40, CornerRadius = new CornerRadius(20), Background = Ui.B("Yellow"), Child = new TextBlock { Text = "🏆", FontSize = 18, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center } });
             var finText = new StackPanel { Margin = new Thickness(12, 0, 0, 0) };
-            finText.Children.Add(Ui.Text(T("Finish line: 40 wpm in English, 30 in Hindi, at 95% accuracy", "फ़िनिश लाइन: अंग्रेज़ी में 40, हिंदी में 30 शब्द प्रति मिनट, 95% सटीकता पर"), 14, FontWeights.Black, "InkStrong", del: true));
-            finText.Children.Add(Ui.Text(T("Plus a free practice certificate", "साथ में मुफ़्त प्रैक्टिस सर्टिफ़िकेट"), 12, FontWeights.Bold, "Muted", del: true));
+            finText.Children.Add(Ui.Text(T("Finish line: 40 wpm in English, 30 in Hindi, at 95% accuracy", "फ़िनिश लाइन: अंग्रेज़ी में 40, हिंदी में 30 शब्द प्रति मिनट, 95% सटीकता पर"), 14, FontWeights.Black, "InkStrong", wrap: true));
+            finText.Children.Add(Ui.Text(T("Plus a free practice certificate", "साथ में मुफ़्त प्रैक्टिस सर्टिफ़िकेट"), 12, FontWeights.Bold, "Muted", wrap: true));
             Grid.SetColumn(finText, 1); finish.Children.Add(finText);
             path.Children.Add(new Border { CornerRadius = new CornerRadius(16), BorderThickness = new Thickness(2, 2, 2, 4), BorderBrush = new SolidColorBrush(Color.FromArgb(102, 229, 180, 0)), Background = Ui.B("YellowSoft"), Padding = new Thickness(12, 10, 12, 10), Child = finish });
             grid.Children.Add(Ui.Card(path, new Thickness(24)));
@@ -920,9 +920,9 @@ namespace GT.Windows.Views
                 row.Children.Add(new Border { Width = 44, Height = 44, CornerRadius = new CornerRadius(12), BorderThickness = new Thickness(0, 0, 0, 4), BorderBrush = new SolidColorBrush(Color.FromArgb(51, 0, 0, 0)), Background = Ui.B(tile), Margin = new Thickness(0, 0, 12, 0),
                     Child = new TextBlock { Text = glyph, FontFamily = HindiFont, FontSize = 18, FontWeight = FontWeights.Black, Foreground = Brushes.White, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center } });
             var text = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
-            var nameText = Ui.Text(name, 15, FontWeights.Black, "InkStrong", del: true); nameText.FontFamily = HindiFont;
+            var nameText = Ui.Text(name, 15, FontWeights.Black, "InkStrong", wrap: true); nameText.FontFamily = HindiFont;
             text.Children.Add(nameText);
-            var noteText = Ui.Text(note, 12, FontWeights.SemiBold, "Muted", del: true); noteText.Margin = new Thickness(0, 2, 0, 0);
+            var noteText = Ui.Text(note, 12, FontWeights.SemiBold, "Muted", wrap: true); noteText.Margin = new Thickness(0, 2, 0, 0);
             text.Children.Add(noteText);
             Grid.SetColumn(text, 1); row.Children.Add(text);
             var arrow = Ui.Text("→", 18, FontWeights.Bold, "Muted"); arrow.VerticalAlignment = VerticalAlignment.Center;
@@ -973,7 +973,7 @@ namespace GT.Windows.Views
             head.Children.Add(Ui.Pingu("music", 64));
             var pingText = new StackPanel { Margin = new Thickness(12, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
             pingText.Children.Add(Ui.Eyebrow(T("Your settings", "आपकी सेटिंग")));
-            pingText.Children.Add(Ui.Text(T("Your test, your way", "आपका टेस्ट, आपके तरीके से"), 15, FontWeights.Black, "InkStrong", del: true));
+            pingText.Children.Add(Ui.Text(T("Your test, your way", "आपका टेस्ट, आपके तरीके से"), 15, FontWeights.Black, "InkStrong", wrap: true));
             Grid.SetColumn(pingText, 1); head.Children.Add(pingText);
             var saved = new Border { CornerRadius = new CornerRadius(999), BorderThickness = new Thickness(2), BorderBrush = new SolidColorBrush(Color.FromArgb(102, 88, 204, 2)), Background = Ui.B("GreenSoft"), Padding = new Thickness(10, 2, 10, 3), VerticalAlignment = VerticalAlignment.Center,
                 Child = Ui.Text("✓ " + T("Saved", "सेव"), 11, FontWeights.Black, "GreenDark") };
@@ -1053,7 +1053,7 @@ namespace GT.Windows.Views
                 };
                 var text = new StackPanel { Margin = new Thickness(16) };
                 text.Children.Add(Ui.Text(name, 18, FontWeights.Black, "InkStrong"));
-                var noteText = Ui.Text(T(note, noteHi), 14, FontWeights.SemiBold, "Muted", del: true);
+                var noteText = Ui.Text(T(note, noteHi), 14, FontWeights.SemiBold, "Muted", wrap: true);
                 noteText.FontFamily = HindiFont;
                 noteText.Margin = new Thickness(0, 4, 0, 0);
                 noteText.MinHeight = 40;
@@ -1150,11 +1150,11 @@ namespace GT.Windows.Views
                     var chip = new Border { CornerRadius = new CornerRadius(999), BorderThickness = new Thickness(2), BorderBrush = Ui.B(air ? "Blue" : "Primary"), Background = Ui.B(air ? "BlueSoft" : "PrimarySoft"),
                         Padding = new Thickness(10, 1, 10, 2), Margin = new Thickness(0, 12, 0, 0), HorizontalAlignment = HorizontalAlignment.Center, Child = Ui.Text((it.Rank ?? "").ToUpperInvariant(), 11, FontWeights.Black, air ? "Blue" : "PrimaryDark") };
                     tile.Children.Add(chip);
-                    var name = Ui.Text(it.Name, 13, FontWeights.Black, "InkStrong", del: true); name.TextAlignment = TextAlignment.Center; name.Margin = new Thickness(0, 8, 0, 0);
+                    var name = Ui.Text(it.Name, 13, FontWeights.Black, "InkStrong", wrap: true); name.TextAlignment = TextAlignment.Center; name.Margin = new Thickness(0, 8, 0, 0);
                     tile.Children.Add(name);
-                    var exam = Ui.Text(it.Exam + (string.IsNullOrEmpty(it.Year) ? "" : " · " + it.Year), 12, FontWeights.Bold, "Muted", del: true); exam.TextAlignment = TextAlignment.Center; exam.Margin = new Thickness(0, 4, 0, 0);
+                    var exam = Ui.Text(it.Exam + (string.IsNullOrEmpty(it.Year) ? "" : " · " + it.Year), 12, FontWeights.Bold, "Muted", wrap: true); exam.TextAlignment = TextAlignment.Center; exam.Margin = new Thickness(0, 4, 0, 0);
                     tile.Children.Add(exam);
-                    if (it.Typing) { var chip2 = Ui.Text("⌨ " + T("Practised typing", "टाइपिंग का अभ्यास किया"), 11, FontWeights.Black, "PrimaryDark", del: true); chip2.TextAlignment = TextAlignment.Center; chip2.Margin = new Thickness(0, 8, 0, 0); tile.Children.Add(chip2); }
+                    if (it.Typing) { var chip2 = Ui.Text("⌨ " + T("Practised typing", "टाइपिंग का अभ्यास किया"), 11, FontWeights.Black, "PrimaryDark", wrap: true); chip2.TextAlignment = TextAlignment.Center; chip2.Margin = new Thickness(0, 8, 0, 0); tile.Children.Add(chip2); }
                     if (!string.IsNullOrEmpty(it.RollNo))
                     {
                         var roll = new TextBlock { Text = T("Roll", "रोल") + " " + it.RollNo, FontFamily = new FontFamily("Consolas"), FontSize = 10.5, Foreground = Ui.B("Muted"), TextAlignment = TextAlignment.Center, Margin = new Thickness(0, 8, 0, 0) };
@@ -1177,8 +1177,8 @@ namespace GT.Windows.Views
                     row.ColumnDefinitions.Add(new ColumnDefinition());
                     row.Children.Add(Ui.Text("❝", 20, FontWeights.Black, "Primary"));
                     var text = new StackPanel { Margin = new Thickness(12, 0, 0, 0) };
-                    text.Children.Add(Ui.Text("“" + it.Text + "”", 18, FontWeights.Black, "InkStrong", del: true));
-                    var by = Ui.Text((string.IsNullOrEmpty(it.Name) ? T("A selected candidate", "एक चयनित उम्मीदवार") : it.Name) + string.Concat(new[] { it.Exam, string.IsNullOrEmpty(it.Source) ? null : "on " + it.Source }.Where(x => !string.IsNullOrEmpty(x)).Select(x => " · " + x)), 12, FontWeights.Bold, "Muted", del: true); by.Margin = new Thickness(0, 4, 0, 0);
+                    text.Children.Add(Ui.Text("“" + it.Text + "”", 18, FontWeights.Black, "InkStrong", wrap: true));
+                    var by = Ui.Text((string.IsNullOrEmpty(it.Name) ? T("A selected candidate", "एक चयनित उम्मीदवार") : it.Name) + string.Concat(new[] { it.Exam, string.IsNullOrEmpty(it.Source) ? null : "on " + it.Source }.Where(x => !string.IsNullOrEmpty(x)).Select(x => " · " + x)), 12, FontWeights.Bold, "Muted", wrap: true); by.Margin = new Thickness(0, 4, 0, 0);
                     text.Children.Add(by);
                     Grid.SetColumn(text, 1); row.Children.Add(text);
                     var card = Ui.Card(row, new Thickness(20));
@@ -1188,7 +1188,7 @@ namespace GT.Windows.Views
                 col.Children.Add(reviews);
             }
 
-            var foot = Ui.Text(T("Roll numbers can be checked against the official result lists. Logos identify the exam only. We are not affiliated with any government organisation.", "रोल नंबर आधिकारिक रिज़ल्ट सूची से मिलाए जा सकते हैं। लोगो सिर्फ़ परीक्षा की पहचान के लिए हैं। हमारा किसी सरकारी संस्था से संबंध नहीं है।"), 12, FontWeights.SemiBold, "Muted", del: true);
+            var foot = Ui.Text(T("Roll numbers can be checked against the official result lists. Logos identify the exam only. We are not affiliated with any government organisation.", "रोल नंबर आधिकारिक रिज़ल्ट सूची से मिलाए जा सकते हैं। लोगो सिर्फ़ परीक्षा की पहचान के लिए हैं। हमारा किसी सरकारी संस्था से संबंध नहीं है।"), 12, FontWeights.SemiBold, "Muted", wrap: true);
             foot.TextAlignment = TextAlignment.Center;
             foot.Margin = new Thickness(0, 16, 0, 0);
             col.Children.Add(foot);
@@ -1225,11 +1225,11 @@ namespace GT.Windows.Views
                 }
                 r++;
             }
-            Row(Ui.Eyebrow(T("Feature", "सुविधा")), Ui.Text("GARSARIA", 11, FontWeights.Black, "PrimaryDark", del: false), Ui.Eyebrow(T("Typical paid platforms", "आम पेड प्लेटफ़ॉर्म")), header: true, last: false);
+            Row(Ui.Eyebrow(T("Feature", "सुविधा")), Ui.Text("GARSARIA", 11, FontWeights.Black, "PrimaryDark", wrap: false), Ui.Eyebrow(T("Typical paid platforms", "आम पेड प्लेटफ़ॉर्म")), header: true, last: false);
             for (int i = 0; i < Compare.Length; i++)
             {
                 var (f, g, o) = Compare[i];
-                Row(Ui.Text(T(f.Item1, f.Item2), 14, FontWeights.Bold, "Ink", del: true), Cell(g, "PrimaryDark"), Cell(o, "Muted"), false, i == Compare.Length - 1);
+                Row(Ui.Text(T(f.Item1, f.Item2), 14, FontWeights.Bold, "Ink", wrap: true), Cell(g, "PrimaryDark"), Cell(o, "Muted"), false, i == Compare.Length - 1);
             }
             var box = new Border { Style = Ui.S("Card"), Child = table, Margin = new Thickness(0, 24, 0, 0) };
             col.Children.Add(box);
@@ -1251,13 +1251,13 @@ namespace GT.Windows.Views
                 var grid = new Grid();
                 grid.ColumnDefinitions.Add(new ColumnDefinition());
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                grid.Children.Add(Ui.Text(T(q, qHi), 16, FontWeights.Black, "InkStrong", del: true));
+                grid.Children.Add(Ui.Text(T(q, qHi), 16, FontWeights.Black, "InkStrong", wrap: true));
                 var plus = Ui.Text("+", 18, FontWeights.Black, "Muted");
                 plus.RenderTransformOrigin = new Point(.5, .5);
                 plus.RenderTransform = new RotateTransform(0);
                 Grid.SetColumn(plus, 1);
                 grid.Children.Add(plus);
-                var body = Ui.Text(T(a, aHi), 14, FontWeights.SemiBold, "Muted", del: true);
+                var body = Ui.Text(T(a, aHi), 14, FontWeights.SemiBold, "Muted", wrap: true);
                 body.Margin = new Thickness(0, 8, 0, 0);
                 body.Visibility = Visibility.Collapsed;
                 var panel = new StackPanel { Children = { grid, body } };
@@ -1282,7 +1282,7 @@ namespace GT.Windows.Views
             var ping2 = Ui.Pingu("wow", 90);
             ping2.HorizontalAlignment = HorizontalAlignment.Center;
             panel.Children.Add(ping2);
-            var text = Ui.Text(T("Your first test takes 10 minutes.", "आपका पहला टेस्ट बस 10 मिनट का है।"), 24, FontWeights.Black, "InkStrong", del: true);
+            var text = Ui.Text(T("Your first test takes 10 minutes.", "आपका पहला टेस्ट बस 10 मिनट का है।"), 24, FontWeights.Black, "InkStrong", wrap: true);
             text.TextAlignment = TextAlignment.Center; text.Margin = new Thickness(0, 16, 0, 16);
             panel.Children.Add(text);
             var cta = Btn(T("Start now", "अभी शुरू करें"), "BtnPrimary", "/exams");

@@ -43,7 +43,7 @@ public static class Ui
         return b;
     }
 
-    public static Image Pingu(string pose, double size)
+    public static Image Pingu(string pose, double size = 110)
     {
         var image = new Image
         {

@@ -15,12 +15,12 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using GALBERIX.Core.Models;
-using GALBERIX.Core.Text;
-using GALBERIX.Core.Typing;
-using Gr = GALBERIX.Windows.Reader;
+using GT.Core.Models;
+using GT.Core.Text;
+using GT.Core.Typing;
+using Gr = GT.Windows.Reader;
 
-namespace GALBERIX.Windows.Views;
+namespace GT.Windows.Views;
 
 /// Custom practice: passage, keyboard, time, scoring rules, settings —
 /// then run it through ExamRunner like any other exam.

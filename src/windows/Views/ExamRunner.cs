@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using GT.Core.Models;
 using GT.Core.Typing;
-using GT.Windows.Services;
+using static GT.Windows.Services;
 
 namespace GT.Windows.Views
 {

@@ -127,7 +127,7 @@ namespace GT.Windows.Views
                 Text = passage.Text,
                 Language = _variant.Language,
                 Engine = KeyboardEngine.For(run.Keyboard, run.OsInscript),
-                DurationSec = _warmup ? r.Warmup.Seconds : _variant.DurationSec,
+                DurationSec = _warmup ? r.Warmup.Item1 : _variant.DurationSec,
                 Backspace = _ui.Backspace,
                 LockSpaceAtEnd = _ui.LockSpaceAtEnd,
                 AllowRepeat = _ui.AllowRepeatPassage,

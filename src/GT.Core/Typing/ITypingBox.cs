@@ -1,0 +1,7 @@
+namespace GT.Core.Typing
+{
+    /// <summary>The text box a typing session reads keys from and writes typed text to.</summary>
+    public interface ITypingBox
+    {
+    }
+}

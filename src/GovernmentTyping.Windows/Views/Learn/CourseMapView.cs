@@ -8,9 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using GT.Core.Learn;
 using GT.Core.Text;
-using static GT.Core.Learn.LearnWidgets;
-using static GT.Windows.Ui;
-using P = GT.Windows.Views.Learn.LearnPageParts;
+using static GT.Windows.Views.Learn.LearnWidgets;
+using static GT.Windows.Views.Ui;
 
 namespace GT.Windows.Views.Learn
 {

@@ -23,9 +23,10 @@ internal static class P
         VerticalAlignment = VerticalAlignment.Center,
     };
 
-    public static Button Btn(string text, string style, Action click, bool upper = true)
+    public static Button Btn(string text, string style, Action click, bool upper = true, bool full = false)
     {
         var b = new Button { Content = upper ? text.ToUpperInvariant() : text, Style = Ui.S(style) };
+        if (full) b.HorizontalAlignment = HorizontalAlignment.Stretch;
         b.Click += (_, _) => click();
         return b;
     }
@@ -39,19 +40,19 @@ internal static class P
         return t;
     }
 
-    public static TextBlock Hi(TextBlock t)
+    public static TextBlock Hi(this TextBlock t)
     {
         t.FontFamily = Ui.F("Hindi");
         return t;
     }
 
-    public static T M<T>(T el, double l, double t, double r, double b) where T : FrameworkElement
+    public static T M<T>(this T el, double left = 0, double top = 0, double right = 0, double bottom = 0) where T : FrameworkElement
     {
-        el.Margin = new Thickness(l, t, r, b);
+        el.Margin = new Thickness(left, top, right, bottom);
         return el;
     }
 
-    public static TextBlock Center(TextBlock t)
+    public static TextBlock Center(this TextBlock t)
     {
         t.TextAlignment = TextAlignment.Center;
         t.HorizontalAlignment = HorizontalAlignment.Center;

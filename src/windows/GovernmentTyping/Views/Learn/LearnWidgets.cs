@@ -410,6 +410,13 @@ namespace GT.Windows.Views.Learn
 
         private static readonly (string, int, string)[][] Rows = BuildRows();
 
+        public static FrameworkElement Keyboard(string keyboard, string lit = null, string litShift = null, string wrong = null, bool mods = false,
+            IDictionary<string, string> heat = null, bool fingerColours = false, IEnumerable<string> hands = null,
+            System.Action<string> onTap = null, IEnumerable<string> locked = null)
+        {
+            throw new System.NotImplementedException();
+        }
+
         /// <summary>Heat colour for a key — null when it hasn't been tried yet.</summary>
         public static string HeatOf(double n, double miss)
         {

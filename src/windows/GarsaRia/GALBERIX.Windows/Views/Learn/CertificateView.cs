@@ -5,9 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
-using GALBERIX.Core.Learn;
+using GT.Core.Learn;
 
-namespace GALBERIX.Windows.Views.Learn
+namespace GT.Windows.Views.Learn
 {
     public class CertificateView : UserControl
     {

@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+
+namespace GT.Core.Learn
+{
+    /// <summary>One lesson of a course: its kind, texts, keys and rules.</summary>
+    public class Lesson
+    {
+        public string Id;
+        public string Kind;
+        public string[] Title;
+        public string[] Tip;
+        public List<string> Keys;
+        public string Source;
+        public double? TimeSec;
+        public int? MinWords;
+        public bool Blind;
+        public string Pool;
+        public bool Final;
+        public bool Pro;
+
+        public Lesson With(string id)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>A lesson found in a course, with the lesson that follows it.</summary>
+    public class LessonRef
+    {
+        public Lesson Lesson;
+        public Lesson Next;
+    }
+}

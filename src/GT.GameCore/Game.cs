@@ -13,7 +13,6 @@ using GT.Core.Games;
 using GT.Core.Learn;
 using GT.Core.Services;
 using GT.Core.Text;
-using GT.Windows.Services;
 using GT.Windows.Views.Learn;
 using Cursor = GT.Core.Games.Cursor;
 

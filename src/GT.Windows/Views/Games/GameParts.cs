@@ -1,10 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using GT.Core.Games;
 using GT.Core.Text;
 using GT.Core.Typing;
-using GT.Windows.Services;
+using static GT.Windows.Services;
 using GT.Windows.Views.Learn;
 using Brushes = System.Windows.Media.Brushes;
 using Cur = System.Windows.Input.Cursors;

@@ -38,7 +38,7 @@ namespace GT.Windows.Views.Games
 
             var col = new StackPanel { Margin = new Thickness(0, 32, 0, 0) };
 
-            col.Children.Add(Ui.Text(L.T("How you typed", "आपने कैसे टाइप किया"), 20, FontWeights.Black, "InkStrong", title: true));
+            col.Children.Add(Ui.Text(L.T("How you typed", "आपने कैसे टाइप किया"), 20, FontWeights.Black, "InkStrong", wrap: true));
             // Mistakes counts wrong keys pressed; slips counts words.
             col.Children.Add(P.M(P.Cols(4,
                 Stat(L.T("Mistakes", "गलतियाँ"), bad.ToString(), bad > 0 ? "RedDark" : "GreenDark"),
@@ -53,26 +53,26 @@ namespace GT.Windows.Views.Games
             if (summary.Drills > 0)
                 note += " " + L.T($"Numbers & symbols: {summary.Drills - summary.DrillSlips} of {summary.Drills} typed clean.",
                                   $"अंक और चिह्न: {summary.Drills} में से {summary.Drills - summary.DrillSlips} बिना गलती।");
-            col.Children.Add(P.M(P.Hi(Ui.Text(note, 14, FontWeights.SemiBold, "Muted", title: true)), 0, 12, 0, 0));
+            col.Children.Add(P.M(P.Hi(Ui.Text(note, 14, FontWeights.SemiBold, "Muted", wrap: true)), 0, 12, 0, 0));
 
             var words = new StackPanel();
-            words.Children.Add(Ui.Text(L.T("Word by word", "शब्द दर शब्द"), 16, FontWeights.Black, "InkStrong", title: true));
+            words.Children.Add(Ui.Text(L.T("Word by word", "शब्द दर शब्द"), 16, FontWeights.Black, "InkStrong", wrap: true));
             words.Children.Add(P.M(P.Hi(Ui.Text(L.T(
                 "Red: left wrong. Yellow: a slip you fixed. The wrong keys you pressed are written above the word (… = letters left out). Orange line: you stopped there. Boxed: numbers & symbols.",
                 "लाल: गलत छोड़ा। पीला: गलती सुधारी। दबाए गए गलत बटन शब्द के ऊपर लिखे हैं (… = अक्षर छूटे)। नारंगी लाइन: यहाँ रुके। बॉक्स: अंक और चिह्न।"),
-                14, FontWeights.SemiBold, "Muted", title: true)), 0, 4, 0, 0));
+                14, FontWeights.SemiBold, "Muted", wrap: true)), 0, 4, 0, 0));
             var wrap = new WrapPanel { Margin = new Thickness(0, 12, 0, 0) };
             foreach (var row in wordRows.SelectMany(x => x))
             {
                 var tile = new StackPanel { Margin = new Thickness(0, 0, 8, 6), VerticalAlignment = VerticalAlignment.Bottom };
                 string keys = string.Join(" ", row.Misses.Distinct().Take(3).Select(keyShort))
                     + (row.Misses.Count > 3 ? $" +{row.Misses.Count - 3}" : "") + (row.Cut ? " …" : "");
-                var missed = Ui.Text(keys, 11, FontWeights.Black, "RedDark", title: false);
+                var missed = Ui.Text(keys, 11, FontWeights.Black, "RedDark", wrap: false);
                 missed.MinHeight = 16;
                 missed.HorizontalAlignment = HorizontalAlignment.Center;
                 tile.Children.Add(missed);
                 // The exercise's own text, untouched.
-                var t = Ui.Text(row.Text, 16, FontWeights.ExtraBold, row.Left ? "RedDark" : "InkStrong", title: false);
+                var t = Ui.Text(row.Text, 16, FontWeights.ExtraBold, row.Left ? "RedDark" : "InkStrong", wrap: false);
                 if (hi) t.FontFamily = Ui.F("Hindi");
                 if (row.Slow) t.TextDecorations = new TextDecorationCollection { new TextDecoration(TextDecorationLocation.Underline, new Pen(Ui.B("Orange"), 3), 4, TextDecorationUnit.Pixel, TextDecorationUnit.Pixel) };
                 var pill = new Border
@@ -90,21 +90,21 @@ namespace GT.Windows.Views.Games
             col.Children.Add(Card(words));
 
             var tp = new StackPanel();
-            tp.Children.Add(Ui.Text(L.T("Your keyboard", "आपका कीबोर्ड"), 16, FontWeights.Black, "InkStrong", title: true));
+            tp.Children.Add(Ui.Text(L.T("Your keyboard", "आपका कीबोर्ड"), 16, FontWeights.Black, "InkStrong", wrap: true));
             tp.Children.Add(P.M(P.Hi(Ui.Text(L.T("Green: all right. Yellow: a few mistakes. Red: many mistakes.",
-                "हरा: सब सही। पीला: कुछ गलतियाँ। लाल: बहुत गलतियाँ।"), 14, FontWeights.SemiBold, "Muted", title: true)), 0, 4, 0, 12));
+                "हरा: सब सही। पीला: कुछ गलतियाँ। लाल: बहुत गलतियाँ।"), 14, FontWeights.SemiBold, "Muted", wrap: true)), 0, 4, 0, 12));
             tp.Children.Add(LearnWidgets.Keyboard(keyboard, null, null, null, false, heat));
             if (res.Confusions.Count > 0)
             {
-                tp.Children.Add(P.M(Ui.Text(L.T("Mix-ups", "गड़बड़ी"), 15, FontWeights.Black, "InkStrong", title: true), 0, 16, 0, 8));
+                tp.Children.Add(P.M(Ui.Text(L.T("Mix-ups", "गड़बड़ी"), 15, FontWeights.Black, "InkStrong", wrap: true), 0, 16, 0, 8));
                 foreach (var (want, given, n) in res.Confusions.Take(5))
                 {
                     var line = new WrapPanel { Margin = new Thickness(0, 0, 0, 6) };
-                    line.Children.Add(P.Hi(Ui.Text(L.T("You pressed", "आपने दबाया") + " ", 14, FontWeights.Bold, "Ink", title: false)));
+                    line.Children.Add(P.Hi(Ui.Text(L.T("You pressed", "आपने दबाया") + " ", 14, FontWeights.Bold, "Ink", wrap: false)));
                     line.Children.Add(LearnWidgets.Kbd(keyName(given)));
-                    line.Children.Add(P.Hi(Ui.Text(" " + L.T("instead of", "की जगह") + " ", 14, FontWeights.Bold, "Ink", title: false)));
+                    line.Children.Add(P.Hi(Ui.Text(" " + L.T("instead of", "की जगह") + " ", 14, FontWeights.Bold, "Ink", wrap: false)));
                     line.Children.Add(LearnWidgets.Kbd(keyName(want)));
-                    line.Children.Add(Ui.Text($"  × {n}", 14, FontWeights.Bold, "Muted", title: false));
+                    line.Children.Add(Ui.Text($"  × {n}", 14, FontWeights.Bold, "Muted", wrap: false));
                     foreach (UIElement ch in line.Children) ((FrameworkElement)ch).VerticalAlignment = VerticalAlignment.Center;
                     tp.Children.Add(line);
                 }
@@ -114,13 +114,13 @@ namespace GT.Windows.Views.Games
             if (weak.Count > 0)
             {
                 var drill = new StackPanel();
-                drill.Children.Add(Ui.Text("◎  " + L.T("Keys to work on", "इन बटनों पर ध्यान दें"), 16, FontWeights.Black, "InkStrong", title: true));
+                drill.Children.Add(Ui.Text("◎  " + L.T("Keys to work on", "इन बटनों पर ध्यान दें"), 16, FontWeights.Black, "InkStrong", wrap: true));
                 drill.Children.Add(LearnWidgets.KeyChips(keyboard, weak, L.T));
                 col.Children.Add(Card(drill));
             }
 
             var sp = new StackPanel();
-            sp.Children.Add(Ui.Text(L.T("Speed through the round", "पूरे राउंड में स्पीड"), 16, FontWeights.Black, "InkStrong", title: true));
+            sp.Children.Add(Ui.Text(L.T("Speed through the round", "पूरे राउंड में स्पीड"), 16, FontWeights.Black, "InkStrong", wrap: true));
             string[] labels = { L.T("Start", "शुरुआत"), L.T("Middle", "बीच"), L.T("End", "अंत") };
             for (int i = 0; i < 3; i++)
             {
@@ -128,12 +128,12 @@ namespace GT.Windows.Views.Games
                 row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(96) });
                 row.ColumnDefinitions.Add(new ColumnDefinition());
                 row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(72) });
-                row.Children.Add(P.Hi(Ui.Text(labels[i], 14, FontWeights.Bold, "Ink", title: false)));
+                row.Children.Add(P.Hi(Ui.Text(labels[i], 14, FontWeights.Bold, "Ink", wrap: false)));
                 var bar = LearnWidgets.Bar(thirds[i] / maxT * 100, "Primary", 12);
                 bar.VerticalAlignment = VerticalAlignment.Center;
                 Grid.SetColumn(bar, 1);
                 row.Children.Add(bar);
-                var n = Ui.Text($"{thirds[i]} wpm", 14, FontWeights.Black, "InkStrong", title: false);
+                var n = Ui.Text($"{thirds[i]} wpm", 14, FontWeights.Black, "InkStrong", wrap: false);
                 n.HorizontalAlignment = HorizontalAlignment.Right;
                 Grid.SetColumn(n, 2);
                 row.Children.Add(n);
@@ -144,25 +144,25 @@ namespace GT.Windows.Views.Games
                 : thirds[2] > thirds[0] * 1.15
                     ? L.T("You got faster as you went: start a little quicker next time.", "आप आगे बढ़ते-बढ़ते तेज़ हुए: अगली बार शुरुआत थोड़ी तेज़ करें।")
                     : L.T("Steady from start to end. Good control.", "शुरू से अंत तक एक जैसी स्पीड। अच्छा नियंत्रण।"),
-                14, FontWeights.SemiBold, "Muted", title: true)), 0, 8, 0, 0));
+                14, FontWeights.SemiBold, "Muted", wrap: true)), 0, 8, 0, 0));
             col.Children.Add(Card(sp));
 
             var rhy = new StackPanel();
-            rhy.Children.Add(Ui.Text(L.T("Your rhythm", "आपकी लय"), 16, FontWeights.Black, "InkStrong", title: true));
+            rhy.Children.Add(Ui.Text(L.T("Your rhythm", "आपकी लय"), 16, FontWeights.Black, "InkStrong", wrap: true));
             rhy.Children.Add(P.M(P.Hi(Ui.Text(L.T("Each bar is the time between two keys. Even bars mean a steady rhythm; tall bars are stops.",
-                "हर बार दो बटनों के बीच का समय है। एक जैसी बार = अच्छी लय; ऊँची बार = रुकना।"), 14, FontWeights.SemiBold, "Muted", title: true)), 0, 4, 0, 0));
+                "हर बार दो बटनों के बीच का समय है। एक जैसी बार = अच्छी लय; ऊँची बार = रुकना।"), 14, FontWeights.SemiBold, "Muted", wrap: true)), 0, 4, 0, 0));
             rhy.Children.Add(LearnWidgets.RhythmStrip(res.Gaps, L.T));
             if (res.Hesitations.Count > 0)
             {
                 var hw = new WrapPanel { Margin = new Thickness(0, 8, 0, 0) };
-                hw.Children.Add(P.Hi(Ui.Text(L.T("You stopped before:", "इन बटनों से पहले रुके:") + " ", 14, FontWeights.Bold, "Ink", title: false)));
+                hw.Children.Add(P.Hi(Ui.Text(L.T("You stopped before:", "इन बटनों से पहले रुके:") + " ", 14, FontWeights.Bold, "Ink", wrap: false)));
                 foreach (var (id, _) in res.Hesitations) hw.Children.Add(LearnWidgets.Kbd(keyName(id)));
                 rhy.Children.Add(hw);
             }
             col.Children.Add(Card(rhy));
 
             var fp = new StackPanel();
-            fp.Children.Add(Ui.Text(L.T("Fingers", "उंगलियाँ"), 16, FontWeights.Black, "InkStrong", title: true));
+            fp.Children.Add(Ui.Text(L.T("Fingers", "उंगलियाँ"), 16, FontWeights.Black, "InkStrong", wrap: true));
             fp.Children.Add(LearnWidgets.FingerBars(res.Fingers, L.T));
             col.Children.Add(Card(fp));
             return col;
@@ -180,9 +180,9 @@ namespace GT.Windows.Views.Games
         private static Border Stat(string label, string value, string tone = "InkStrong")
         {
             var stack = new StackPanel();
-            var l = Ui.Text(label.ToUpperInvariant(), 11, FontWeights.ExtraBold, "Muted", title: true); l.TextAlignment = TextAlignment.Center;
+            var l = Ui.Text(label.ToUpperInvariant(), 11, FontWeights.ExtraBold, "Muted", wrap: true); l.TextAlignment = TextAlignment.Center;
             stack.Children.Add(l);
-            var v = Ui.Text(value, 20, FontWeights.Black, tone, title: false); v.HorizontalAlignment = HorizontalAlignment.Center;
+            var v = Ui.Text(value, 20, FontWeights.Black, tone, wrap: false); v.HorizontalAlignment = HorizontalAlignment.Center;
             stack.Children.Add(v);
             var b = Ui.Card(stack, new Thickness(12)); b.Margin = new Thickness(6);
             return b;

@@ -10,6 +10,7 @@ using GT.Core.Games;
 using GT.Core.Learn;
 using GT.Windows.Games;
 using Run = System.Windows.Documents.Run;
+using Block = GT.Core.Games.Block;
 using U = GT.Windows.Views.Learn.P;
 
 namespace GT.Windows.Views.Games

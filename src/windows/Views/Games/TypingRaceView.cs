@@ -9,6 +9,7 @@ using GT.Core.Learn;
 using GT.Core.Text;
 using GT.Core.Typing;
 using GT.Windows.Views.Learn;
+using Track = GT.Core.Games.Track;
 
 namespace GT.Windows.Views.Games
 {
@@ -674,7 +675,7 @@ namespace GT.Windows.Views.Games
                     foreach (var c in cars)
                     {
                         var on = picked != null && picked.Value.Id == c.Id;
-                        var avg = RaceCars.CarSkin(c.Id, on ? picked.Value.Color : c.Color);
+                        var avg = RaceCars.CarSkin(c.Id, on ? picked.Value.Hex : c.Color);
                         var sc = new StackPanel();
                         sc.Children.Add(new Border { Background = Ui.B("Surface2"), CornerRadius = new CornerRadius(12), Child = RaceCars.Image(avg, 220) });
                         var nm = Ui.Text(c.Name, 14, FontWeights.ExtraBold, "InkStrong");
@@ -696,7 +697,7 @@ namespace GT.Windows.Views.Games
                         };
                         card.MouseLeftButtonUp += (s, e) =>
                         {
-                            openCar = c; color = on ? picked.Value.Color : c.Color; Inner();
+                            openCar = c; color = on ? picked.Value.Hex : c.Color; Inner();
                         };
                         u.Add(card);
                     }

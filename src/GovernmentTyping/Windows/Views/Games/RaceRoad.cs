@@ -7,8 +7,6 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Media;
 using GT.Core.Games;
-using GT.Core.Localization;
-using ArcadeText = GT.Windows.Views.Games.GameText;
 
 namespace GT.Windows.Views.Games
 {

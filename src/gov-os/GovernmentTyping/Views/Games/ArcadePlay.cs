@@ -769,7 +769,9 @@ namespace GT.Windows.Views.Games
             Count,
             Run,
             Paused,
-            Over
+            Over,
+            None = Load,
+            Ready = Load
         }
     }
 }

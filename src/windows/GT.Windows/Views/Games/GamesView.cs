@@ -22,8 +22,8 @@ namespace GT.Windows.Views.Games
             Image pingu = Ui.Pingu("cheer", 120);
             pingu.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
             head.Children.Add(pingu);
-            head.Children.Add(Center(Ui.H1(L.T("Typing games", "टाइपिंग गेम्स"))).M(top: 12));
-            TextBlock intro = Center(Hi(Ui.Text(L.T("Short, fun rounds that make your fingers faster. Every game has a leaderboard.",
+            head.Children.Add(P.Center(Ui.H1(L.T("Typing games", "टाइपिंग गेम्स"))).M(top: 12));
+            TextBlock intro = P.Center(P.Hi(Ui.Text(L.T("Short, fun rounds that make your fingers faster. Every game has a leaderboard.",
                 "छोटे, मज़ेदार राउंड जो आपकी उंगलियाँ तेज़ बनाते हैं। हर गेम का अपना लीडरबोर्ड है।"),
                 16, FontWeights.Bold, "Muted", true)));
             intro.MaxWidth = 576;
@@ -86,7 +86,7 @@ namespace GT.Windows.Views.Games
 
             StackPanel body = new StackPanel();
             body.Children.Add(Ui.Text(title, 20, FontWeights.Black, "InkStrong", true));
-            body.Children.Add(Hi(Ui.Text(text, 14, FontWeights.SemiBold, "Muted", true)).M(top: 4));
+            body.Children.Add(P.Hi(Ui.Text(text, 14, FontWeights.SemiBold, "Muted", true)).M(top: 4));
             panel.Children.Add(body);
 
             DockPanel.SetDock(coverWrap, Dock.Top);

@@ -297,10 +297,10 @@ namespace GT.Windows.Views
             else if (_sending)
             {
                 var setup = new DockPanel();
-                var pingu = Ui.Pingu("curious", 72);
-                pingu.Margin = new Thickness(0, 0, 16, 0);
-                DockPanel.SetDock(pingu, Dock.Left);
-                setup.Children.Add(pingu);
+                var signInPingu = Ui.Pingu("curious", 72);
+                signInPingu.Margin = new Thickness(0, 0, 16, 0);
+                DockPanel.SetDock(signInPingu, Dock.Left);
+                setup.Children.Add(signInPingu);
                 var go = new StackPanel { Width = 256, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(16, 0, 0, 0) };
                 var signIn = P.Btn(L.T("Sign in", "साइन इन"), "BtnPrimary",
                     () => Nav.Go("/login?next=/support"), true);

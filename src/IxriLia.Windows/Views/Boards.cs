@@ -12,7 +12,6 @@ using System.Windows.Media;
 using GT.Core.Api;
 using GT.Core.Models;
 using GT.Windows;
-using GT.Windows.Services;
 using GT.Windows.Views.Learn;
 
 namespace GT.Windows.Views

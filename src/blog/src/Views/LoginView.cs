@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using GT.Core.Api;
-using GT.Windows.Services;
 
 // Sign in, create an account, and reset a password.
 // A forgotten password is reset with a code from an authenticator app or by email.

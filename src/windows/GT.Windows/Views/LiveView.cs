@@ -109,7 +109,7 @@ namespace GT.Windows.Views
                 box.Children.Add(Ui.Pingu("nap", 110));
                 box.Children.Add(P.Center(P.M(T(L.T("Daily live typing test", "डेली लाइव टाइपिंग टेस्ट"), 30, FontWeights.Black, "InkStrong"), 0, 16, 0, 0)));
                 box.Children.Add(P.Center(P.M(T(L.T("The live test can't be reached right now. Please try again in a minute.", "लाइव टेस्ट अभी नहीं खुल रहा। एक मिनट बाद फिर कोशिश करें।"), 16, FontWeights.Bold, "Muted"), 0, 16, 0, 0)));
-                var retry = P.Btn(L.T("Try again", "फिर कोशिश करें"), "BtnSecondary", () => { _failed = false; Render(); LoadInfo(); }, full: true);
+                var retry = P.Btn(L.T("Try again", "फिर कोशिश करें"), "BtnSecondary", () => { _failed = false; Render(); LoadInfo(); }, upper: true);
                 retry.HorizontalAlignment = HorizontalAlignment.Center;
                 retry.Margin = new Thickness(0, 20, 0, 0);
                 box.Children.Add(retry);
@@ -286,12 +286,12 @@ namespace GT.Windows.Views
             if (!_info.Open || string.IsNullOrEmpty(test.PassageId))
             {
                 btn = P.Btn("🔒  " + (_info.Closed ? L.T("Closed for today", "आज के लिए बंद") : L.T($"Opens at {Hour(_info.From)}", $"{Hour(_info.From)} पर खुलेगा")),
-                    "BtnSecondary", () => { }, full: true);
+                    "BtnSecondary", () => { }, upper: true);
                 btn.IsEnabled = false;
                 btn.Opacity = 0.6;
             }
             else
-                btn = P.Btn(L.T("Practise it (not ranked)", "अभ्यास करें (रैंक नहीं)"), "BtnPrimary", () => Practise(test), full: true);
+                btn = P.Btn(L.T("Practise it (not ranked)", "अभ्यास करें (रैंक नहीं)"), "BtnPrimary", () => Practise(test), upper: true);
             btn.HorizontalAlignment = HorizontalAlignment.Stretch;
             btn.Focusable = false;
             action.Children.Add(btn);
@@ -464,13 +464,13 @@ namespace GT.Windows.Views
             }
             int fromH = _info!.From, limit = _info.Attempts; string webHour(int h) => HourShort(h);
             stack.Children.Add(T(L.T("Questions and answers", "सवाल-जवाब"), 24, FontWeights.Black, "InkStrong"));
-            stack.Children.Add(P.Faq(
+            stack.Children.Add(P.Faq(new[] {
                 (L.T("What is the live typing test?", "लाइव टाइपिंग टेस्ट क्या है?"),
                     L.T($"Everyone types the same new passage on the same exam rules, and signed-in students get a rank on that day's leaderboard.", $"सब एक ही नया पैसेज एक ही परीक्षा के नियमों पर टाइप करते हैं, और साइन इन किए छात्रों को उस दिन के लीडरबोर्ड पर रैंक मिलती है।")),
                 (L.T("When is it open, and how many tries do I get?", "यह कब खुलता है और कितनी कोशिशें मिलती हैं?"),
                     L.T($"Every day from {webHour(fromH)} to {webHour(_info.To)} (India time). You get up to {limit} ranked tries and your best one counts. Starting a test uses one try.", $"हर दिन {webHour(fromH)} से {webHour(_info.To)} (भारतीय समय)। रैंक के लिए {limit} कोशिशें तक, सबसे अच्छी गिनी जाती है। टेस्ट शुरू करते ही एक कोशिश गिनी जाती है।")),
                 (L.T("Is it free? Do I need an account?", "क्या यह मुफ़्त है? अकाउंट चाहिए?"),
-                    L.T("It is free. You can type without an account, but only signed-in students are ranked.", "यह मुफ़्त है। बिना अकाउंट के भी टाइप कर सकते हैं, पर रैंक सिर्फ़ साइन इन किए छात्रों को मिलती है।"))));
+                    L.T("It is free. You can type without an account, but only signed-in students are ranked.", "यह मुफ़्त है। बिना अकाउंट के भी टाइप कर सकते हैं, पर रैंक सिर्फ़ साइन इन किए छात्रों को मिलती है।")) }));
             return stack;
         }
     }

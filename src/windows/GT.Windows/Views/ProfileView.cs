@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using GT.Core.Api;
 using GT.Core.Learn;
-using GT.Windows.Services;
+using static GT.Windows.Services;
 using Newtonsoft.Json.Linq;
 
 namespace GT.Windows.Views
@@ -121,7 +121,7 @@ namespace GT.Windows.Views
             {
                 var pass = Ui.Chip("★ " + L.T("Premium", "प्रीमियम") + " · "
                     + (me.Lifetime(System.DateTime.UtcNow) ? L.T("Lifetime", "लाइफ़टाइम")
-                        : passDays == 1 ? L.T("1 day left", "1 दिन बाकी") : L.T("{0} days left".F(passDays!), "{0} दिन बाकी".F(passDays!)))
+                        : passDays == 1 ? L.T("1 day left", "1 दिन बाकी") : L.T(string.Format("{0} days left", passDays!), string.Format("{0} दिन बाकी", passDays!)))
                     , "YellowDark", "YellowSoft", "Yellow");
                 pass.HorizontalAlignment = HorizontalAlignment.Left;
                 pass.Margin = new Thickness(0, 6, 0, 0);
@@ -257,7 +257,7 @@ namespace GT.Windows.Views
                 return section;
             }
             var head = new DockPanel();
-            var seeAll = Ui.Text(L.T("See all {0} →".F(history.Count), "सभी {0} देखें →".F(history.Count)), 14, FontWeights.Bold, "Blue");
+            var seeAll = Ui.Text(L.T(string.Format("See all {0} →", history.Count), string.Format("सभी {0} देखें →", history.Count)), 14, FontWeights.Bold, "Blue");
             seeAll.Cursor = System.Windows.Input.Cursors.Hand;
             seeAll.MouseLeftButtonUp += (_, _) => Nav.Go("/history");
             DockPanel.SetDock(seeAll, Dock.Right);
@@ -394,8 +394,8 @@ namespace GT.Windows.Views
             col.Children.Add(check);
             var waiting = Uploader.Waiting;
             if (waiting > 0)
-                col.Children.Add(M(Ui.Text(L.T("{0} results are waiting for the internet and will be sent by themselves.".F(waiting),
-                    "{0} रिज़ल्ट इंटरनेट का इंतज़ार कर रहे हैं, अपने आप भेज दिए जाएँगे।".F(waiting)), 12, FontWeights.SemiBold, "Muted", wrap: true), 10));
+                col.Children.Add(M(Ui.Text(L.T(string.Format("{0} results are waiting for the internet and will be sent by themselves.", waiting),
+                    string.Format("{0} रिज़ल्ट इंटरनेट का इंतज़ार कर रहे हैं, अपने आप भेज दिए जाएँगे।", waiting)), 12, FontWeights.SemiBold, "Muted", wrap: true), 10));
             return Card(col);
         }
     }

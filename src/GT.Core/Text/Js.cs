@@ -18,7 +18,7 @@ namespace GT.Core.Text
         }
 
         /// <summary>Number.prototype.toFixed: rounds the exact binary value, halves away from zero.</summary>
-        public static string ToFixed(this double x, int digits)
+        public static string ToFixed(double x, int digits)
         {
             if (double.IsNaN(x)) return "NaN";
             if (Math.Abs(x) >= 1e21 || double.IsInfinity(x)) return ToJsString(x);
@@ -133,5 +133,11 @@ namespace GT.Core.Text
                 else yield return s[i].ToString();
             }
         }
+    }
+
+    /// <summary>Js.ToFixed in the form `x.ToFixed(n)`.</summary>
+    public static class JsNumber
+    {
+        public static string ToFixed(this double x, int digits) => Js.ToFixed(x, digits);
     }
 }

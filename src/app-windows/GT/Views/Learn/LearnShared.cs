@@ -23,10 +23,9 @@ internal static class P
         VerticalAlignment = VerticalAlignment.Center,
     };
 
-    public static Button Btn(string text, string style, Action click, bool upper = true, bool full = false)
+    public static Button Btn(string text, string style, Action click, bool upper = true)
     {
         var b = new Button { Content = upper ? text.ToUpperInvariant() : text, Style = Ui.S(style) };
-        if (full) b.HorizontalAlignment = HorizontalAlignment.Stretch;
         b.Click += (_, _) => click();
         return b;
     }

@@ -414,7 +414,95 @@ namespace GT.Windows.Views.Learn
             IDictionary<string, string> heat = null, bool fingerColours = false, IEnumerable<string> hands = null,
             System.Action<string> onTap = null, IEnumerable<string> locked = null)
         {
-            throw new System.NotImplementedException();
+            var latched = new HashSet<string>(locked ?? Enumerable.Empty<string>());
+            bool hindi = keyboard != "qwerty";
+            var rows = new StackPanel();
+            foreach (var row in Rows)
+            {
+                var grid = new Grid { Margin = new System.Windows.Thickness(0, 0, 0, 5) };
+                foreach (var (_, width, _) in row)
+                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new System.Windows.GridLength(width, System.Windows.GridUnitType.Star) });
+                for (int i = 0; i < row.Length; i++)
+                {
+                    var (code, _, name) = row[i];
+                    var face = new Grid();
+                    if (name != null)
+                        face.Children.Add(new TextBlock
+                        {
+                            Text = name, FontSize = 12, FontWeight = FontWeights.Bold, Foreground = Ui.B("Muted"),
+                            HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center,
+                        });
+                    else
+                    {
+                        var (ch, label, _) = LearnKeys.KeyCap(keyboard, LearnKeys.KeyId(code, mods));
+                        // English keys show their printed letter; Hindi keys the letter they type, the Latin key in the corner.
+                        string main = hindi ? ch : code.StartsWith("Key") ? label : ch;
+                        face.Children.Add(new TextBlock
+                        {
+                            Text = main, FontFamily = Ui.F("Hindi"), FontSize = hindi ? 17 : 15, FontWeight = FontWeights.Black,
+                            Foreground = Ui.B(latched.Contains(code) ? "Bg" : "InkStrong"),
+                            HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center,
+                        });
+                        if (hindi)
+                            face.Children.Add(new TextBlock
+                            {
+                                Text = label, FontSize = 9, FontWeight = FontWeights.Bold, Foreground = Ui.B("Muted"),
+                                HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top,
+                                Margin = new System.Windows.Thickness(4, 1, 0, 0),
+                            });
+                    }
+                    string tone = HeatFor(heat, code);
+                    Brush bg = tone != null ? Ui.B(tone)
+                        : fingerColours ? FingerBg[LearnKeys.FingerOf(code)]
+                        : Ui.B(name != null ? "Surface2" : "Bg");
+                    Brush edge = Ui.B("Line");
+                    if (latched.Contains(code)) { bg = Ui.B("InkStrong"); edge = Ui.B("InkStrong"); }
+                    if (code == lit || code == litShift) { bg = Ui.B("Yellow"); edge = Ui.B("YellowDark"); }
+                    if (code == wrong) { bg = Ui.B("RedSoft"); edge = Ui.B("Red"); }
+                    var cell = new Border
+                    {
+                        Height = 44, CornerRadius = new System.Windows.CornerRadius(8), BorderThickness = new System.Windows.Thickness(1, 1, 1, 3),
+                        Margin = new System.Windows.Thickness(0, 0, 5, 0), Background = bg, BorderBrush = edge, Child = face,
+                    };
+                    if (onTap != null)
+                    {
+                        cell.Cursor = System.Windows.Input.Cursors.Hand;
+                        cell.MouseLeftButtonDown += (s, e) => { e.Handled = true; onTap(code); };
+                    }
+                    Grid.SetColumn(cell, i);
+                    grid.Children.Add(cell);
+                }
+                rows.Children.Add(grid);
+            }
+            var body = new Grid();
+            body.Children.Add(rows);
+            if (hands != null)
+            {
+                // The hands lie over the lower rows, as on a desk; the keys stay clickable through them.
+                var art = Hands(hands, true);
+                art.VerticalAlignment = VerticalAlignment.Bottom;
+                art.IsHitTestVisible = false;
+                art.Margin = new System.Windows.Thickness(0, 0, 0, -24);
+                body.Children.Add(art);
+            }
+            return new Border
+            {
+                Child = body, BorderBrush = Ui.B("Line"), BorderThickness = new System.Windows.Thickness(2),
+                CornerRadius = new System.Windows.CornerRadius(16), Background = Ui.B("Surface2"),
+                Padding = new System.Windows.Thickness(12, 12, 7, 7),
+            };
+        }
+
+        /// <summary>The heat colour of a key, the worse of its plain and shifted presses.</summary>
+        private static string HeatFor(IDictionary<string, string> heat, string code)
+        {
+            if (heat == null) return null;
+            string[] worse = { "RedSoft", "YellowSoft", "GreenSoft" };
+            heat.TryGetValue(code, out var plain);
+            heat.TryGetValue(code + "+", out var shifted);
+            if (plain == null || shifted == null) return plain ?? shifted;
+            int Rank(string tone) { int i = System.Array.IndexOf(worse, tone); return i < 0 ? worse.Length : i; }
+            return Rank(plain) <= Rank(shifted) ? plain : shifted;
         }
 
         /// <summary>Heat colour for a key — null when it hasn't been tried yet.</summary>

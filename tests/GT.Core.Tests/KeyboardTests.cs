@@ -35,11 +35,12 @@ namespace GT.Core.Tests
         [Fact]
         public void QwertyLineUnitsAreCharactersWithTheirShift()
         {
-            var units = LearnKeys.LineUnits("qwerty", "Hi a", false);
-            Assert.Equal(new[] { "H", "i", " ", "a" }, units.Select(u => u.Text));
+            var units = LearnKeys.LineUnits("qwerty", "Hi A", false);
+            Assert.Equal(new[] { "H", "i", " ", "A" }, units.Select(u => u.Text));
             var h = units[0].Keys.Single();
             Assert.Equal(("KeyH+", "KeyH", "ShiftLeft"), (h.Id, h.Code, h.ShiftCode));
-            Assert.Equal("ShiftRight", units[3].Keys.Count == 1 ? LearnKeys.Step("KeyA", true).ShiftCode : null);
+            Assert.Equal("ShiftRight", units[3].Keys.Single().ShiftCode);   // Shift on the other hand
+            Assert.Equal("Space", units[2].Keys.Single().Id);
             Assert.Null(LearnKeys.LineUnits("qwerty", "नमस्ते", false));
         }
 
@@ -126,7 +127,6 @@ namespace GT.Core.Tests
         {
             const string brand = "गवर्नमेंट टाइपिंग";
             Assert.Equal(brand, TypeKeys(KeyboardEngine.For("mangal-inscript"), KeysOf(brand, "hindi")));
-            Assert.Equal("ShiftRight", LearnKeys.Step("KeyF", true).ShiftCode);
         }
 
         // ---- mangal-remington
@@ -173,6 +173,8 @@ namespace GT.Core.Tests
         [InlineData("fo|ky; dksbZ", "विद्यालय कोई")]
         [InlineData("lR; gS-", "सत्य है.")]
         [InlineData("ikl ] Hkh", "पास , भी")]
+        [InlineData("lM+d vkWfQl", "सड\u093Cक ऑफिस")]
+        [InlineData("jk\"Vªh; fØ;k", "राष्ट्रीय क्रिया")]
         public void ToUnicodeReordersIAndRephAndJoinsHalfLetters(string kruti, string want) =>
             Assert.Equal(want, KrutiDev.ToUnicode(kruti));
 

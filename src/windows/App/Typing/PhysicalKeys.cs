@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 
@@ -10,35 +11,41 @@ namespace GT.Windows.Typing
     {
         private const int WM_KEYDOWN = 0x100, WM_SYSKEYDOWN = 0x104;
 
-        private HwndSource _source;
+        private IntPtr _window;
 
         public string LastCode { get; private set; }
 
         public void Attach(Window window)
         {
             Detach();
-            _source = HwndSource.FromHwnd(new WindowInteropHelper(window).Handle);
-            // The window's own hook sees WM_KEYDOWN before WPF turns it into PreviewKeyDown.
-            _source?.AddHook(Hook);
+            _window = new WindowInteropHelper(window).Handle;
+            // WPF raises PreviewKeyDown while the message pump pre-processes WM_KEYDOWN, before the window's
+            // own hooks see it; the thread filter comes first of all.
+            ComponentDispatcher.ThreadFilterMessage += Filter;
         }
 
         public void Detach()
         {
-            _source?.RemoveHook(Hook);
-            _source = null;
+            if (_window == IntPtr.Zero) return;
+            ComponentDispatcher.ThreadFilterMessage -= Filter;
+            _window = IntPtr.Zero;
         }
 
-        private IntPtr Hook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private void Filter(ref MSG msg, ref bool handled)
         {
-            if (msg == WM_KEYDOWN || msg == WM_SYSKEYDOWN)
-            {
-                long bits = lParam.ToInt64();
-                int scan = (int)((bits >> 16) & 0xFF);
-                bool extended = ((bits >> 24) & 1) != 0;
-                LastCode = CodeOf(scan, extended);
-            }
-            return IntPtr.Zero;
+            if (msg.message != WM_KEYDOWN && msg.message != WM_SYSKEYDOWN) return;
+            // Keys go to the focused window of this thread: the main window or a popup it owns.
+            if (msg.hwnd != _window && GetAncestor(msg.hwnd, GA_ROOTOWNER) != _window) return;
+            long bits = msg.lParam.ToInt64();
+            int scan = (int)((bits >> 16) & 0xFF);
+            bool extended = ((bits >> 24) & 1) != 0;
+            LastCode = CodeOf(scan, extended);
         }
+
+        private const uint GA_ROOTOWNER = 3;
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetAncestor(IntPtr hwnd, uint flags);
 
         /// <summary>The DOM code of a set-1 scan code: the key's place on the board, not what the layout types.</summary>
         private static string CodeOf(int scan, bool extended)

@@ -158,19 +158,14 @@ namespace GT.Core.Learn
 
         private static List<KeyStep> KeysOf(string keyboard, string piece, bool onePress)
         {
-            string keystrokes;
-            string language = "english";
-            if (keyboard == "mangal-inscript")
-                return InscriptKeys(Decompose(piece), onePress);
-            if (keyboard == "krutidev" || keyboard == "mangal-remington")
-                keystrokes = KrutiDev.FromUnicode(Decompose(piece));
-            else
-                keystrokes = piece;
+            if (keyboard == "mangal-inscript") return InscriptKeys(Decompose(piece), onePress);
+            // Kruti Dev and Remington type the akshara as its Latin keystrokes.
+            var keystrokes = keyboard == "krutidev" || keyboard == "mangal-remington" ? KrutiDev.FromUnicode(Decompose(piece)) : piece;
             if (keystrokes == null) return null;
             var keys = new List<KeyStep>();
             foreach (var ch in Js.CodePoints(keystrokes))
             {
-                var key = KeyFor(ch, language);
+                var key = KeyFor(ch, "english");
                 if (key == null) return null;
                 keys.Add(Step(key.Value.Code, key.Value.Shift));
             }

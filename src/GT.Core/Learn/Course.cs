@@ -15,9 +15,10 @@ namespace GT.Core.Learn
         public List<Unit> Units;
     }
 
-    /// <summary>A unit of a course: its title, subtitle and lessons.</summary>
+    /// <summary>A unit of a course: its level, title, subtitle and lessons.</summary>
     public class Unit
     {
+        public int Level;
         public string[] Title;
         public string[] Sub;
         public List<Lesson> Lessons;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace GT.Core.Learn
@@ -19,9 +18,13 @@ namespace GT.Core.Learn
         public bool Final;
         public bool Pro;
 
+        /// <summary>A copy of this lesson under another id, with its own key list.</summary>
         public Lesson With(string id)
         {
-            throw new NotImplementedException();
+            Lesson copy = (Lesson)MemberwiseClone();
+            copy.Id = id;
+            copy.Keys = Keys == null ? null : new List<string>(Keys);
+            return copy;
         }
     }
 

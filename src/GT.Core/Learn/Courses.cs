@@ -165,10 +165,11 @@ namespace GT.Core.Learn
             return course.Units.FirstOrDefault(u => u.Lessons.Any(l => l.Id == lesson.Id));
         }
 
-        /// <summary>Lines of the placement test: the course's sentences, in their fixed order.</summary>
-        internal static List<string> PlacementText(Course course)
+        /// <summary>Lines of the placement test: the course's sentences in a fixed order, enough for its time.</summary>
+        internal static List<string> PlacementText(Course course, Lesson placement)
         {
-            return WrapText(Typeable(course, Data.Value.Texts[course.Language], null, false), WrapWidth);
+            List<string> texts = Typeable(course, Data.Value.Texts[course.Language], null, false);
+            return WrapText(Fill(texts, LearnPath.WordsNeeded(placement), new SeededRandom(course.Id + "/placement")), WrapWidth);
         }
 
         /// <summary>The characters the keys of the lesson and of every lesson before it type.</summary>
@@ -188,10 +189,11 @@ namespace GT.Core.Learn
             return keys;
         }
 
-        /// <summary>What the keys type on the course keyboard (spaces left out).</summary>
+        /// <summary>What the keys type on the course keyboard (Space left out).</summary>
         private static List<string> CapsOf(Course course, IEnumerable<string> keys)
         {
-            return keys.Select(k => LearnKeys.KeyCap(course.Keyboard, k).Char)
+            return keys.Where(k => k.TrimEnd('+') != "Space")
+                .Select(k => LearnKeys.KeyCap(course.Keyboard, k).Char)
                 .Where(cap => !string.IsNullOrWhiteSpace(cap))
                 .Distinct()
                 .ToList();
@@ -200,9 +202,7 @@ namespace GT.Core.Learn
         private static HashSet<string> CharsOf(Course course, IEnumerable<string> keys)
         {
             // A cap may type several characters (a conjunct): each of them counts as known.
-            return new HashSet<string>(keys
-                .Select(k => LearnKeys.KeyCap(course.Keyboard, k).Char ?? "")
-                .SelectMany(cap => cap.Where(ch => !char.IsWhiteSpace(ch)).Select(ch => ch.ToString())));
+            return new HashSet<string>(CapsOf(course, keys).SelectMany(cap => cap.Select(ch => ch.ToString())));
         }
 
         /// <summary>The items made only of the given characters (null: any) that the course keyboard can type.</summary>

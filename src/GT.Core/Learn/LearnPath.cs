@@ -93,7 +93,7 @@ namespace GT.Core.Learn
 
         public static List<string> PlacementLines(Course course)
         {
-            return Courses.PlacementText(course);
+            return Courses.PlacementText(course, PlacementLesson());
         }
 
         /// <summary>The furthest checkpoint (not a final) whose pass rule the result meets, and where to go on.</summary>

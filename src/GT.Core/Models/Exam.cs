@@ -1,5 +1,5 @@
-using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GT.Core.Models
 {
@@ -13,12 +13,15 @@ namespace GT.Core.Models
         public string Status { get; set; }
         public string Category { get; set; }
         public string Body { get; set; }
+        public List<string> Keywords { get; set; }
         public List<ExamVariant> Variants { get; set; }
         public NextTest NextTest { get; set; }
 
         public ExamVariant FindVariant(string id)
         {
-            throw new NotImplementedException();
+            // A run without a stored variant id (older practice runs) is the exam's only setup.
+            if (id == null) return Variants?.FirstOrDefault();
+            return Variants?.FirstOrDefault(v => v.Id == id);
         }
     }
 }

@@ -25,7 +25,6 @@ namespace GT.Core.Models
         public int Size { get; set; }
         public string Unit { get; set; }
     }
-}
 
     /// <summary>The typing-screen rules an exam variant sets; a value left null takes the usual default.</summary>
     public class ScreenRules
@@ -58,3 +57,4 @@ namespace GT.Core.Models
         public double Seconds { get; set; }
         public Passage Passage { get; set; }
     }
+}

@@ -54,7 +54,6 @@ namespace GT.Core.Tests
                     Assert.Contains(v.Screen.Look, new[] { "standard", "tcs" });
                     Assert.NotNull(v.Screen.Backspace);
                     var list = passages[e.Slug + "/" + v.Id];
-                    if (v.Warmup != null) list = list.Append(v.Warmup.Passage).ToList();
                     Assert.True(list.Count >= 2);
                     foreach (var p in list)
                     {
@@ -220,7 +219,7 @@ namespace GT.Core.Tests
         [InlineData("allowed", "works throughout")]
         [InlineData("disabled", "switched off")]
         [InlineData("current-word", "only inside the word you are typing")]
-        [InlineData("previous-word", "and the one before it")]
+        [InlineData("current-and-previous-word", "and the one before it")]
         public void InstructionsStateTheBackspaceRule(string code, string text)
         {
             var rules = Instructions.Rules(ExamOf("up-police-computer-operator").Variants[0], Screen(u => u.Backspace = code), "mangal-inscript", Text, false, false, null);

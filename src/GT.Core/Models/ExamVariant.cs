@@ -16,7 +16,7 @@ namespace GT.Core.Models
         public string SpeedBasis { get; set; }
         public object Custom { get; set; }
         public ScreenRules Screen { get; set; }
-        public WarmupSpec Warmup { get; set; }
+        public double? WarmupSec { get; set; }
     }
 
     /// <summary>The passage length an exam sets: a size in words or keystrokes.</summary>
@@ -24,37 +24,5 @@ namespace GT.Core.Models
     {
         public int Size { get; set; }
         public string Unit { get; set; }
-    }
-
-    /// <summary>The typing-screen rules an exam variant sets; a value left null takes the usual default.</summary>
-    public class ScreenRules
-    {
-        public string Look { get; set; }
-        public string Backspace { get; set; }
-        public string SoundDefault { get; set; }
-        public bool? PaperMode { get; set; }
-        public bool? LockSpaceAtEnd { get; set; }
-        public bool? AllowRepeatPassage { get; set; }
-        public bool? BlockDoubleSpace { get; set; }
-        public bool? StopAtLimit { get; set; }
-        public bool? HighlightCurrentWord { get; set; }
-        public bool? WordMarks { get; set; }
-        public bool? ShowPassage { get; set; }
-        public bool? GreenBox { get; set; }
-        public bool? PassageScroll { get; set; }
-        public bool? Toolbar { get; set; }
-        public bool? FontResize { get; set; }
-        public bool? KeyboardBar { get; set; }
-        public bool? LockSubmit { get; set; }
-        public bool? SubmitAtLimit { get; set; }
-        public bool? ShowKeystrokeCounter { get; set; }
-        public bool? FullscreenOnStart { get; set; }
-    }
-
-    /// <summary>The warm-up an exam variant offers before the real test: its length and passage.</summary>
-    public class WarmupSpec
-    {
-        public double Seconds { get; set; }
-        public Passage Passage { get; set; }
     }
 }

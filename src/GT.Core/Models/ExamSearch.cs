@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -10,7 +11,7 @@ namespace GT.Core.Models
         /// <summary>The exams whose names, body, slug or keywords hold every word of the query, in the order given; all of them for an empty query.</summary>
         public static List<Exam> Search(IEnumerable<Exam> exams, string query)
         {
-            var words = Fold(query).Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries);
+            var words = Fold(query).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return exams.ToList();
             return exams.Where(e =>
             {

@@ -120,9 +120,10 @@ namespace GT.Core.Scoring
                 }
             }
 
-            // Only the attempted part counts: the passage ends where the typing ends.
+            // Only the attempted part counts: the passage ends where the typing ends. On a tie the longer part
+            // wins, so that a last word typed wrong reads as wrong, not as extra.
             int end = 0;
-            for (int i = 1; i <= n; i++) if (cost[i, m] < cost[end, m]) end = i;
+            for (int i = 1; i <= n; i++) if (cost[i, m] <= cost[end, m]) end = i;
 
             var ops = new List<DiffOp>();
             int x = end, y = m;

@@ -88,8 +88,10 @@ namespace GT.Core.Scoring
 
         private static List<DiffOp> Align(List<string> original, List<string> typed, bool kruti, bool krutiCaseFull)
         {
-            int n = original.Count, m = typed.Count;
-            Word[] o = original.Select(w => new Word(w, kruti)).ToArray();
+            // Reading past twice the typed words would cost more omitted words than all the typed words wrong,
+            // so the attempted part cannot lie beyond them.
+            int n = Math.Min(original.Count, 2 * typed.Count + 1), m = typed.Count;
+            Word[] o = original.Take(n).Select(w => new Word(w, kruti)).ToArray();
             Word[] t = typed.Select(w => new Word(w, kruti)).ToArray();
             var cost = new int[n + 1, m + 1];
             var step = new Step[n + 1, m + 1];

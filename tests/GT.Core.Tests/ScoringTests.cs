@@ -115,6 +115,21 @@ namespace GT.Core.Tests
             Assert.Equal("19.40", Formulas.F2(r.Marks.Value));
         }
 
+        [Fact]
+        public void EveryBundledExamHasARealRuleAndEveryRuleIsUsed()
+        {
+            var exams = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Exam>>(
+                System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "exams.json")));
+            List<(ExamVariant Variant, ScoringProfile Profile)> all = exams
+                .SelectMany(e => e.Variants.SelectMany(v => v.Profiles.Select(p => (v, p)))).ToList();
+            Assert.All(all, x => Assert.Contains(x.Profile.Rule, new[] { "net-speed", "error-limit", "marks" }));
+            Assert.Equal(3, all.Select(x => x.Profile.Rule).Distinct().Count());
+            Assert.Contains(all, x => x.Profile.Estimated);
+            Assert.All(all.Where(x => x.Profile.Rule == "error-limit"), x => Assert.NotNull(x.Profile.MaxErrorPct));
+            Assert.All(all.Where(x => x.Profile.Rule == "marks"), x =>
+                Assert.NotNull(Formulas.Evaluate(Worked(), x.Profile, x.Variant, "taken", "en").Marks));
+        }
+
         // ---- insights
 
         private static RescoreFn Scorer(double target) =>

@@ -168,10 +168,10 @@ namespace GT.Core.Tests
         {
             var ops = new List<DiffOp>
             {
-                new DiffOp { Kind = OpKind.Wrong, Reason = Analyzer.WrongWord, Original = "किताब", Typed = "कीताब" },
-                new DiffOp { Kind = OpKind.Wrong, Reason = Analyzer.WrongWord, Original = "नहीं", Typed = "नही" },
-                new DiffOp { Kind = OpKind.Wrong, Reason = Analyzer.WrongWord, Original = "में", Typed = "मे" },
-                new DiffOp { Kind = OpKind.Wrong, Reason = Analyzer.WrongWord, Original = "राष्ट्र", Typed = "राश्ट्र" },
+                new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "किताब", Typed = "कीताब" },
+                new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "नहीं", Typed = "नही" },
+                new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "में", Typed = "मे" },
+                new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "राष्ट्र", Typed = "राश्ट्र" },
             };
             List<MatraSlip> slips = Insights.MatraSlips(ops, false);
             Assert.Equal(new[] { "bindu", "i", "sh" }, slips.Select(s => s.Family));
@@ -184,11 +184,11 @@ namespace GT.Core.Tests
         {
             var ops = new List<DiffOp>
             {
-                new DiffOp { Kind = OpKind.Wrong, Reason = Analyzer.WrongWord, Original = "their", Typed = "thier" },
-                new DiffOp { Kind = OpKind.Wrong, Reason = Analyzer.WrongWord, Original = "receive", Typed = "recieve" },
-                new DiffOp { Kind = OpKind.Wrong, Reason = Analyzer.WrongWord, Original = "cat", Typed = "cot" },
-                new DiffOp { Kind = OpKind.Missing, Reason = Analyzer.WordOmitted, Original = "the" },
-                new DiffOp { Kind = OpKind.Wrong, Reason = Analyzer.WrongWord, Original = "the,", Typed = "teh" },
+                new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "their", Typed = "thier" },
+                new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "receive", Typed = "recieve" },
+                new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "cat", Typed = "cot" },
+                new DiffOp { Kind = OpKind.Missing, Reason = "Word omitted", Original = "the" },
+                new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "the,", Typed = "teh" },
             };
             LetterSlip slip = Assert.Single(Insights.LetterSlips(ops, false));
             Assert.Equal(("swap", "ei", "ie"), (slip.Edit.T, slip.Edit.Want, slip.Edit.Got));

@@ -11,15 +11,15 @@ namespace GT.Core.Scoring
     /// <summary>Compares a typed attempt with its passage word by word.</summary>
     public static class Analyzer
     {
-        public const string Capitalisation = "Capitalisation";
-        public const string Punctuation = "Punctuation";
-        public const string CapitalisationAndPunctuation = "Capitalisation & punctuation";
-        public const string WrongWord = "Wrong / misspelt word";
-        public const string ExtraWord = "Extra word added";
-        public const string WordOmitted = "Word omitted";
-        public const string ExtraSpaceInside = "Extra space inside word";
-        public const string MissingSpace = "Missing space";
-        public const string TransposedWords = "Transposed words";
+        internal const string Capitalisation = "Capitalisation";
+        internal const string Punctuation = "Punctuation";
+        internal const string CapitalisationAndPunctuation = "Capitalisation & punctuation";
+        internal const string WrongWord = "Wrong / misspelt word";
+        internal const string ExtraWord = "Extra word added";
+        internal const string WordOmitted = "Word omitted";
+        internal const string ExtraSpaceInside = "Extra space inside word";
+        internal const string MissingSpace = "Missing space";
+        internal const string TransposedWords = "Transposed words";
 
         // Costs in half mistakes, so that the alignment works in whole numbers.
         private const int FullCost = 2;
@@ -53,7 +53,7 @@ namespace GT.Core.Scoring
 
         /// <summary>Hindi text without a single Devanagari letter is Kruti Dev legacy text.</summary>
         internal static bool IsKrutiText(string text, string language) =>
-            language == "hindi" && text.Any(char.IsLetter) && !text.Any(c => c >= '\u0900' && c <= '\u097F');
+            Labels.Devanagari(language) && text.Any(char.IsLetter) && !text.Any(c => c >= '\u0900' && c <= '\u097F');
 
         /// <summary>Whitespace beyond one between words, and any before the first word.</summary>
         private static int ExtraSpacesIn(string typed)
@@ -107,7 +107,7 @@ namespace GT.Core.Scoring
                         if (c < best) { best = c; how = s; }
                     }
                     if (i > 0 && j > 0)
-                        Try(cost[i - 1, j - 1] + Cost(Compare(o[i - 1], t[j - 1], kruti, krutiCaseFull).Kind), Step.Pair);
+                        Try(cost[i - 1, j - 1] + Cost(Classify(o[i - 1], t[j - 1], kruti, krutiCaseFull).Item1), Step.Pair);
                     if (i > 0 && j > 1 && t[j - 2].Folded + t[j - 1].Folded == o[i - 1].Folded)
                         Try(cost[i - 1, j - 2] + HalfCost, Step.SplitWord);
                     if (i > 1 && j > 0 && o[i - 2].Folded + o[i - 1].Folded == t[j - 1].Folded)
@@ -165,24 +165,22 @@ namespace GT.Core.Scoring
 
         private static int Cost(OpKind k) => k == OpKind.Same ? 0 : k == OpKind.Transposed ? HalfCost : FullCost;
 
-        /// <summary>One passage word against one typed word: same, a half mistake (capitals, punctuation) or wrong.</summary>
         private static DiffOp Compare(Word want, Word got, bool kruti, bool krutiCaseFull)
         {
-            var op = new DiffOp { Original = want.Text, Typed = got.Text, Kind = OpKind.Same };
-            if (want.Folded == got.Folded || want.Shown == got.Shown) return op;
-            if (want.Lower == got.Lower)
-                // In Kruti Dev a capital types another glyph, so the text itself changes.
-                return Set(op, kruti && krutiCaseFull ? OpKind.Wrong : OpKind.Transposed, Capitalisation);
-            if (want.Plain == got.Plain) return Set(op, OpKind.Transposed, Punctuation);
-            if (!kruti && want.PlainLower == got.PlainLower) return Set(op, OpKind.Transposed, CapitalisationAndPunctuation);
-            return Set(op, OpKind.Wrong, WrongWord);
+            (OpKind kind, string reason) = Classify(want, got, kruti, krutiCaseFull);
+            return new DiffOp { Kind = kind, Reason = reason, Original = want.Text, Typed = got.Text };
         }
 
-        private static DiffOp Set(DiffOp op, OpKind kind, string reason)
+        /// <summary>One passage word against one typed word: same, a half mistake (capitals, punctuation) or wrong.</summary>
+        private static (OpKind, string) Classify(Word want, Word got, bool kruti, bool krutiCaseFull)
         {
-            op.Kind = kind;
-            op.Reason = reason;
-            return op;
+            if (want.Folded == got.Folded || want.Shown == got.Shown) return (OpKind.Same, null);
+            if (want.Lower == got.Lower)
+                // In Kruti Dev a capital types another glyph, so the text itself changes.
+                return (kruti && krutiCaseFull ? OpKind.Wrong : OpKind.Transposed, Capitalisation);
+            if (want.Plain == got.Plain) return (OpKind.Transposed, Punctuation);
+            if (!kruti && want.PlainLower == got.PlainLower) return (OpKind.Transposed, CapitalisationAndPunctuation);
+            return (OpKind.Wrong, WrongWord);
         }
 
         /// <summary>Curly quotes count as the straight ones, as on the typing screen.</summary>

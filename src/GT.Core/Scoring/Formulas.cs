@@ -8,9 +8,9 @@ namespace GT.Core.Scoring
     /// <summary>Each exam's marking rule, applied to an analysed attempt.</summary>
     public static class Formulas
     {
-        public const string NetSpeedRule = "net-speed";
-        public const string ErrorLimitRule = "error-limit";
-        public const string MarksRule = "marks";
+        internal const string NetSpeedRule = "net-speed";
+        internal const string ErrorLimitRule = "error-limit";
+        internal const string MarksRule = "marks";
 
         public static FormulaResult Evaluate(Analysis a, ScoringProfile profile, ExamVariant v, string basis, string lang)
         {
@@ -73,15 +73,15 @@ namespace GT.Core.Scoring
                 r.Tiles.Insert(3, new ResultTile
                 {
                     Label = T("Error %", "त्रुटि %"), Value = F2(errorPct) + "%",
-                    Hint = T("limit " + Num(limit) + "% for " + profile.Label, profile.Label + " के लिए सीमा " + Num(limit) + "%"),
+                    Hint = T("limit " + Num(limit) + "%", "सीमा " + Num(limit) + "%"),
                     Tone = r.Disqualified ? "bad" : "good",
                 });
                 r.Calc.Add(T("Error % = " + Num(mistakes) + " ÷ " + passageWords + " × 100 = " + F2(errorPct) + "% (limit " + Num(limit) + "%)",
                     "त्रुटि % = " + Num(mistakes) + " ÷ " + passageWords + " × 100 = " + F2(errorPct) + "% (सीमा " + Num(limit) + "%)"));
                 if (!r.Disqualified) r.Calc.Add(speedLine);
                 r.Reason = r.Disqualified
-                    ? T("Errors " + F2(errorPct) + "% are over the " + Num(limit) + "% allowed for " + profile.Label + ".",
-                        "त्रुटियाँ " + F2(errorPct) + "%, " + profile.Label + " के लिए अनुमत " + Num(limit) + "% से ज़्यादा।")
+                    ? T("Errors " + F2(errorPct) + "% are over the " + Num(limit) + "% allowed" + (string.IsNullOrEmpty(profile.Label) ? "" : " for " + profile.Label) + ".",
+                        "त्रुटियाँ " + F2(errorPct) + "%, " + (string.IsNullOrEmpty(profile.Label) ? "" : profile.Label + " के लिए ") + "अनुमत " + Num(limit) + "% से ज़्यादा।")
                     : fast
                     ? T("Errors " + F2(errorPct) + "% within the " + Num(limit) + "% allowed, and net speed " + F2(r.NetWpm) + " wpm meets the target of " + Num(target) + " wpm.",
                         "त्रुटियाँ " + F2(errorPct) + "%, अनुमत " + Num(limit) + "% के अंदर, और नेट स्पीड " + F2(r.NetWpm) + " wpm ने " + Num(target) + " wpm का लक्ष्य पूरा किया।")

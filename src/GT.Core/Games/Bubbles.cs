@@ -16,6 +16,12 @@ namespace GT.Core.Games
         public int Lives;
         public int Wrong;
         public List<Bubble> Bubbles;
+        /// <summary>The labels and keys new bubbles are drawn from.</summary>
+        public List<(string Ch, string Key)> Pool;
+        /// <summary>The id of the last bubble sent up.</summary>
+        public int LastId;
+        /// <summary>The play time at which the next bubble may come.</summary>
+        public double NextAt;
     }
 
     /// <summary>One rising bubble: where it is, its colour, its label and the key that pops it.</summary>

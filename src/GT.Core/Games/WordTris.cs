@@ -1,5 +1,6 @@
-using System;
 using System.Collections.Generic;
+using System.Linq;
+using GT.Core.Text;
 
 namespace GT.Core.Games
 {
@@ -19,6 +20,14 @@ namespace GT.Core.Games
         public int Typed;
         public List<Block> Stack;
         public List<Block> Falling;
+        /// <summary>A wrong key was pressed since the locked word was picked.</summary>
+        public bool Slipped;
+        /// <summary>The pit is full.</summary>
+        public bool Over;
+        /// <summary>The id of the last word sent down.</summary>
+        public int LastId;
+        /// <summary>The play time at which the next word may come.</summary>
+        public double NextAt;
     }
 
     /// <summary>One word tile in the WordTris pit.</summary>
@@ -29,16 +38,26 @@ namespace GT.Core.Games
         public int Hue;
         public double X;
         public double Y;
+        /// <summary>The deck card the word came from, with its keys.</summary>
+        public Card Card;
     }
 
     /// <summary>One entry of a WordTris deck.</summary>
     public class Card
     {
         public string Word;
+        /// <summary>One key per step: the letter on English, the key id on a Hindi keyboard.</summary>
+        public List<string> Keys;
+        /// <summary>For each number of steps typed, the length of the word's text done.</summary>
+        public List<int> Cuts;
 
+        /// <summary>An English word as a card: one letter per step.</summary>
         public static Card Of(string word)
         {
-            throw new NotImplementedException();
+            var letters = Js.CodePoints(word.ToLowerInvariant()).ToList();
+            var cuts = new List<int> { 0 };
+            foreach (var letter in letters) cuts.Add(cuts[cuts.Count - 1] + letter.Length);
+            return new Card { Word = word, Keys = letters, Cuts = cuts };
         }
     }
 

@@ -49,8 +49,11 @@ namespace GT.Core.Games
 
         // ---- Bubbles
 
-        public static List<BubbleMode> BubblesModesFor(string lang) =>
-            Letters["bubbles"].Where(m => (string)m["lang"] == lang).Select(m => BubblesModes.First(b => b.Id == (string)m["id"])).ToList();
+        public static List<BubbleMode> BubblesModesFor(string lang)
+        {
+            var ids = Letters["bubbles"].Where(m => (string)m["lang"] == lang).Select(m => (string)m["id"]).ToList();
+            return BubblesModes.Where(b => ids.Contains(b.Id)).ToList();
+        }
 
         /// <summary>Tap modes pop bubbles with the mouse; their ids end in "tap".</summary>
         public static bool IsTapMode(string mode) => mode != null && mode.EndsWith("tap");

@@ -8,15 +8,16 @@ namespace GT.Core.Games
     /// <summary>The games' bundled data files (letter sets, word lists, vocab decks, race tracks), read once.</summary>
     internal static class GameData
     {
-        private static readonly ConcurrentDictionary<string, Lazy<JObject>> Files = new ConcurrentDictionary<string, Lazy<JObject>>();
+        private static readonly ConcurrentDictionary<string, Lazy<string>> Files = new ConcurrentDictionary<string, Lazy<string>>();
 
+        /// <summary>A data file, parsed afresh on each call so that background loads never share a tree with the screen.</summary>
         public static JObject Read(string name) =>
-            Files.GetOrAdd(name, n => new Lazy<JObject>(() =>
+            JObject.Parse(Files.GetOrAdd(name, n => new Lazy<string>(() =>
             {
                 using (var stream = typeof(GameData).Assembly.GetManifestResourceStream("GT.Core." + n))
                 using (var reader = new StreamReader(stream))
-                    return JObject.Parse(reader.ReadToEnd());
-            })).Value;
+                    return reader.ReadToEnd();
+            })).Value);
 
         /// <summary>"english" for the English keyboard, "hindi" for the Hindi ones.</summary>
         public static string LanguageOf(string keyboard) => keyboard == "qwerty" ? "english" : "hindi";

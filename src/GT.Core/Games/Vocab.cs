@@ -11,8 +11,10 @@ namespace GT.Core.Games
     {
         private static JObject Data => GameData.Read("games-vocab.json");
 
-        public static Dictionary<string, (string En, string Hi)> Categories =>
-            ((JObject)Data["categories"]).Properties().ToDictionary(p => p.Name, p => ((string)p.Value[0], (string)p.Value[1]));
+        private static readonly Lazy<Dictionary<string, (string En, string Hi)>> CategoryNames = new Lazy<Dictionary<string, (string En, string Hi)>>(() =>
+            ((JObject)Data["categories"]).Properties().ToDictionary(p => p.Name, p => ((string)p.Value[0], (string)p.Value[1])));
+
+        public static Dictionary<string, (string En, string Hi)> Categories => CategoryNames.Value;
 
         public static List<int> Times => Data["times"].Select(t => (int)t).ToList();
 

@@ -1,16 +1,24 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using GT.Core.Games;
 using GT.Core.Models;
 using GT.Core.Typing;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace GT.Core.Api
 {
     /// <summary>The client of the site's API, with a disk cache and the bundled data as fallback.</summary>
-    public class GtApi
+    public partial class GtApi
     {
         /// <summary>Today's live test: its window, tracks and board limits.</summary>
         public class LiveInfo
@@ -53,223 +61,253 @@ namespace GT.Core.Api
             public int People { get; set; }
         }
 
-        /// <summary>One pass on sale.</summary>
-        public class Plan
+        static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
-            public string Id { get; set; }
-            public string Name { get; set; }
-            public int Amount { get; set; }
-            public int Days { get; set; }
-        }
+            ContractResolver = new CamelCasePropertyNamesContractResolver(),
+            NullValueHandling = NullValueHandling.Ignore,
+        };
 
-        /// <summary>The passes on sale, and whether payments are switched on.</summary>
-        public class PlanList
-        {
-            public List<Plan> Plans { get; set; }
-            public bool Configured { get; set; }
-        }
+        readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
+        readonly string _baseUrl;
+        readonly string _cacheDir;
+        readonly Func<string, string> _readBundled;
+        readonly Random _random = new Random();
 
         public GtApi(string baseUrl, string cacheDir, Func<string, string> readBundled)
         {
-            throw new NotImplementedException();
+            _baseUrl = (baseUrl ?? "").TrimEnd('/');
+            _cacheDir = cacheDir;
+            _readBundled = readBundled;
         }
 
-        public bool Online { get; private set; }
+        /// <summary>False after a call that could not reach the site, true again after one that could.</summary>
+        public bool Online { get; private set; } = true;
         public string SessionToken { get; set; }
 
-        public Task<List<Exam>> Exams()
+        public async Task<List<Exam>> Exams()
         {
-            throw new NotImplementedException();
+            return await Get<List<Exam>>("/exams", "exams").ConfigureAwait(false)
+                ?? Bundled<List<Exam>>("exams.json")
+                ?? new List<Exam>();
         }
 
-        public Task<List<Passage>> PassagesFor(string examSlug, ExamVariant variant)
+        /// <summary>The passages of an exam variant, without their text.</summary>
+        public async Task<List<Passage>> PassagesFor(string examSlug, ExamVariant variant)
         {
-            throw new NotImplementedException();
+            if (examSlug == null || variant?.Id == null) return new List<Passage>();
+            string key = examSlug + "/" + variant.Id;
+            var list = await Get<List<Passage>>("/exams/" + Escape(examSlug) + "/variants/" + Escape(variant.Id) + "/passages",
+                                               "passages-" + key).ConfigureAwait(false);
+            if (list == null && BundledPassages().TryGetValue(key, out var bundled))
+                list = bundled.Select(p => { p.Text = null; p.Kruti = null; return p; }).ToList();
+            return list ?? new List<Passage>();
         }
 
-        public Task<Passage> Passage(string idOrSlug)
+        /// <summary>One passage with its full text; null when it can be had neither from the site nor from this computer.</summary>
+        public async Task<Passage> Passage(string idOrSlug)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(idOrSlug)) return null;
+            var passage = await Get<Passage>("/passages/" + Escape(idOrSlug), "passage-" + idOrSlug).ConfigureAwait(false);
+            if (passage != null && !string.IsNullOrEmpty(passage.Text)) return passage;
+            return BundledPassages().Values.SelectMany(g => g).FirstOrDefault(p => p.Id == idOrSlug || p.Slug == idOrSlug);
         }
 
-        public Task<Passage> RandomPassage(PassageQuery query, string exclude = null, CancellationToken ct = default)
+        /// <summary>A random full passage of the query's language, passage group and length, other than the excluded title.</summary>
+        public async Task<Passage> RandomPassage(PassageQuery query, string exclude = null, CancellationToken ct = default)
         {
-            throw new NotImplementedException();
+            query = query ?? new PassageQuery();
+            var (status, text) = await Send(HttpMethod.Get, "/passages/random" + Query(
+                ("language", query.Language), ("key", query.Key), ("minWords", query.MinWords > 0 ? (object)query.MinWords : null),
+                ("exclude", exclude)), null, ct).ConfigureAwait(false);
+            if (status == 404) return null;
+            var passage = status == 200 ? Parse<Passage>(text) : null;
+            if (passage != null) return passage;
+            // The site could not be asked: pick from the passages bundled with the app.
+            var groups = BundledPassages();
+            var fits = groups
+                .Where(g => query.Key == null || !groups.ContainsKey(query.Key) || g.Key == query.Key)
+                .SelectMany(g => g.Value)
+                .Where(p => !string.IsNullOrEmpty(p.Text)
+                            && (string.IsNullOrEmpty(query.Language) || p.Language == query.Language)
+                            && WordsOf(p) >= query.MinWords
+                            && (exclude == null || p.Title != exclude))
+                .ToList();
+            lock (_random) return fits.Count == 0 ? null : fits[_random.Next(fits.Count)];
         }
 
-        public Task<List<string>> HomeOrder()
+        /// <summary>The exam slugs in the order the home page lists them.</summary>
+        public async Task<List<string>> HomeOrder()
         {
-            throw new NotImplementedException();
+            return await Get<List<string>>("/exams/home-order", "home-order").ConfigureAwait(false) ?? new List<string>();
         }
 
-        public Task<List<string>> PopularExams()
+        /// <summary>The slugs of the exams most taken lately.</summary>
+        public async Task<List<string>> PopularExams()
         {
-            throw new NotImplementedException();
+            return await Get<List<string>>("/exams/popular", "popular").ConfigureAwait(false) ?? new List<string>();
         }
 
-        public Task<Showcase> Showcase()
+        public async Task<Showcase> Showcase()
         {
-            throw new NotImplementedException();
+            return await Get<Showcase>("/showcase", "showcase").ConfigureAwait(false) ?? new Showcase();
         }
 
-        public Task<string> StartAttempt(string examSlug, string variantId, string passageId)
+        /// <summary>Asks the site for the start token of an attempt; null when it could not be had.</summary>
+        public async Task<string> StartAttempt(string examSlug, string variantId, string passageId)
         {
-            throw new NotImplementedException();
+            var (status, text) = await Send(HttpMethod.Post, "/attempts",
+                new JObject { ["exam"] = examSlug, ["variant"] = variantId, ["passage"] = passageId }).ConfigureAwait(false);
+            return status == 200 || status == 201 ? (string)Parse<JObject>(text)?["token"] : null;
         }
 
-        public Task<int> PostResult(JObject body)
+        /// <summary>Uploads a finished result; the HTTP status, or 0 when the site could not be reached.</summary>
+        public async Task<int> PostResult(JObject body)
         {
-            throw new NotImplementedException();
+            return (await Send(HttpMethod.Post, "/results", body).ConfigureAwait(false)).status;
         }
 
         public Task<Board> ExamBoard(string examSlug, string variantId, string period, string clientId)
         {
-            throw new NotImplementedException();
+            return Get<Board>("/boards/exam/" + Escape(examSlug) + "/" + Escape(variantId)
+                              + Query(("period", period), ("clientId", clientId)));
         }
 
+        /// <summary>A passage's board; with a score, also where that score would stand.</summary>
         public Task<Board> PassageBoard(string passageId, string examSlug, string variantId, string clientId, double? net, double? accuracy, bool? qualified)
         {
-            throw new NotImplementedException();
+            return Get<Board>("/boards/passage/" + Escape(passageId) + Query(("exam", examSlug), ("variant", variantId),
+                              ("clientId", clientId), ("net", net), ("accuracy", accuracy), ("qualified", qualified)));
         }
 
         public Task<LiveInfo> Live(string clientId = null)
         {
-            throw new NotImplementedException();
+            return Get<LiveInfo>("/live" + Query(("clientId", clientId)));
         }
 
         public Task<Board> LiveBoardOf(string trackId, string day, string clientId = null)
         {
-            throw new NotImplementedException();
+            return Get<Board>("/live/" + Escape(day) + "/" + Escape(trackId) + "/board" + Query(("clientId", clientId)));
         }
 
         public Task<Board> GameBoard(string game, string mode, string keyboard, string period, string clientId)
         {
-            throw new NotImplementedException();
+            return Get<Board>("/games/" + Escape(game) + "/board" + Query(("mode", mode), ("keyboard", keyboard),
+                              ("period", period), ("clientId", clientId)));
         }
 
-        public Task<List<RealCar>> Cars()
+        /// <summary>The cars the site offers; null when it gave no answer.</summary>
+        public async Task<List<RealCar>> Cars()
         {
-            throw new NotImplementedException();
+            return (await Get<JObject>("/games/cars").ConfigureAwait(false))?["cars"]?.ToObject<List<RealCar>>();
         }
 
-        public Task<List<Ghost>> Ghosts(string trackId, string clientId, double? nearWpm, CancellationToken ct)
+        /// <summary>Stored race runs of other players on a track, nearest the given speed first.</summary>
+        public async Task<List<Ghost>> Ghosts(string trackId, string clientId, double? nearWpm, CancellationToken ct)
         {
-            throw new NotImplementedException();
+            return await Get<List<Ghost>>("/games/race/ghosts" + Query(("track", trackId), ("clientId", clientId), ("near", nearWpm)),
+                                          null, ct).ConfigureAwait(false) ?? new List<Ghost>();
         }
 
-        public Task<(Me me, int status)> GetMe()
+        // ---- Plumbing shared by every call ----
+
+        /// <summary>Sends one request; the status (0 when the site could not be reached) and the body.</summary>
+        async Task<(int status, string text)> Send(HttpMethod method, string path, JToken body = null, CancellationToken ct = default)
         {
-            throw new NotImplementedException();
+            try
+            {
+                using (var request = new HttpRequestMessage(method, _baseUrl + path))
+                {
+                    if (!string.IsNullOrEmpty(SessionToken))
+                        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", SessionToken);
+                    if (body != null)
+                        request.Content = new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json");
+                    using (var response = await _http.SendAsync(request, ct).ConfigureAwait(false))
+                    {
+                        string text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                        Online = true;
+                        return ((int)response.StatusCode, text);
+                    }
+                }
+            }
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
+            {
+                return (0, null);
+            }
+            catch (Exception)
+            {
+                Online = false;
+                return (0, null);
+            }
         }
 
-        public Task<Answer<Me>> PasswordLogin(string email, string password)
+        /// <summary>A GET answer; when it fails, the last good answer kept under cacheName, else null.</summary>
+        async Task<T> Get<T>(string path, string cacheName = null, CancellationToken ct = default) where T : class
         {
-            throw new NotImplementedException();
+            var (status, text) = await Send(HttpMethod.Get, path, null, ct).ConfigureAwait(false);
+            var value = status >= 200 && status < 300 ? Parse<T>(text) : null;
+            if (cacheName == null) return value;
+            if (value != null) { WriteCache(cacheName, text); return value; }
+            return Parse<T>(ReadCache(cacheName));
         }
 
-        public Task<Answer<Me>> PasswordSignup(string name, string email, string password)
+        static T Parse<T>(string text) where T : class
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(text)) return null;
+            try { return JsonConvert.DeserializeObject<T>(text, JsonSettings); }
+            catch (JsonException) { return null; }
         }
 
-        public Task<Answer<Me>> PasswordReset(string email, string code, string password, string by)
+        string CachePath(string name)
         {
-            throw new NotImplementedException();
+            var safe = new string(name.Select(c => char.IsLetterOrDigit(c) || c == '-' || c == '_' ? c : '_').ToArray());
+            return Path.Combine(_cacheDir, safe + ".json");
         }
 
-        public Task<Answer<bool>> SendResetCode(string email)
+        void WriteCache(string name, string text)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(_cacheDir)) return;
+            try
+            {
+                Directory.CreateDirectory(_cacheDir);
+                File.WriteAllText(CachePath(name), text);
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
         }
 
-        public Task<Answer<Me>> PatchMe(object fields)
+        string ReadCache(string name)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(_cacheDir)) return null;
+            try { return File.ReadAllText(CachePath(name)); }
+            catch (IOException) { return null; }
+            catch (UnauthorizedAccessException) { return null; }
         }
 
-        public Task<bool> Logout()
+        T Bundled<T>(string name) where T : class
         {
-            throw new NotImplementedException();
+            try { return Parse<T>(_readBundled?.Invoke(name)); }
+            catch (Exception) { return null; }
         }
 
-        public Task<bool> LogoutEverywhere()
+        /// <summary>The bundled passages, grouped by "exam/variant"; fresh objects on every call.</summary>
+        Dictionary<string, List<Passage>> BundledPassages()
         {
-            throw new NotImplementedException();
+            return Bundled<Dictionary<string, List<Passage>>>("passages.json") ?? new Dictionary<string, List<Passage>>();
         }
 
-        public static (string verifier, string challenge) NewPkce()
+        static int WordsOf(Passage p)
         {
-            throw new NotImplementedException();
+            return p.WordCount ?? p.Text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length;
         }
 
-        public string GoogleAppStartUrl(int port, string challenge)
-        {
-            throw new NotImplementedException();
-        }
+        static string Escape(string part) => Uri.EscapeDataString(part ?? "");
 
-        public Task<Answer<Me>> GoogleAppExchange(string code, string verifier)
+        /// <summary>A query string of the pairs whose value is not null, numbers in invariant form.</summary>
+        static string Query(params (string name, object value)[] pairs)
         {
-            throw new NotImplementedException();
-        }
-
-        public Task<JObject> Achievements()
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<List<SessionInfo>> Sessions()
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<bool> RevokeSession(string id)
-        {
-            throw new NotImplementedException();
-        }
-
-        public static string DescribeDevice(string userAgent)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<PlanList> Plans()
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<bool> AdsOn()
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<TicketList> MyTickets()
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<TicketResult> NewTicket(string text, List<ChatMsg> transcript, string lang, string context, List<byte[]> shots)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<Ticket> GetTicket(string id)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<TicketResult> ReplyTicket(string id, string text, List<byte[]> shots)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<TicketResult> CloseTicket(string id)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<AskResult> AskSupport(List<ChatMsg> chat)
-        {
-            throw new NotImplementedException();
+            var parts = pairs.Where(p => p.value != null).Select(p => p.name + "=" + Uri.EscapeDataString(
+                p.value is bool b ? (b ? "true" : "false") : Convert.ToString(p.value, CultureInfo.InvariantCulture))).ToList();
+            return parts.Count == 0 ? "" : "?" + string.Join("&", parts);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using GT.Core.Models;
 using Newtonsoft.Json.Linq;
@@ -37,9 +36,46 @@ namespace GT.Core.Api
             public RawAttempt Raw { get; set; }
         }
 
+        /// <summary>The upload body; "localId" lets the upload queue find the entry again.</summary>
         public static JObject Build(Input input)
         {
-            throw new NotImplementedException();
+            var body = new JObject
+            {
+                ["clientId"] = input.ClientId,
+                ["localId"] = input.LocalId,
+                ["exam"] = input.ExamSlug,
+                ["examName"] = input.ExamName,
+                ["variant"] = input.VariantId,
+                ["keyboard"] = input.Keyboard,
+                ["passageId"] = input.PassageId,
+                ["passageTitle"] = input.PassageTitle,
+                ["language"] = input.Language,
+                ["elapsedSec"] = input.ElapsedSec,
+                ["grossWpm"] = input.GrossWpm,
+                ["netWpm"] = input.NetWpm,
+                ["accuracy"] = input.Accuracy,
+                ["fullMistakes"] = input.FullMistakes,
+                ["halfMistakes"] = input.HalfMistakes,
+                ["backspaces"] = input.Backspaces,
+                ["keystrokes"] = input.Keystrokes,
+                ["qualified"] = input.Qualified,
+                ["pauses"] = input.Pauses,
+                ["pausedSec"] = input.PausedSec,
+                ["customRules"] = new JArray((input.CustomRules ?? new List<string>()).ToArray()),
+                ["customSetup"] = input.CustomSetup,
+                ["signedIn"] = input.SignedIn,
+                ["startToken"] = input.Raw?.StartToken,
+            };
+            if (input.Raw != null)
+                body["raw"] = new JObject
+                {
+                    ["typed"] = input.Raw.Typed,
+                    ["elapsedSec"] = input.Raw.ElapsedSec,
+                    ["backspaces"] = input.Raw.Backspaces,
+                    ["keyPresses"] = input.Raw.KeyPresses,
+                    ["timeline"] = input.Raw.Timeline == null ? null : new JArray(input.Raw.Timeline.ToArray()),
+                };
+            return body;
         }
     }
 }

@@ -15,6 +15,8 @@ namespace GT.Core.Models
         public PassageSpec Passage { get; set; }
         public string SpeedBasis { get; set; }
         public object Custom { get; set; }
+        public ScreenRules Screen { get; set; }
+        public double? WarmupSec { get; set; }
     }
 
     /// <summary>The passage length an exam sets: a size in words or keystrokes.</summary>

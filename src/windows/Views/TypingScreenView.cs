@@ -655,6 +655,7 @@ namespace GT.Windows.Views
 
             UpdatePassage();
             ShowOverlay(v);
+            HallSound.Playing(v.Started && !v.Finished && !_warmup && !_warmupOver && (!v.Paused || v.Countdown > 0 || _drawerPausedForUs));
             _lock.Set(Store.Prefs.HallLock && v.Started && !v.Paused && !v.Finished && !_warmupOver && _dialog == null && _drawerLayer.Visibility != Visibility.Visible && MainWindow.Current.IsFullScreen);
         }
 

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using GT.Core.Keyboards;
 using GT.Core.Learn;
 using GT.Core.Models;
@@ -42,8 +45,8 @@ namespace GT.Core.Tests
             foreach (var ch in script)
             {
                 if (ch == '<') { s.Backspace(); continue; }
-                var key = LearnKeys.KeyFor(ch.ToString(), "english").Value;
-                s.Type(key.Code, key.Shift, false, ch.ToString());
+                var key = LearnKeys.KeyFor(ch.ToString(), "english");
+                s.Type(key?.Code, key?.Shift ?? false, false, ch.ToString());
             }
         }
 
@@ -62,6 +65,27 @@ namespace GT.Core.Tests
             Assert.Equal((1, 7, 6), (_raw.Backspaces, _raw.KeyPresses, _raw.RawKeys.Value));
             Assert.Equal("english", _raw.Language);
             Assert.True(s.Snapshot().Finished);
+        }
+
+        [Fact]
+        public void ABundledExamStopsTypingAfterTheWordThatCrossesItsKeystrokeLimit()
+        {
+            T Bundled<T>(string name) => JsonConvert.DeserializeObject<T>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", name)));
+            var variant = Bundled<List<Exam>>("exams.json").First(e => e.Slug == "up-police-computer-operator").FindVariant("english");
+            var passage = Bundled<Dictionary<string, List<Passage>>>("passages.json")["up-police-computer-operator/english"][0];
+            var ui = ResolvedUi.For(variant);
+            var o = Options(passage.Text, variant.DurationSec);
+            o.Backspace = ui.Backspace;
+            o.BlockDoubleSpace = ui.BlockDoubleSpace;
+            o.StopAtWords = ui.StopAtLimit ? ResolvedUi.WordsWithinLimit(passage.Text, variant.Passage) : (int?)null;
+            var s = Start(o);
+            Keys(s, passage.Text);
+
+            var words = GT.Core.Text.Js.SplitWords(passage.Text);
+            Assert.InRange(o.StopAtWords.Value, 2, words.Count - 1);
+            Assert.Equal(string.Join(" ", words.Take(o.StopAtWords.Value)), s.TypedText);
+            Assert.True(s.Snapshot().Chars >= variant.Passage.Size);
+            Assert.True(s.Snapshot().Chars - words[o.StopAtWords.Value - 1].Length - 1 < variant.Passage.Size);
         }
 
         [Theory]
@@ -98,6 +122,7 @@ namespace GT.Core.Tests
             var s = Start(o);
             Keys(s, "ab cd");
             Assert.False(s.Type("Space", false, false, " "));
+            Assert.False(s.Type("KeyE", false, false, "e"));
             Assert.True(s.Backspace());
             Assert.Equal("ab c", s.TypedText);
 

@@ -16,6 +16,7 @@ namespace GT.Core.Typing
         public int Backspaces;
         public int RawKeys;
         public int FurthestWord;
+        public bool AtLimit;
         public List<int> Timeline = new List<int>();
         public string StartToken;
         public long SavedAt;

@@ -24,6 +24,9 @@ namespace GT.Core.Typing
 
         private string _typed = "";
         private bool _started, _paused, _finished, _announced;
+
+        /// <summary>A space was refused at the input limit: the last word is done and only Backspace works.</summary>
+        private bool _atLimit;
         private long _elapsedBefore, _runFrom, _pausedMs, _pausedFrom;
         private long? _countdownFrom;
         private int _pauses, _keyPresses, _backspaces, _rawKeys, _furthestWord;
@@ -61,6 +64,7 @@ namespace GT.Core.Typing
                 _backspaces = saved.Backspaces;
                 _rawKeys = saved.RawKeys;
                 _furthestWord = saved.FurthestWord;
+                _atLimit = saved.AtLimit;
                 if (saved.Timeline != null) _timeline.AddRange(saved.Timeline);
                 _started = true;
                 _paused = true;
@@ -132,12 +136,16 @@ namespace GT.Core.Typing
             {
                 if (Opts.BlockDoubleSpace && endsInSpace) return false;
                 if (Opts.LockSpaceAtEnd && !Opts.AllowRepeat && PassageWords > 0 && words >= PassageWords) return false;
-                if (Opts.StopAtWords != null && words >= Opts.StopAtWords.Value) return false;
+                if (Opts.StopAtWords != null && words >= Opts.StopAtWords.Value)
+                {
+                    _atLimit = true;
+                    return false;
+                }
             }
-            else
+            else if (Opts.StopAtWords != null)
             {
                 bool startsWord = _typed.Length == 0 || endsInSpace;
-                if (Opts.StopAtWords != null && (startsWord ? words >= Opts.StopAtWords.Value : words > Opts.StopAtWords.Value)) return false;
+                if (words > Opts.StopAtWords.Value || (words == Opts.StopAtWords.Value && (startsWord || _atLimit))) return false;
             }
 
             if (!_started) StartClock(_now());
@@ -164,6 +172,7 @@ namespace GT.Core.Typing
             }
             if (!_started) StartClock(_now());
             _units.RemoveAt(_units.Count - 1);
+            _atLimit = false;
             _keyPresses++;
             _backspaces++;
             Accepted();
@@ -299,6 +308,7 @@ namespace GT.Core.Typing
                 Backspaces = _backspaces,
                 RawKeys = _rawKeys,
                 FurthestWord = _furthestWord,
+                AtLimit = _atLimit,
                 Timeline = new List<int>(_timeline),
                 SavedAt = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
             });

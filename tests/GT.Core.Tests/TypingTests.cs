@@ -88,6 +88,24 @@ namespace GT.Core.Tests
             Assert.True(s.Snapshot().Chars - words[o.StopAtWords.Value - 1].Length - 1 < variant.Passage.Size);
         }
 
+        [Fact]
+        public void KrutiDevIsShownAsDevanagariAndMarkedAsTyped()
+        {
+            var o = Options("dke gS");
+            o.Language = "hindi";
+            o.Engine = KeyboardEngine.For("krutidev");
+            o.OriginalRaw = "dke gS";
+            var s = Start(o);
+            foreach (var ch in "dke g")
+                s.Type(ch == ' ' ? "Space" : "Key" + char.ToUpperInvariant(ch), false, false, ch.ToString());
+            s.Type("KeyS", true, false, "S");
+
+            Assert.Equal(KrutiDev.ToUnicode("dke gS"), s.TypedText);
+            Assert.Equal(s.TypedText, _box.Text);
+            s.Finish();
+            Assert.Equal(("dke gS", "dke gS"), (_raw.Typed, _raw.Original));
+        }
+
         [Theory]
         [InlineData("allowed", "abx")]
         [InlineData("disabled", "ab cd efx")]

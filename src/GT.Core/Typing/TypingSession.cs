@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using GT.Core.Keyboards;
 using GT.Core.Models;
 using GT.Core.Text;
 
@@ -22,7 +23,7 @@ namespace GT.Core.Typing
         private readonly List<int> _timeline = new List<int>();
         private readonly string _original;
 
-        private string _typed = "";
+        private string _typed = "", _shown = "";
         private bool _started, _paused, _finished, _announced;
 
         /// <summary>A space was refused at the input limit: the last word is done and only Backspace works.</summary>
@@ -79,7 +80,8 @@ namespace GT.Core.Typing
 
         public bool SoundOn { get; set; }
 
-        public string TypedText => _typed;
+        /// <summary>The typed text as the screen shows it: Kruti Dev keystrokes as the Devanagari they stand for.</summary>
+        public string TypedText => _shown;
 
         public int PassageWords { get; }
 
@@ -325,7 +327,8 @@ namespace GT.Core.Typing
         {
             var buffer = string.Concat(_units);
             _typed = Opts.Engine != null ? Opts.Engine.Render(buffer) : buffer;
-            _box?.ShowText(_typed);
+            _shown = Opts.Engine?.Kind == EngineKind.KrutiDev ? KrutiDev.ToUnicode(_typed) : _typed;
+            _box?.ShowText(_shown);
         }
 
         /// <summary>The index of the passage word being typed: a word is done once a space follows it.</summary>

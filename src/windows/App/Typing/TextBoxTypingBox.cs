@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using GT.Core.Keyboards;
 using GT.Core.Text;
 using GT.Core.Typing;
 
@@ -75,6 +76,14 @@ namespace GT.Windows.Typing
                     e.Handled = true;
                     return;
             }
+            // InScript's AltGr characters: Windows' English layout types nothing for them, so the key itself goes to the session.
+            var engine = Session?.Opts.Engine;
+            if (AltGr && engine != null && engine.Kind == EngineKind.Inscript && !engine.OsInscript && !IsModifier(key))
+            {
+                e.Handled = true;
+                Session.Type(_keys?.LastCode, Shift, true, null);
+                return;
+            }
             // Ctrl shortcuts (paste, cut, undo, select all) are refused; Ctrl + Alt is AltGr and types.
             if ((Keyboard.Modifiers & ModifierKeys.Control) != 0 && (Keyboard.Modifiers & ModifierKeys.Alt) == 0)
             {
@@ -83,6 +92,10 @@ namespace GT.Windows.Typing
             }
             _pendingCode = _keys?.LastCode;
         }
+
+        private static bool IsModifier(Key key) =>
+            key == Key.LeftCtrl || key == Key.RightCtrl || key == Key.LeftAlt || key == Key.RightAlt
+            || key == Key.LeftShift || key == Key.RightShift || key == Key.LWin || key == Key.RWin;
 
         /// <summary>Typed text never reaches the TextBox itself: the session maps it through the keyboard engine and shows the result.</summary>
         private void OnPreviewTextInput(object sender, TextCompositionEventArgs e)

@@ -71,7 +71,7 @@ namespace GT.Windows.Views
         }
 
         public void Start() => Begin(Base());
-        public void StartWarmup() => Begin(Base().With(r => r.Warmup = Warmup != null));
+        public void StartWarmup() => Begin(Base().With(r => r.Warmup = true));
         public void StartActualTest() => Begin(_run.With(r => { r.Warmup = false; r.Resume = null; }));
         public void ResumeSaved(UnfinishedTest t)
         {

@@ -21,9 +21,12 @@ namespace GT.Core.Typing
         public bool Sound;
         public bool Fullscreen;
 
+        /// <summary>A copy with the change made to it.</summary>
         public PracticeConfig With(Action<PracticeConfig> change)
         {
-            throw new NotImplementedException();
+            var next = (PracticeConfig)MemberwiseClone();
+            change(next);
+            return next;
         }
     }
 }

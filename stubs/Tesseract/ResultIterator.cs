@@ -1,4 +1,5 @@
-// Stand-in for the Tesseract OCR .NET wrapper: only the members the reader calls, handed on to libtesseract later.
+// Stand-in for the Tesseract OCR .NET wrapper (the "Tesseract" NuGet package, not served here): only the members the
+// reader calls, handed on to libtesseract's C API (Debian: libtesseract5; Windows: the tesseract DLL beside the program).
 using System;
 
 namespace Tesseract
@@ -6,39 +7,56 @@ namespace Tesseract
     /// <summary>Walks the recognised words and lines of a page.</summary>
     public class ResultIterator : IDisposable
     {
+        private IntPtr _iterator;
+
+        internal ResultIterator(IntPtr iterator)
+        {
+            _iterator = iterator;
+        }
+
+        /// <summary>The same iterator seen as a page iterator, for the calls about layout.</summary>
+        private IntPtr Layout => _iterator == IntPtr.Zero ? IntPtr.Zero : Native.TessResultIteratorGetPageIterator(_iterator);
+
         public void Begin()
         {
-            throw new NotImplementedException();
+            if (_iterator != IntPtr.Zero) Native.TessPageIteratorBegin(Layout);
         }
 
         public bool Next(PageIteratorLevel level)
         {
-            throw new NotImplementedException();
+            return _iterator != IntPtr.Zero && Native.TessResultIteratorNext(_iterator, (int)level) != 0;
         }
 
         public bool IsAtBeginningOf(PageIteratorLevel level)
         {
-            throw new NotImplementedException();
+            return _iterator != IntPtr.Zero && Native.TessPageIteratorIsAtBeginningOf(Layout, (int)level) != 0;
         }
 
         public bool TryGetBoundingBox(PageIteratorLevel level, out Rect bounds)
         {
-            throw new NotImplementedException();
+            bounds = default;
+            if (_iterator == IntPtr.Zero || Native.TessPageIteratorBoundingBox(Layout, (int)level, out var left, out var top, out var right, out var bottom) == 0) return false;
+            bounds = Rect.FromCoords(left, top, right, bottom);
+            return true;
         }
 
+        /// <summary>The text of the element at this level; null when there is none.</summary>
         public string GetText(PageIteratorLevel level)
         {
-            throw new NotImplementedException();
+            return _iterator == IntPtr.Zero ? null : Native.TakeText(Native.TessResultIteratorGetUTF8Text(_iterator, (int)level));
         }
 
+        /// <summary>The confidence of the element at this level, from 0 to 100.</summary>
         public float GetConfidence(PageIteratorLevel level)
         {
-            throw new NotImplementedException();
+            return _iterator == IntPtr.Zero ? 0 : Native.TessResultIteratorConfidence(_iterator, (int)level);
         }
 
         public void Dispose()
         {
-            throw new NotImplementedException();
+            if (_iterator == IntPtr.Zero) return;
+            Native.TessResultIteratorDelete(_iterator);
+            _iterator = IntPtr.Zero;
         }
     }
 }

@@ -39,8 +39,6 @@ namespace GT.Core.Typing
             },
         };
 
-        private static readonly string[] BackspaceCodes = { "allowed", "disabled", "current-word", "current-and-previous-word" };
-
         /// <summary>A rule source key: the exam slug and the variant id.</summary>
         private static readonly Regex SourceKey = new Regex("^[A-Za-z0-9_-]+:[A-Za-z0-9_.-]+$");
 
@@ -65,15 +63,10 @@ namespace GT.Core.Typing
         /// <summary>The offered input limits in keystrokes; 0 is none.</summary>
         public static int[] Limits => new[] { 0, 1000, 1500, 2000, 2500, 3000, 4000 };
 
-        public static string[] Backspaces => (string[])BackspaceCodes.Clone();
+        /// <summary>The backspace rules, the same the exam screen offers.</summary>
+        public static string[] Backspaces => ScreenOverrides.BackspaceChoices;
 
-        public static Dictionary<string, string> BackspaceLabel => new Dictionary<string, string>
-        {
-            ["allowed"] = "On",
-            ["disabled"] = "Off",
-            ["current-word"] = "Current word only",
-            ["current-and-previous-word"] = "Current and previous word",
-        };
+        public static Dictionary<string, string> BackspaceLabel => ScreenOverrides.BackspaceChoices.ToDictionary(b => b, ScreenOverrides.BackspaceLabel);
 
         public static string LanguageOf(string keyboard)
         {
@@ -189,7 +182,7 @@ namespace GT.Core.Typing
                 x.DurationMin = ClampSeconds(source.Variant.DurationSec) / 60;
                 if (source.Variant.TargetWpm > 0) x.TargetWpm = Math.Min(80, Math.Max(10, source.Variant.TargetWpm));
                 x.Look = ui.Look == "tcs" ? "tcs" : "standard";
-                x.Backspace = BackspaceCodes.Contains(ui.Backspace) ? ui.Backspace : "allowed";
+                x.Backspace = ScreenOverrides.BackspaceChoices.Contains(ui.Backspace) ? ui.Backspace : "allowed";
                 x.Highlight = ui.HighlightCurrentWord;
                 x.WordMarks = ui.WordMarks;
                 x.BlockDoubleSpace = ui.BlockDoubleSpace;
@@ -250,7 +243,7 @@ namespace GT.Core.Typing
                 Keyboard = keyboard,
                 Rules = rules != null && SourceKey.IsMatch(rules) ? rules : "standard",
                 Look = look == "tcs" || look == "standard" ? look : d.Look,
-                Backspace = BackspaceCodes.Contains(backspace) ? backspace : d.Backspace,
+                Backspace = ScreenOverrides.BackspaceChoices.Contains(backspace) ? backspace : d.Backspace,
                 DurationMin = minutes == null ? d.DurationMin : ClampSeconds(minutes.Value * 60) / 60,
                 TargetWpm = target == null ? DefaultTarget(keyboard) : Math.Min(80, Math.Max(10, target.Value)),
                 Limit = limit != null && Limits.Contains((int)limit.Value) && limit.Value == Math.Floor(limit.Value) ? (int)limit.Value : d.Limit,

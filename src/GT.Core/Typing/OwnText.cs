@@ -230,10 +230,10 @@ namespace GT.Core.Typing
         {
             var counts = new Dictionary<string, int>();
             var order = new List<string>();
-            foreach (var word in Js.SplitWords(text))
+            foreach (var word in Js.SplitWords(text).GroupBy(w => w))
             {
-                if (LearnKeys.LineUnits(keyboard, word, false) != null) continue;
-                foreach (var ch in Js.CodePoints(word))
+                if (LearnKeys.LineUnits(keyboard, word.Key, false) != null) continue;
+                foreach (var ch in Js.CodePoints(word.Key))
                 {
                     if (Typeable(ch, keyboard)) continue;
                     if (!counts.ContainsKey(ch))
@@ -241,7 +241,7 @@ namespace GT.Core.Typing
                         counts[ch] = 0;
                         order.Add(ch);
                     }
-                    counts[ch]++;
+                    counts[ch] += word.Count();
                 }
             }
             return order.OrderByDescending(c => counts[c]).Select(c => (c, counts[c])).ToList();

@@ -25,29 +25,29 @@ namespace Tesseract
         }
 #endif
 
-        [DllImport(Library)] public static extern IntPtr TessBaseAPICreate();
-        [DllImport(Library)] public static extern void TessBaseAPIDelete(IntPtr handle);
-        [DllImport(Library)] public static extern void TessBaseAPIEnd(IntPtr handle);
-        [DllImport(Library)] public static extern int TessBaseAPIInit2(IntPtr handle, byte[] datapath, byte[] language, int oem);
-        [DllImport(Library)] public static extern void TessBaseAPISetPageSegMode(IntPtr handle, int mode);
-        [DllImport(Library)] public static extern void TessBaseAPISetImage(IntPtr handle, byte[] pixels, int width, int height, int bytesPerPixel, int bytesPerLine);
-        [DllImport(Library)] public static extern void TessBaseAPISetSourceResolution(IntPtr handle, int ppi);
-        [DllImport(Library)] public static extern void TessBaseAPISetRectangle(IntPtr handle, int left, int top, int width, int height);
-        [DllImport(Library)] public static extern int TessBaseAPIRecognize(IntPtr handle, IntPtr monitor);
-        [DllImport(Library)] public static extern int TessBaseAPIMeanTextConf(IntPtr handle);
-        [DllImport(Library)] public static extern IntPtr TessBaseAPIGetUTF8Text(IntPtr handle);
-        [DllImport(Library)] public static extern IntPtr TessBaseAPIGetIterator(IntPtr handle);
-        [DllImport(Library)] public static extern void TessBaseAPIClear(IntPtr handle);
-        [DllImport(Library)] public static extern void TessDeleteText(IntPtr text);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern IntPtr TessBaseAPICreate();
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessBaseAPIDelete(IntPtr handle);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessBaseAPIEnd(IntPtr handle);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern int TessBaseAPIInit2(IntPtr handle, byte[] datapath, byte[] language, int oem);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessBaseAPISetPageSegMode(IntPtr handle, int mode);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessBaseAPISetImage(IntPtr handle, byte[] pixels, int width, int height, int bytesPerPixel, int bytesPerLine);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessBaseAPISetSourceResolution(IntPtr handle, int ppi);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessBaseAPISetRectangle(IntPtr handle, int left, int top, int width, int height);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern int TessBaseAPIRecognize(IntPtr handle, IntPtr monitor);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern int TessBaseAPIMeanTextConf(IntPtr handle);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern IntPtr TessBaseAPIGetUTF8Text(IntPtr handle);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern IntPtr TessBaseAPIGetIterator(IntPtr handle);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessBaseAPIClear(IntPtr handle);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessDeleteText(IntPtr text);
 
-        [DllImport(Library)] public static extern void TessResultIteratorDelete(IntPtr iterator);
-        [DllImport(Library)] public static extern int TessResultIteratorNext(IntPtr iterator, int level);
-        [DllImport(Library)] public static extern IntPtr TessResultIteratorGetUTF8Text(IntPtr iterator, int level);
-        [DllImport(Library)] public static extern float TessResultIteratorConfidence(IntPtr iterator, int level);
-        [DllImport(Library)] public static extern IntPtr TessResultIteratorGetPageIterator(IntPtr iterator);
-        [DllImport(Library)] public static extern void TessPageIteratorBegin(IntPtr iterator);
-        [DllImport(Library)] public static extern int TessPageIteratorIsAtBeginningOf(IntPtr iterator, int level);
-        [DllImport(Library)] public static extern int TessPageIteratorBoundingBox(IntPtr iterator, int level, out int left, out int top, out int right, out int bottom);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessResultIteratorDelete(IntPtr iterator);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern int TessResultIteratorNext(IntPtr iterator, int level);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern IntPtr TessResultIteratorGetUTF8Text(IntPtr iterator, int level);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern float TessResultIteratorConfidence(IntPtr iterator, int level);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern IntPtr TessResultIteratorGetPageIterator(IntPtr iterator);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern void TessPageIteratorBegin(IntPtr iterator);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern int TessPageIteratorIsAtBeginningOf(IntPtr iterator, int level);
+        [DllImport(Library, CallingConvention = CallingConvention.Cdecl)] public static extern int TessPageIteratorBoundingBox(IntPtr iterator, int level, out int left, out int top, out int right, out int bottom);
 
         /// <summary>A C string for the library: UTF-8, ending in a zero byte.</summary>
         public static byte[] Utf8(string text) => Encoding.UTF8.GetBytes((text ?? "") + "\0");

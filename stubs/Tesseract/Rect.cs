@@ -10,10 +10,6 @@ namespace Tesseract
         public int X2;
         public int Y2;
 
-        public int Width => X2 - X1;
-
-        public int Height => Y2 - Y1;
-
         public static Rect FromCoords(int x1, int y1, int x2, int y2)
         {
             return new Rect { X1 = x1, Y1 = y1, X2 = x2, Y2 = y2 };

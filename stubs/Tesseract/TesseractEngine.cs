@@ -43,7 +43,7 @@ namespace Tesseract
             Native.TessBaseAPISetPageSegMode(_handle, mode);
             Native.TessBaseAPISetImage(_handle, image.Grey, image.Width, image.Height, 1, image.Width);
             if (image.Resolution > 0) Native.TessBaseAPISetSourceResolution(_handle, image.Resolution);
-            if (region.HasValue) Native.TessBaseAPISetRectangle(_handle, region.Value.X1, region.Value.Y1, region.Value.Width, region.Value.Height);
+            if (region is Rect r) Native.TessBaseAPISetRectangle(_handle, r.X1, r.Y1, r.X2 - r.X1, r.Y2 - r.Y1);
             if (Native.TessBaseAPIRecognize(_handle, IntPtr.Zero) != 0)
             {
                 Native.TessBaseAPIClear(_handle);

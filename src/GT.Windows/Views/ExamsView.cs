@@ -119,7 +119,7 @@ namespace GT.Windows.Views
         readonly Exam _exam;
         ExamVariant _variant;
         string _keyboard;
-        bool _osInscript;
+        bool _osInscript = Store.Prefs.OsInscript;
         List<Passage> _passages = new List<Passage>();
         Passage _chosen;
         readonly StackPanel _tabs = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 18, 0, 0) };

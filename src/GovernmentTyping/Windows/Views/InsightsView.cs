@@ -418,7 +418,7 @@ namespace GT.Windows.Views
 
         static string Clock(double sec)
         {
-            return string.Format("{0}:{1:00}", Math.Floor(sec / 60.0), GT.Core.Text.Js.Round(sec % 60));
+            return string.Format("{0}:{1:00}", Math.Floor(GT.Core.Text.Js.Round(sec) / 60.0), GT.Core.Text.Js.Round(sec) % 60);
         }
 
         static UIElement Speed(SpeedOverTime s, bool recorded)

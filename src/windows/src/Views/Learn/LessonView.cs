@@ -318,6 +318,7 @@ namespace GT.Windows.Views.Learn
                     Id = cid,
                     Date = Progress.Iso(DateTimeOffset.UtcNow).Substring(0, 10),
                     Wpm = r.Wpm, Acc = r.Accuracy,
+                    Name = Services.CandidateName,
                 }, pro ? "pro" : "cert");
             }
             _outcome = new Outcome

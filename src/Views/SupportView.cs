@@ -457,7 +457,7 @@ namespace GT.Windows.Views
                 && Chat[Chat.Count - 1].Text == text
                 ? new List<ChatMsg>(Chat.GetRange(0, Chat.Count - 1))
                 : new List<ChatMsg>(Chat);
-            var result = await Services.Api.NewTicket(text, transcript, L.Hi ? "hi" : "en", null, _shots);
+            var result = await Services.Api.NewTicket(text, transcript, L.Hi ? "hi" : "en", _about, _shots);
             _busy = false;
             if (result.Problem != null) { _sendProblem = result.Problem; Rerender(true); return; }
             _sent = true; _sending = false; _ticketText = ""; _shots.Clear(); Chat.Clear(); _handoff = false;

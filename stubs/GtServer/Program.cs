@@ -23,6 +23,12 @@ namespace GtServer
             ResultsApi.Map(api);
             LiveApi.Map(api);
             GamesApi.Map(api);
+            AccountsApi.Map(api);
+            GoogleApi.Map(api);
+            SupportApi.Map(api);
+            AssistantApi.Map(api);
+            BillingApi.Map(api);
+            UpdatesApi.Map(app);
             return app;
         }
     }

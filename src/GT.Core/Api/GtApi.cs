@@ -78,6 +78,7 @@ namespace GT.Core.Api
             _baseUrl = (baseUrl ?? "").TrimEnd('/');
             _cacheDir = cacheDir;
             _readBundled = readBundled;
+            _http.DefaultRequestHeaders.UserAgent.TryParseAdd(UserAgent);
         }
 
         /// <summary>False after a call that could not reach the site, true again after one that could.</summary>

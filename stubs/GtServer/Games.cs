@@ -20,11 +20,12 @@ namespace GtServer
                 lock (site.Lock)
                 {
                     var today = site.IndiaNow;
+                    int sign = game == "atoz" ? -1 : 1;   // A to Z scores are times: the fastest stands first
                     var best = site.GameScores
                         .Where(s => s.Game == game && s.Mode == mode && s.Keyboard == keyboard && Site.InPeriod(Site.India(s.At), today, period))
                         .GroupBy(s => s.Person.Key)
-                        .Select(g => g.OrderByDescending(s => s.Score).ThenByDescending(s => s.Accuracy).ThenBy(s => s.At).First())
-                        .OrderByDescending(s => s.Score).ThenByDescending(s => s.Accuracy).ThenBy(s => s.At).ToList();
+                        .Select(g => g.OrderByDescending(s => sign * s.Score).ThenByDescending(s => s.Accuracy).ThenBy(s => s.At).First())
+                        .OrderByDescending(s => sign * s.Score).ThenByDescending(s => s.Accuracy).ThenBy(s => s.At).ToList();
                     var asker = site.Who(request, clientId);
                     var board = new BoardAnswer { People = best.Count };
                     for (int i = 0; i < best.Count; i++)

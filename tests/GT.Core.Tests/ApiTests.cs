@@ -236,6 +236,21 @@ namespace GT.Core.Tests
             }
         }
 
+        // ---------- games: boards, cars and race ghosts ----------
+
+        [Fact]
+        public async Task GameCallsAnswerInTheShapesTheGamesRead()
+        {
+            var api = Api();
+            var board = await api.GameBoard("atoz", "az", "qwerty", "all", "client-a");
+            Assert.Empty(board.Top);
+            Assert.Null(board.Mine);
+            var cars = await api.Cars();
+            Assert.Equal(new[] { "city-hatch", "road-sedan" }, cars.Select(c => c.Id));
+            Assert.All(cars, c => Assert.Matches("^#[0-9a-f]{6}$", c.Color));
+            Assert.Empty(await api.Ghosts("en-budget", "client-a", 40, default));
+        }
+
         // ---------- offline: the cache, then the bundled data ----------
 
         [Fact]

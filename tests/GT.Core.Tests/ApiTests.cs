@@ -236,6 +236,21 @@ namespace GT.Core.Tests
             }
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task PracticeScoredLikeEveryExamFindsTwoPassages(bool online)
+        {
+            var api = online ? Api() : new GtApi(ClosedPortUrl(), _cacheDir, ReadBundled);
+            foreach (var source in Practice.RuleSources(await api.Exams()))
+            {
+                var query = Practice.Query(Practice.ApplySource(Practice.Default, source), source);
+                var first = await api.RandomPassage(query, null);
+                Assert.True(first != null, source.Key);
+                Assert.NotNull(await api.RandomPassage(query, first.Title));
+            }
+        }
+
         // ---------- offline: the cache, then the bundled data ----------
 
         [Fact]

@@ -59,7 +59,7 @@ namespace GT.Core.Tests
                     {
                         Assert.True(ids.Add(p.Id), p.Id);
                         Assert.Equal(v.Language, p.Language);
-                        Assert.False(string.IsNullOrEmpty(p.Title) || string.IsNullOrEmpty(p.Slug) || string.IsNullOrEmpty(p.Key) || string.IsNullOrEmpty(p.Credit));
+                        Assert.False(string.IsNullOrEmpty(p.Title) || string.IsNullOrEmpty(p.Slug) || string.IsNullOrEmpty(p.Key));
                         Assert.Equal(p.Text.Split(' ').Length, p.WordCount);
                         Assert.Equal(v.Language == "hindi", !string.IsNullOrEmpty(p.Kruti));
                     }

@@ -77,6 +77,17 @@ namespace GT.Core.Tests
             Assert.Equal(lines, Courses.LessonLines(English, lesson, ""));
         }
 
+        [Fact]
+        public void InscriptKeysLessonAsksOnlyForTheKeysTaughtSoFar()
+        {
+            Course c = Courses.ById("mangal-inscript");
+            Lesson lesson = LessonOf("mangal-inscript", "u1-dk");
+            IEnumerable<string> asked = Courses.LessonLines(c, lesson, "")
+                .SelectMany(l => LearnKeys.LineUnits(c.Keyboard, l, lesson.Pool == "onePress"))
+                .SelectMany(u => u.Keys).Select(k => k.Id);
+            Assert.All(asked, k => Assert.Contains(k, new[] { "KeyF", "KeyJ", "Space", "KeyD", "KeyK" }));
+        }
+
         [Theory]
         [InlineData("kruti-dev", "u1-fj")]
         [InlineData("mangal-inscript", "u2-ru")]

@@ -351,7 +351,7 @@ namespace GT.Windows.Views.Learn
         // Digit keys are looked up in the course's own layout first.
         private string PressedKeyId(string code, System.Windows.Input.Key key, bool shift)
         {
-            if (key >= System.Windows.Input.Key.D0 && key <= System.Windows.Input.Key.D9)
+            if (!shift && key >= System.Windows.Input.Key.D0 && key <= System.Windows.Input.Key.D9)
             {
                 var ch = LearnKeys.KeyFor((key - System.Windows.Input.Key.D0).ToString(),
                     _c.Keyboard == "mangal-inscript" ? "hindi" : "english");

@@ -157,7 +157,7 @@ namespace GT.Core.Tests
         [Theory]
         [InlineData("az", "qwerty", 26, "")]
         [InlineData("swar", "mangal-inscript", 13, "")]
-        [InlineData("ank", "krutidev", 0, "० १ २ ३ ४ ५ ६ ७ ८ ९")]
+        [InlineData("vyanjan", "krutidev", 34, "ङ ञ")]
         public void AtoZLeavesOutLettersTheKeyboardCannotType(string mode, string keyboard, int units, string missing)
         {
             var set = AtoZ.Units(mode, keyboard);

@@ -4,29 +4,32 @@ using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace GtServer
 {
     /// <summary>The update manifest the app reads from GT_UPDATE_URL (here /update/windows.json) and the installer it names.</summary>
     public static class UpdatesApi
     {
-        /// <summary>The version the app is built as (src/GT.Windows.csproj): the manifest offers no newer one.</summary>
-        const string Version = "1.0.0";
-
-        /// <summary>The installer's bytes: the stand-in publishes no real installer.</summary>
-        static readonly byte[] Installer = Encoding.UTF8.GetBytes("GarsaRia " + Version + " installer (stand-in)\n");
-
+        /// <summary>The version offered: the one the app is built as (src/GT.Windows.csproj), so no newer one,
+        /// unless the stand-in was started with --UpdateVersion=... (then that one, with its own installer).</summary>
         public static void Map(IEndpointRouteBuilder app)
         {
+            var version = app.ServiceProvider.GetRequiredService<IConfiguration>()["UpdateVersion"] ?? "1.0.0";
+
+            // The installer's bytes: the stand-in publishes no real installer.
+            var installer = Encoding.UTF8.GetBytes("GarsaRia " + version + " installer (stand-in)\n");
+
             app.MapGet("/update/windows.json", (HttpRequest request) => new
             {
-                version = Version,
-                url = request.Scheme + "://" + request.Host + request.PathBase + "/update/GovernmentTyping-Setup-" + Version + ".exe",
-                sha256 = Convert.ToHexString(SHA256.HashData(Installer)).ToLowerInvariant(),
+                version,
+                url = request.Scheme + "://" + request.Host + request.PathBase + "/update/GovernmentTyping-Setup-" + version + ".exe",
+                sha256 = Convert.ToHexString(SHA256.HashData(installer)).ToLowerInvariant(),
             });
 
-            app.MapGet("/update/GovernmentTyping-Setup-" + Version + ".exe",
-                () => Results.File(Installer, "application/octet-stream", "GovernmentTyping-Setup-" + Version + ".exe"));
+            app.MapGet("/update/GovernmentTyping-Setup-" + version + ".exe",
+                () => Results.File(installer, "application/octet-stream", "GovernmentTyping-Setup-" + version + ".exe"));
         }
     }
 }

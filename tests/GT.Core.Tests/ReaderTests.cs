@@ -107,15 +107,15 @@ namespace GT.Core.Tests
                 var page = new PageLines { Width = 600, Height = 800 };
                 page.Lines.Add(L("Typing Notes · Chapter " + n, 20, 8));
                 if (n == 1) page.Lines.Add(L("The River", 60, 16, 250, 350));
-                page.Lines.Add(L(new[] { "", "Rivers feed the plains", "Farmers wait for rain", "Cities grow by water" }[n], 100));
-                page.Lines.Add(L(new[] { "", "and is exam-", "and ends here.", "and runs to the sea-" }[n], 112));
+                page.Lines.Add(L(new[] { "", "Rivers feed the plains", "Farmers wait for the mon\u0002", "Cities grow by water" }[n], 100));
+                page.Lines.Add(L(new[] { "", "and is exam-", "soon and its rain.", "and runs to the sea-" }[n], 112));
                 if (n != 2) page.Lines.Add(L(n == 1 ? "ple text." : "side.", 124));
                 page.Lines.Add(L(n == 3 ? "- 3 -" : "Page " + n + " of 3", 770, 8));
                 pages.Add(page);
             }
             var c = PageText.CleanPages(pages);
             Assert.Equal("The River", c.Title);
-            Assert.Equal("Rivers feed the plains and is example text.\nFarmers wait for rain and ends here.\nCities grow by water and runs to the seaside.", c.Text);
+            Assert.Equal("Rivers feed the plains and is example text.\nFarmers wait for the monsoon and its rain.\nCities grow by water and runs to the seaside.", c.Text);
             Assert.Equal(new[] { "Typing Notes · Chapter 1", "Page 1 of 3", "Typing Notes · Chapter 2", "Page 2 of 3", "Typing Notes · Chapter 3", "- 3 -" }, c.Dropped);
         }
 

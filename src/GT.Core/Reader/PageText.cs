@@ -74,7 +74,7 @@ namespace GT.Core.Reader
                 Line previous = null;
                 foreach (var line in lines)
                 {
-                    var words = Js.Trim(line.Text);
+                    var words = Js.Trim(line.Text).Replace('\u0002', '-'); // PDFium's own sign for a hyphen that ends a line
                     if (previous != null)
                     {
                         var gap = line.Y - (previous.Y + previous.H);

@@ -107,6 +107,23 @@ namespace GT.Core.Tests
         }
 
         [Theory]
+        [InlineData("gekjs xk¡o esa ik¡p rkykc gSaA ¼iqjkus½ „å„†", 0)]
+        [InlineData("gekj xk¡o esa ik¡p rkykc gSaA ¼iqjkus½ „å„†", 1)]
+        public void AnOwnHindiTextWithAltCodeSignsIsMarkedLikeForLikeOnKrutiDev(string keys, int mistakes)
+        {
+            var text = OwnText.Prepare("हमारे गाँव में पाँच तालाब हैं। (पुराने) २०२४").Text;
+            var passage = OwnText.OwnPassage(OwnText.Make("", text, "hindi", 1), new List<string> { text }, 0);
+            var o = Options(passage.Text);
+            o.Language = "hindi";
+            o.Engine = KeyboardEngine.For("krutidev");
+            o.OriginalRaw = passage.Kruti;
+            var s = Start(o);
+            foreach (var ch in keys) s.Type(ch == ' ' ? "Space" : null, false, false, ch.ToString());
+            s.Finish();
+            Assert.Equal(mistakes, GT.Core.Scoring.Analyzer.AnalyzeAttempt(_raw, 60, false).Full);
+        }
+
+        [Theory]
         [InlineData("allowed", "abx")]
         [InlineData("disabled", "ab cd efx")]
         [InlineData("current-word", "ab cd x")]

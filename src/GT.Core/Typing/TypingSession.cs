@@ -274,7 +274,7 @@ namespace GT.Core.Typing
             Opts.OnFinish?.Invoke(new RawAttempt
             {
                 Original = OriginalFor(Js.SplitWords(_typed).Count),
-                Typed = _typed,
+                Typed = Opts.OriginalRaw == null ? _shown : _typed, // Kruti Dev keys against their own text, else as shown
                 ElapsedSec = _elapsedBefore / 1000.0,
                 Backspaces = _backspaces,
                 KeyPresses = _keyPresses,

@@ -313,7 +313,7 @@ public class KeyboardDemo : UserControl
         // it render in the Hindi font rather than falling through to the sans-serif.
         if (L.Hi) _mode.FontFamily = _hint.FontFamily = Ui.F("Hindi");
         var buffer = string.Join("", _units);
-        _text.Text = KeyboardEngine.For(_layout).Kind == EngineKind.Remington ? KeyboardEngine.Remington.Render(buffer) : buffer;
+        _text.Text = KeyboardEngine.For(_layout).Kind is EngineKind.Remington or EngineKind.KrutiDev ? KeyboardEngine.Remington.Render(buffer) : buffer;
 
         var mods = _shiftHeld || _shiftLock || _litShift != null;
         var lockedShifts = new List<string>();

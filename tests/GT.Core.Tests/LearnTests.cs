@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GT.Core.Keyboards;
 using GT.Core.Learn;
 using GT.Core.Text;
 using Xunit;
@@ -77,15 +78,33 @@ namespace GT.Core.Tests
             Assert.Equal(lines, Courses.LessonLines(English, lesson, ""));
         }
 
-        [Fact]
-        public void InscriptKeysLessonAsksOnlyForTheKeysTaughtSoFar()
+        /// <summary>What the keys type: on Kruti Dev and Remington the Devanagari their Latin keystrokes stand for.</summary>
+        private static string Typed(Course c, IEnumerable<KeyStep> keys)
         {
-            Course c = Courses.ById("mangal-inscript");
-            Lesson lesson = LessonOf("mangal-inscript", "u1-dk");
-            IEnumerable<string> asked = Courses.LessonLines(c, lesson, "")
-                .SelectMany(l => LearnKeys.LineUnits(c.Keyboard, l, lesson.Pool == "onePress"))
-                .SelectMany(u => u.Keys).Select(k => k.Id);
-            Assert.All(asked, k => Assert.Contains(k, new[] { "KeyF", "KeyJ", "Space", "KeyD", "KeyK" }));
+            string typed = string.Concat(keys.Select(k => LearnKeys.UnitFor(c.Keyboard, k.Code, k.Shift)));
+            return c.Keyboard == "mangal-inscript" ? typed : KrutiDev.ToUnicode(typed);
+        }
+
+        [Theory]
+        [InlineData("mangal-inscript")]
+        [InlineData("kruti-dev")]
+        [InlineData("mangal-remington")]
+        public void InscriptKeysLessonAsksOnlyForTheKeysTaughtSoFar(string course)
+        {
+            Course c = Courses.ById(course);
+            var taught = new List<string>();
+            foreach (Lesson lesson in c.Units.Where(u => u.Level == 1).SelectMany(u => u.Lessons).Where(l => l.Kind != "intro"))
+            {
+                taught.AddRange(lesson.Keys ?? new List<string>());
+                // The lesson's lines, and a weak-key drill on its keys within those taught: each unit shows what its keys type.
+                List<string> lines = Courses.LessonLines(c, lesson, "").Concat(Courses.LessonLines(c, lesson, "/1"))
+                    .Concat(Courses.WeakLines(c, lesson.Keys ?? taught, new HashSet<string>(taught), lesson.Id)).ToList();
+                foreach (TextUnit unit in lines.SelectMany(l => LearnKeys.LineUnits(c.Keyboard, l, lesson.Pool == "onePress")))
+                {
+                    Assert.All(unit.Keys, k => Assert.Contains(k.Id, taught));
+                    Assert.Equal(unit.Text, Typed(c, unit.Keys));
+                }
+            }
         }
 
         [Theory]
@@ -99,7 +118,7 @@ namespace GT.Core.Tests
             Lesson lesson = LessonOf(course, lessonId);
             List<string> lines = Courses.LessonLines(c, lesson, "");
             Assert.NotEmpty(lines);
-            Assert.All(lines, l => Assert.NotNull(LearnKeys.LineUnits(c.Keyboard, l, lesson.Pool == "onePress")));
+            Assert.All(lines, l => Assert.Equal(l, Typed(c, LearnKeys.LineUnits(c.Keyboard, l, lesson.Pool == "onePress").SelectMany(u => u.Keys))));
         }
 
         [Fact]

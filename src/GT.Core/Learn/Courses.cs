@@ -67,7 +67,7 @@ namespace GT.Core.Learn
             bool onePress = lesson.Pool == "onePress";
             int level = UnitOf(course, lesson)?.Level ?? 1;
             // Level 1 keeps to the keys taught so far; later levels use the whole keyboard.
-            HashSet<string> taught = level == 1 ? TaughtChars(course, lesson) : null;
+            HashSet<string> taught = level == 1 ? new HashSet<string>(KeysUpTo(course, lesson)) : null;
             List<string> words = Typeable(course, Data.Value.Words[course.Language], taught, onePress);
 
             if (lesson.TimeSec != null)
@@ -107,10 +107,9 @@ namespace GT.Core.Learn
         public static List<string> WeakLines(Course course, List<string> weakKeys, ISet<string> pool, string seed)
         {
             var random = new SeededRandom(seed);
-            HashSet<string> allowed = CharsOf(course, pool);
             List<string> weak = CapsOf(course, weakKeys);
             if (weak.Count == 0) return new List<string>();
-            List<string> words = Typeable(course, Data.Value.Words[course.Language], allowed, false)
+            List<string> words = Typeable(course, Data.Value.Words[course.Language], pool, false)
                 .Where(w => weak.Any(ch => w.Contains(ch))).ToList();
             List<string> others = CapsOf(course, pool);
             var lines = new List<string>();
@@ -122,7 +121,7 @@ namespace GT.Core.Learn
                     string item = words.Count > 0 && j % 2 == 1
                         ? words[random.Next(words.Count)]
                         : Group(weak, others, random);
-                    if (LearnKeys.LineUnits(course.Keyboard, item, false) != null) items.Add(item);
+                    if (Fits(course, item, pool, false)) items.Add(item);
                 }
                 if (items.Count > 0) lines.Add(string.Join(" ", items));
             }
@@ -172,12 +171,6 @@ namespace GT.Core.Learn
             return WrapText(Fill(texts, LearnPath.WordsNeeded(placement), new SeededRandom(course.Id + "/placement")), WrapWidth);
         }
 
-        /// <summary>The characters the keys of the lesson and of every lesson before it type.</summary>
-        private static HashSet<string> TaughtChars(Course course, Lesson upTo)
-        {
-            return CharsOf(course, KeysUpTo(course, upTo));
-        }
-
         private static List<string> KeysUpTo(Course course, Lesson upTo)
         {
             var keys = new List<string>();
@@ -199,26 +192,29 @@ namespace GT.Core.Learn
                 .ToList();
         }
 
-        private static HashSet<string> CharsOf(Course course, IEnumerable<string> keys)
+        /// <summary>The items the course keyboard types with the given keys only (null: any).</summary>
+        private static List<string> Typeable(Course course, List<string> items, ISet<string> keys, bool onePress)
         {
-            // A cap may type several characters (a conjunct): each of them counts as known.
-            return new HashSet<string>(CapsOf(course, keys).SelectMany(cap => cap.Select(ch => ch.ToString())));
+            return items.Where(item => Fits(course, item, keys, onePress)).Distinct().ToList();
         }
 
-        /// <summary>The items made only of the given characters (null: any) that the course keyboard can type.</summary>
-        private static List<string> Typeable(Course course, List<string> items, HashSet<string> chars, bool onePress)
+        /// <summary>
+        /// Whether the item's keys are all among the given ones (null: any) and each unit shows exactly what its keys
+        /// type: signs strung together at random can read otherwise than the keys the unit asks for.
+        /// </summary>
+        private static bool Fits(Course course, string item, ISet<string> keys, bool onePress)
         {
-            return items
-                .Where(item => chars == null || item.Where(ch => ch != ' ').All(ch => chars.Contains(ch.ToString())))
-                .Where(item => LearnKeys.LineUnits(course.Keyboard, item, onePress) != null)
-                .Distinct()
-                .ToList();
+            List<TextUnit> units = LearnKeys.LineUnits(course.Keyboard, item, onePress);
+            return units != null && units.All(u =>
+                (keys == null || u.Keys.All(k => keys.Contains(k.Id)))
+                && LearnKeys.Typed(course.Keyboard, u.Keys) == u.Text);
         }
 
         private static List<string> DrillLines(Course course, Lesson lesson, SeededRandom random, bool onePress)
         {
             List<string> fresh = CapsOf(course, lesson.Keys ?? new List<string>());
             List<string> known = CapsOf(course, KeysUpTo(course, lesson));
+            var taught = new HashSet<string>(KeysUpTo(course, lesson));
             if (fresh.Count == 0) fresh = known;
             var lines = new List<string>();
             for (int i = 0; i < 4; i++)
@@ -227,7 +223,7 @@ namespace GT.Core.Learn
                 for (int j = 0; j < LineWords; j++)
                 {
                     string group = Group(fresh, known, random);
-                    if (LearnKeys.LineUnits(course.Keyboard, group, onePress) != null) groups.Add(group);
+                    if (Fits(course, group, taught, onePress)) groups.Add(group);
                 }
                 if (groups.Count > 0) lines.Add(string.Join(" ", groups));
             }

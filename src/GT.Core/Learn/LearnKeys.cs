@@ -148,6 +148,13 @@ namespace GT.Core.Learn
             return 0;
         }
 
+        /// <summary>What the keys type one after another: on Kruti Dev and Remington the Devanagari their keystrokes stand for.</summary>
+        internal static string Typed(string keyboard, IEnumerable<KeyStep> keys)
+        {
+            var typed = string.Concat(keys.Select(k => UnitFor(keyboard, k.Code, k.Shift)));
+            return keyboard == "krutidev" || keyboard == "mangal-remington" ? KrutiDev.ToUnicode(typed) : typed;
+        }
+
         /// <summary>What a key shows on the layout: InScript text, the Kruti Dev glyph in Unicode, or the English character.</summary>
         private static string Shown(string keyboard, string code, bool shift)
         {

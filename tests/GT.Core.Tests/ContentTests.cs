@@ -62,8 +62,8 @@ namespace GT.Core.Tests
                         Assert.False(string.IsNullOrEmpty(p.Title) || string.IsNullOrEmpty(p.Slug) || string.IsNullOrEmpty(p.Key));
                         Assert.Equal(p.Text.Split(' ').Length, p.WordCount);
                         Assert.Equal(v.Language == "hindi", !string.IsNullOrEmpty(p.Kruti));
-                        // Submit opens at the limit and typing may stop there, so the passage must reach it.
-                        if (v.Screen.SubmitAtLimit == true) Assert.True((v.Passage.Unit == "words" ? p.WordCount : p.CharCount) >= v.Passage.Size, p.Id);
+                        // Every bundled passage is at least as long as its exam's passage.
+                        Assert.True((v.Passage.Unit == "words" ? p.WordCount : p.CharCount) >= v.Passage.Size, p.Id);
                     }
                 }
             }

@@ -43,14 +43,14 @@ namespace GT.Core.Tests
         [Fact]
         public void CountsCoverOnlyTheAttemptedPart()
         {
-            var raw = Raw("One two three four five six seven eight nine ten eleven twelve", " one two three  five sixx seven");
+            var raw = Raw("One two three four five six seven eight nine ten eleven twelve", " one two three  five sixx seven eig");
             raw.Backspaces = 4;
             Analysis a = Analyzer.AnalyzeAttempt(raw, 600, false);
-            Assert.Equal(7, a.Ops.Count);                       // ends at "seven": the rest was not attempted
-            Assert.Equal(2, a.Full);                            // "four" omitted, "sixx"
+            Assert.Equal(8, a.Ops.Count);                       // ends at "eight": the rest was not attempted
+            Assert.Equal(2, a.Full);                            // "four" omitted, "sixx"; "eig" is cut off, not wrong
             Assert.Equal(1, a.Half);                            // "one"
             Assert.Equal(2, a.ExtraSpaces);                     // the leading one and the double one
-            Assert.Equal(29, a.Keystrokes);                     // the typed words with one space between
+            Assert.Equal(33, a.Keystrokes);                     // the typed words with one space between
             Assert.Equal(4, a.Backspaces);
             Assert.Equal(600, a.DurationSec);
             Assert.False(a.KrutiRaw);

@@ -44,6 +44,10 @@ namespace GT.Core.Scoring
                 Keystrokes = t.Sum(w => Js.CodePointCount(w)) + Math.Max(0, t.Count - 1),
             };
             a.Ops = Align(o, t, kruti, krutiCaseFull);
+            // A last word cut off by the clock, right as far as it goes, is unfinished, not wrong.
+            DiffOp last = a.Ops.LastOrDefault();
+            if (last != null && last.Kind == OpKind.Wrong && !Js.IsWs(typedText[typedText.Length - 1]) && last.Original.StartsWith(last.Typed, StringComparison.Ordinal))
+                (last.Kind, last.Reason) = (OpKind.Same, null);
             a.Full = a.Ops.Count(x => IsFull(x.Kind));
             a.Half = a.Ops.Count(x => x.Kind == OpKind.Transposed);
             return a;

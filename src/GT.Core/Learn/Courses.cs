@@ -213,8 +213,8 @@ namespace GT.Core.Learn
         private static List<string> DrillLines(Course course, Lesson lesson, SeededRandom random, bool onePress)
         {
             List<string> fresh = CapsOf(course, lesson.Keys ?? new List<string>());
-            List<string> known = CapsOf(course, KeysUpTo(course, lesson));
             var taught = new HashSet<string>(KeysUpTo(course, lesson));
+            List<string> known = CapsOf(course, taught);
             if (fresh.Count == 0) fresh = known;
             var lines = new List<string>();
             for (int i = 0; i < 4; i++)

@@ -51,8 +51,11 @@ internal static class GameParts
             e.Handled = true;
             play();
         }
-        page.Loaded += (_, _) => { since = DateTime.UtcNow; last = phase(); MainWindow.Current.PreviewKeyDown += OnKey; };
-        page.Unloaded += (_, _) => MainWindow.Current.PreviewKeyDown -= OnKey;
+        // The phase is watched between presses too, so the wait counts from when the round ended.
+        var watch = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
+        watch.Tick += (_, _) => { var ph = phase(); if (ph != last) { last = ph; since = DateTime.UtcNow; } };
+        page.Loaded += (_, _) => { since = DateTime.UtcNow; last = phase(); MainWindow.Current.PreviewKeyDown += OnKey; watch.Start(); };
+        page.Unloaded += (_, _) => { MainWindow.Current.PreviewKeyDown -= OnKey; watch.Stop(); };
     }
 
     private static Border ChipBox(string label, bool on, Action click)

@@ -65,8 +65,9 @@ namespace GT.Windows.Views.Games
             foreach (var row in wordRows.SelectMany(x => x))
             {
                 var tile = new StackPanel { Margin = new Thickness(0, 0, 8, 6), VerticalAlignment = VerticalAlignment.Bottom };
-                string keys = string.Join(" ", row.Misses.Distinct().Take(3).Select(keyShort))
-                    + (row.Misses.Count > 3 ? $" +{row.Misses.Count - 3}" : "") + (row.Cut ? " …" : "");
+                var distinct = row.Misses.Distinct().ToList();
+                string keys = string.Join(" ", distinct.Take(3).Select(keyShort))
+                    + (distinct.Count > 3 ? $" +{distinct.Count - 3}" : "") + (row.Cut ? " …" : "");
                 var missed = Ui.Text(keys, 11, FontWeights.Black, "RedDark", wrap: false);
                 missed.MinHeight = 16;
                 missed.HorizontalAlignment = HorizontalAlignment.Center;

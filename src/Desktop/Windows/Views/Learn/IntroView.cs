@@ -215,6 +215,7 @@ namespace GT.Windows.Views.Learn
             {
                 string code = MainWindow.Current.Keys.LastCode;
                 if (code == "KeyF" || code == "KeyJ") { e.Handled = true; PressCode(code); }
+                else if (e.Key == Key.Left) { e.Handled = true; Go(-1); }
             }
             else
             {

@@ -152,7 +152,7 @@ namespace GT.Windows.Views.Games
         /// </summary>
         public static void Sfx(string kind, int step = 0)
         {
-            if (!On() || _thread == null) return;
+            if (!On() || _thread == null || _failed) return;
             var up = Math.Pow(2, Math.Min(step, 14) / 12.0);
 
             switch (kind)

@@ -246,7 +246,7 @@ namespace GT.Windows.Views.Learn
             var s = g.OrderBy(x => x).ToList();
             double med = s[s.Count >> 1], barW = W / g.Count;
             var canvas = new Canvas { Width = W, Height = H + 4 };
-            double medY = H - med / max * H;
+            double medY = H - System.Math.Min(med, max) / max * H;
             canvas.Children.Add(new Line
             {
                 X1 = 0, X2 = W, Y1 = medY, Y2 = medY,
@@ -254,7 +254,7 @@ namespace GT.Windows.Views.Learn
             });
             for (int i = 0; i < g.Count; i++)
             {
-                double h = System.Math.Max(2, g[i] / max * H);
+                double h = System.Math.Max(2, System.Math.Min(g[i], max) / max * H);
                 var r = new Rectangle
                 {
                     Width = System.Math.Max(1, barW - 2), Height = h,

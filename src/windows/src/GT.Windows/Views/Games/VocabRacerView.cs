@@ -234,6 +234,7 @@ namespace GT.Windows.Views.Games
                 shop.Children.Add(GameParts.Label(L.T("Keyboard", "कीबोर्ड")));
                 shop.Children.Add(GameParts.KeyboardChips(_keyboard, k =>
                 {
+                    if (_phase == "loading") return;   // the round being built is for this keyboard
                     _keyboard = k;
                     Store.SaveGamePrefs(p => p.Keyboard = k);
                     Render();

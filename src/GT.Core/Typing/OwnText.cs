@@ -153,8 +153,8 @@ namespace GT.Core.Typing
                     if (i + 1 < s.Length && s[i + 1] == '\n') i++;
                 }
                 else if (c == '\u200B' || c == '\u200C' || c == '\u200D' || c == '\u2060' || c == '\uFEFF' || c == '\u00AD') { }
-                else if (c != '\n' && Js.IsWs(c)) sb.Append(' ');
                 else if (c == '\u2028' || c == '\u2029') sb.Append('\n');
+                else if (c != '\n' && Js.IsWs(c)) sb.Append(' ');
                 else sb.Append(c);
             }
             return sb.ToString();

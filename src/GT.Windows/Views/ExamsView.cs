@@ -90,7 +90,7 @@ namespace GT.Windows.Views
         UIElement Card(Exam e)
         {
             var stack = new StackPanel();
-            stack.Children.Add(Ui.Eyebrow(Labels.Category(e.Category, "en")));
+            stack.Children.Add(Ui.Eyebrow(Labels.Category(e.Category, L.Code)));
             var name = Ui.Text(e.ShortName, 19, FontWeights.Black, "InkStrong", true);
             name.Margin = new Thickness(0, 4, 0, 2);
             stack.Children.Add(name);

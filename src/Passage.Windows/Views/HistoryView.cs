@@ -942,7 +942,7 @@ namespace GT.Windows.Views
             }
             if (raw == null || exam == null)
             {
-                MainWindow.Current.Show(new MessageView(L.T("History", "इतिहास"),
+                MainWindow.Current.Show(new MessageView(L.T("History", "इतिहास"), raw != null && h.ExamSlug != "practice" ? ExamUnreached :
                     L.T("The detailed analysis is kept for your last 5 tests only. " +
                         "This test keeps its scores.",
                         "पूरा विश्लेषण सिर्फ़ आपके पिछले 5 टेस्ट के लिए रहता है। इस टेस्ट के स्कोर सेव हैं।"), "confused"));
@@ -961,6 +961,8 @@ namespace GT.Windows.Views
                 OnNext = () => MainWindow.Current.Show(new HistoryView())
             }));
         }
+
+        static string ExamUnreached => L.T("This test's exam couldn't be opened. Check your internet and try again.", "इस टेस्ट की परीक्षा नहीं खुली। इंटरनेट देखकर फिर कोशिश करें।");
 
         static async Task<Exam> PracticeExam(HistoryEntry h)
         {
@@ -1007,7 +1009,7 @@ namespace GT.Windows.Views
                 passage = !string.IsNullOrEmpty(h.PassageId) ? await Services.Api.Passage(h.PassageId) : null;
             }
             catch (Exception) { }
-            if (exam == null) return;
+            if (exam == null) { MainWindow.Current.Show(new MessageView(L.T("History", "इतिहास"), ExamUnreached, "confused")); return; }
             if (passage == null || string.IsNullOrEmpty(passage.Text))
             {
                 MainWindow.Current.Show(new ExamView(exam));

@@ -79,7 +79,7 @@ public class PracticeView : UserControl
 
     async Task Init()
     {
-        if (_sources == null)
+        if (_sources == null || _sources.Count == 0)
         {
             try { _sources = Practice.RuleSources(await Services.Api.Exams()); }
             catch (Exception) { _sources = new List<RuleSource>(); }
@@ -154,7 +154,7 @@ public class PracticeView : UserControl
         {
             var o = Chosen;
             if (o == null) return new List<string>();
-            var key = $"{o.Id}|{o.Text.Length}|{PartSize}|{PartUnit}";
+            var key = $"{o.Id}|{o.Text}|{PartSize}|{PartUnit}";
             if (key != _partsKey)
             {
                 _partsKey = key;
@@ -1105,6 +1105,7 @@ public class PracticeView : UserControl
         finally
         {
             if (ReferenceEquals(_stopRead, ctl) && _busy != null && ctl.IsCancellationRequested) _busy = null;
+            if (!ReferenceEquals(_file, f)) f.Dispose();
         }
     }
 
@@ -1199,6 +1200,7 @@ public class PracticeView : UserControl
         row.Children.Add(back);
         var use = Ui.Button("✓  " + L.T("Use this passage", "यह पैसेज लें"), "BtnPrimary", delegate
         {
+            now = OwnText.Prepare(d.Text);
             var saved = OwnText.Make(d.Title, now.Text, now.Language, Store.Now);
             if (d.Id != null) saved.Id = d.Id;
             KeepTexts(OwnText.WithText(_texts, saved));

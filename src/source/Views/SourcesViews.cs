@@ -69,7 +69,7 @@ namespace GT.Windows.Views
             var mail = Ui.Text("✉ " + L.T("Support:", "सहायता:") + " " + ContactEmail, 14, System.Windows.FontWeights.Bold, "Muted");
             mail.Margin = new System.Windows.Thickness(0, 12, 0, 0);
             mail.Cursor = System.Windows.Input.Cursors.Hand;
-            mail.MouseLeftButtonUp += (s, e) => { try { Process.Start("mailto:" + ContactEmail); } catch { } };
+            mail.MouseLeftButtonUp += (s, e) => { try { Process.Start(new ProcessStartInfo("mailto:" + ContactEmail) { UseShellExecute = true }); } catch { } };
             brand.Children.Add(mail);
             grid.Children.Add(brand);
             for (int i = 0; i < Cols.Length; i++)

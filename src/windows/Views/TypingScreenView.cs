@@ -618,8 +618,8 @@ namespace GT.Windows.Views
                 try
                 {
                     var rect = _words[cur].ContentStart.GetCharacterRect(System.Windows.Documents.LogicalDirection.Forward);
-                    double top = rect.Top + _passageScroll.VerticalOffset;
-                    if (rect.Top < 0 || rect.Top > _passageScroll.ViewportHeight - FontSize_ * 2.5)
+                    double top = rect.Top, inView = top - _passageScroll.VerticalOffset;
+                    if (inView < 0 || inView > _passageScroll.ViewportHeight - FontSize_ * 2.5)
                         _passageScroll.ScrollToVerticalOffset(Math.Max(0, top - FontSize_ * 1.6));
                 }
                 catch (InvalidOperationException) { }
@@ -827,8 +827,8 @@ namespace GT.Windows.Views
             done.Click += (s, e) => CloseDrawer();
             DockPanel.SetDock(done, Dock.Right);
             foot.Children.Add(done);
-            var reset = new Button { Content = "↺ Exam settings", Style = Ui.S("ExSmallBtn"), HorizontalAlignment = HorizontalAlignment.Left, IsEnabled = !_over.IsEmpty };
-            reset.Click += (s, e) => { _over = new ScreenOverrides(); Store.SaveScreen(_exam.Slug, _variant.Id, _over); ApplyUi(); };
+            var reset = new Button { Content = "↺ Exam settings", Style = Ui.S("ExSmallBtn"), HorizontalAlignment = HorizontalAlignment.Left, IsEnabled = !_over.IsEmpty || _helpers };
+            reset.Click += (s, e) => { _over = new ScreenOverrides(); _helpers = false; _passageDirty = true; Store.SaveScreen(_exam.Slug, _variant.Id, _over); ApplyUi(); };
             foot.Children.Add(reset);
             DockPanel.SetDock(fb, Dock.Bottom);
             panel.Children.Add(fb);

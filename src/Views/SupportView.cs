@@ -575,10 +575,13 @@ namespace GT.Windows.Views
             {
                 var text = _replyText.Trim();
                 if (text.Length < 2) { _threadProblem = "text"; Rerender(true); return; }
+                _busy = true; Rerender(true);
                 var result = await Services.Api.ReplyTicket(tk.Id, text, _replyShots);
+                _busy = false;
                 if (result.Problem != null) { _threadProblem = result.Problem; Rerender(true); return; }
                 _open = result.Ticket ?? tk; _replyText = ""; _replyShots.Clear(); _threadProblem = null; Rerender(true);
             });
+            send.IsEnabled = !_busy;
             actions.Children.Add(send);
             if (tk.Status != "closed")
             {

@@ -853,7 +853,9 @@ namespace GT.Windows.Views
             };
             var stack = new StackPanel();
             var rail = new Grid { Margin = new Thickness(0, 20, 0, 0) };
-            rail.Children.Add(new Line { X1 = 30, X2 = 30, Y1 = 24, StrokeThickness = 4, Stroke = Ui.B("LineStrong"), StrokeDashArray = new System.Windows.Media.DoubleCollection { 1.5, 1.5 }, VerticalAlignment = VerticalAlignment.Stretch, Stretch = Stretch.None });
+            var railLine = new Line { X1 = 30, X2 = 30, Y1 = 24, StrokeThickness = 4, Stroke = Ui.B("LineStrong"), StrokeDashArray = new System.Windows.Media.DoubleCollection { 1.5, 1.5 }, VerticalAlignment = VerticalAlignment.Stretch, Stretch = Stretch.None };
+            rail.SizeChanged += (_, e) => railLine.Y2 = Math.Max(24, e.NewSize.Height - 24);
+            rail.Children.Add(railLine);
             foreach (var s in steps)
             {
                 var row = new Grid();

@@ -22,6 +22,7 @@ namespace GT.Windows
             public int    Tries;
         }
 
+        /// <summary>The queue; null when its file is there but can't be read now, so that nothing is written over it.</summary>
         private static List<Item> Read()
         {
             try
@@ -30,22 +31,25 @@ namespace GT.Windows
                     ? JsonConvert.DeserializeObject<List<Item>>(File.ReadAllText(File_)) ?? new List<Item>()
                     : new List<Item>();
             }
-            catch (Exception) { return new List<Item>(); }
+            catch (Exception) { return null; }
         }
 
-        private static void Write(List<Item> items)
+        private static bool Write(List<Item> items)
         {
             try
             {
                 Directory.CreateDirectory(Services.DataDir);
-                if (items.Count == 0) { File.Delete(File_); return; }
-                File.WriteAllText(File_, JsonConvert.SerializeObject(
+                if (items.Count == 0) { File.Delete(File_); return true; }
+                // Written beside and then put in place, so a failed write leaves the queue as it was.
+                File.WriteAllText(File_ + ".tmp", JsonConvert.SerializeObject(
                     items.Skip(Math.Max(0, items.Count - Keep)).ToList()));
+                if (File.Exists(File_)) File.Replace(File_ + ".tmp", File_, null); else File.Move(File_ + ".tmp", File_);
+                return true;
             }
-            catch (IOException) { } catch (UnauthorizedAccessException) { }
+            catch (IOException) { return false; } catch (UnauthorizedAccessException) { return false; }
         }
 
-        public static int Waiting { get { lock (Lock) return Read().Count; } }
+        public static int Waiting { get { lock (Lock) return Read()?.Count ?? 0; } }
 
         /// <summary>Starts working through the queue on a five-minute pulse.</summary>
         public static void Start()
@@ -60,17 +64,18 @@ namespace GT.Windows
 
         /// <summary>
         /// Saves it first, so that if the UI or the process is killed after the
-        /// attempt has been logged, the record isn't lost.
+        /// attempt has been logged, the record isn't lost. One that can't be
+        /// saved is sent at once.
         /// </summary>
         public static void Send(JObject body)
         {
+            bool saved = false;
             lock (Lock)
             {
                 var q = Read();
-                q.Add(new Item { Body = body, At = Store.Now });
-                Write(q);
+                if (q != null) { q.Add(new Item { Body = body, At = Store.Now }); saved = Write(q); }
             }
-            Flush();
+            if (saved) Flush(); else _ = Services.Api.PostResult(body);
         }
 
         public static async void Flush()
@@ -81,7 +86,7 @@ namespace GT.Windows
             {
                 while (true)
                 {
-                    Item next; lock (Lock) next = Read().FirstOrDefault();
+                    Item next; lock (Lock) next = Read()?.FirstOrDefault();
                     if (next == null) return;
 
                     int status = await Services.Api.PostResult(next.Body);
@@ -92,7 +97,7 @@ namespace GT.Windows
                     lock (Lock)
                     {
                         var q = Read();
-                        int i = q.FindIndex(j => j.At == next.At
+                        int i = q == null ? -1 : q.FindIndex(j => j.At == next.At
                                               && JToken.DeepEquals(j.Body["localId"], next.Body["localId"]));
                         if (i >= 0)
                         {

@@ -60,19 +60,27 @@ namespace GT.Windows
 
         static string PathOf(string name) => Path.Combine(Services.DataDir, name + ".json");
 
+        /// <summary>Files that are there but could not be read the last time: what was read in their place is not written over them.
+        /// A file whose content is not JSON stays so, so it is kept beside as .bad and written anew.</summary>
+        static readonly HashSet<string> Unread = new HashSet<string>();
+
         public static T Read<T>(string name, T fallback)
         {
             try
             {
                 var p = PathOf(name);
                 if (!File.Exists(p)) return fallback;
-                return JsonConvert.DeserializeObject<T>(File.ReadAllText(p)) ?? fallback;
+                var value = JsonConvert.DeserializeObject<T>(File.ReadAllText(p));
+                lock (Unread) Unread.Remove(name);
+                return value ?? fallback;
             }
-            catch (Exception) { return fallback; }
+            catch (JsonException) { try { File.Copy(PathOf(name), PathOf(name) + ".bad", true); } catch (Exception) { lock (Unread) Unread.Add(name); } return fallback; }
+            catch (Exception) { lock (Unread) Unread.Add(name); return fallback; }
         }
 
         public static bool Write(string name, object value)
         {
+            lock (Unread) if (Unread.Contains(name)) return false;
             try
             {
                 Directory.CreateDirectory(Services.DataDir);

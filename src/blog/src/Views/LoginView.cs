@@ -90,8 +90,7 @@ namespace GT.Windows.Views {
         public LoginView(string next = null) {
             _next = string.IsNullOrEmpty(next) ? "/profile" : next;
             _tick.Tick += (s, e) => {
-                if (_wait > 0 && --_wait == 0) Render();
-                else if (_wait > 0) UpdateWait?.Invoke();
+                if (_wait > 0) { --_wait; UpdateWait?.Invoke(); }
             };
             _tick.Start();
             Unloaded += (s, e) => { _tick.Stop(); _google?.Cancel(); };

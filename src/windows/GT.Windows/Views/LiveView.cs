@@ -94,7 +94,7 @@ namespace GT.Windows.Views
             var day = _day; var want = _track;
             var b = await Services.Api.LiveBoardOf(track, day == "today" ? info.Day : info.Yesterday, Store.ClientId);
             if (day != _day || want != _track) return; // a later request already won
-            _board = b; _boardLoading = false; Render(keepScroll: true);
+            _board = b; _boardLoading = false; _message = null; Render(keepScroll: true);
         }
 
         void Render(bool keepScroll = false)
@@ -319,6 +319,7 @@ namespace GT.Windows.Views
                     MessageText(L.T("Today's passage couldn't be opened. Check your internet and try again.", "आज का पैसेज नहीं खुला। इंटरनेट देखकर फिर कोशिश करें।"));
                     return;
                 }
+                _message = null;
                 new ExamRunner(exam, variant, variant.Keyboards.FirstOrDefault() ?? "qwerty", passage).ShowInstructions();
             }
             finally { _opening = false; }

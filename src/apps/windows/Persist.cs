@@ -61,7 +61,7 @@ namespace GT.Windows
         static string PathOf(string name) => Path.Combine(Services.DataDir, name + ".json");
 
         /// <summary>Files that are there but could not be read the last time: what was read in their place is not written over them.
-        /// A file whose content is not JSON stays so, so it is kept beside as .bad and written anew.</summary>
+        /// A file whose content is not JSON never reads, so it is copied beside it as .bad and then written anew.</summary>
         static readonly HashSet<string> Unread = new HashSet<string>();
 
         public static T Read<T>(string name, T fallback)

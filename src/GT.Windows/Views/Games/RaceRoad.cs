@@ -108,7 +108,7 @@ namespace GT.Windows.Views.Games
         private void Frame(object sender, EventArgs e)
         {
             double now = _clock.Elapsed.TotalMilliseconds;
-            double dt = Math.Min(0.1, (now - _last) / TrackM);   // seconds this frame
+            double dt = Math.Min(0.1, (now - _last) / 1000.0);   // seconds this frame
             _last = now;
 
             double you = YouProgress(Ms);
@@ -129,7 +129,7 @@ namespace GT.Windows.Views.Games
             }
 
             double wanted = live ? _rate * Boost : 0;
-            _speed += (wanted - _speed) * Math.Min(1, dt * 3);
+            _speed += (wanted - _speed) * Math.Min(1, dt * Ease);
             _x += _speed * dt;
 
             _field.InvalidateVisual();

@@ -39,16 +39,16 @@ namespace GT.Windows.Views.Games
 
         private void SyncHud()
         {
-            SetHud(Game.Points, Game.Level, (Game.Popped % 6) / 6.0);
+            SetHud(Game.Points, Game.Level, (Game.Popped % Arcade.PopsPerLevel) / (double)Arcade.PopsPerLevel);
             if (Game.Combo == _lastCombo && Game.Lives == _lastLives) return;
             _lastCombo = Game.Combo;
             _lastLives = Game.Lives;
             var row = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
-                ToolTip = L.T($"{Game.Lives} of 3 lives left", $"{3} में से {Game.Lives} जान बाकी")
+                ToolTip = L.T($"{Game.Lives} of {Arcade.Lives} lives left", $"{Arcade.Lives} में से {Game.Lives} जान बाकी")
             };
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Arcade.Lives; i++)
                 row.Children.Add(new TextBlock
                 {
                     Text = "♥",

@@ -142,7 +142,7 @@ namespace GT.Windows.Views.Games
         void SyncHud()
         {
             var g = Game;
-            SetHud(g.Points, g.Level, g.Cleared % 3 / 3.0);
+            SetHud(g.Points, g.Level, g.Cleared % Arcade.WordsPerLevel / (double)Arcade.WordsPerLevel);
             // Key on the lock too: a change of only which word is locked must
             // still repaint the word and the button.
             var l = Locked;
@@ -277,7 +277,7 @@ namespace GT.Windows.Views.Games
             if (w <= 0 || h <= 0)
                 return;
             var P = Pal;
-            double H = h / 10;
+            double H = h / Arcade.PitRows;
             _rowH = H;
             _w = w;
             var g = Game;
@@ -289,7 +289,7 @@ namespace GT.Windows.Views.Games
             dc.DrawRectangle(new SolidColorBrush(P.Dark ? P.Surface.Mix(Colors.Black, 0.25) : P.PrimarySoft.Mix(Colors.White, 0.45)),
                 null, new Rect(-4, -4, w + 8, h + 8));
             var line = new Pen(new SolidColorBrush(P.Line.Alpha(0.7)), 1);
-            for (int r = 1; r < 10; r++)
+            for (int r = 1; r < Arcade.PitRows; r++)
                 dc.DrawLine(line, new Point(0, r * H), new Point(w, r * H));
             var lp = new Pen(new SolidColorBrush(P.Red.Alpha(top ? 0.55 + 0.35 * Math.Sin(NowMs / 150.0) : 0.35)), 2);
             lp.DashStyle = new DashStyle(new double[] { 4, 3 }, 0);

@@ -165,8 +165,8 @@ namespace GT.Windows.Views.Learn
                     var pool = new HashSet<string>(Courses.KeysOfPassed(
                         c, id => s != null && s.Stars.TryGetValue(id, out int st) && st >= 1));
                     foreach (string k in keys) pool.Add(k);
-                    long dayish = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-                    lines = Courses.WeakLines(c, keys, pool, $"{c.Id}/weak/{(int)dayish >> 16}");
+                    long nowMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                    lines = Courses.WeakLines(c, keys, pool, $"{c.Id}/weak/{(int)nowMs >> 16}");
                 }
                 if (lines == null || lines.Count == 0)
                 {
@@ -233,7 +233,7 @@ namespace GT.Windows.Views.Learn
         private double _offset;
         private int? _left;
         private bool _helping;
-        private readonly DispatcherTimer _revealTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(1500) };
+        private readonly DispatcherTimer _revealTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(RevealMs) };
         private readonly DispatcherTimer _wrongTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
         private readonly DispatcherTimer _tick = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
 
@@ -333,9 +333,9 @@ namespace GT.Windows.Views.Learn
             if (_ui.Sound)
             {
                 LearnWidgets.Beep(660, 0.12, 0.04);
-                var t2 = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(120) };
-                t2.Tick += delegate { t2.Stop(); LearnWidgets.Beep(880, 0.18, 0.04); };
-                t2.Start();
+                var chime = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(120) };
+                chime.Tick += delegate { chime.Stop(); LearnWidgets.Beep(880, 0.18, 0.04); };
+                chime.Start();
             }
         }
 
@@ -353,9 +353,9 @@ namespace GT.Windows.Views.Learn
         {
             if (!shift && key >= System.Windows.Input.Key.D0 && key <= System.Windows.Input.Key.D9)
             {
-                var ch = LearnKeys.KeyFor((key - System.Windows.Input.Key.D0).ToString(),
+                var digitKey = LearnKeys.KeyFor((key - System.Windows.Input.Key.D0).ToString(),
                     _c.Keyboard == "mangal-inscript" ? "hindi" : "english");
-                if (ch != null) return LearnKeys.KeyId(ch.Value.Item1, ch.Value.Item2);
+                if (digitKey != null) return LearnKeys.KeyId(digitKey.Value.Item1, digitKey.Value.Item2);
             }
             return LearnKeys.KeyId(code, shift);
         }

@@ -249,7 +249,7 @@ namespace GT.Windows.Views.Games
         static readonly string[] OrdEn = { "1st", "2nd", "3rd", "4th" };
         static readonly string[] OrdHi = { "पहला", "दूसरा", "तीसरा", "चौथा" };
 
-        internal static TextBlock zf(string s, double size, string brush = "InkStrong")
+        internal static TextBlock Cell(string s, double size, string brush = "InkStrong")
         {
             var t = Ui.Text(s, size, FontWeights.Black, brush);
             t.HorizontalAlignment = HorizontalAlignment.Right;
@@ -397,10 +397,10 @@ namespace GT.Windows.Views.Games
             return card;
         }
 
-        private sealed class UniformGrid3
+        private sealed class ColumnGrid
         {
             public readonly UniformGrid Panel;
-            public UniformGrid3(int cols) { Panel = new UniformGrid { Columns = cols }; }
+            public ColumnGrid(int cols) { Panel = new UniformGrid { Columns = cols }; }
             public void Add(UIElement e) { Panel.Children.Add(e); }
         }
 
@@ -408,9 +408,9 @@ namespace GT.Windows.Views.Games
         {
             var stack = new StackPanel();
             var box = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center };
-            var plu = Ui.Pingu(o.Place == 1 ? "king" : (o.Place == 2 ? "cheer" : "curious"), 120);
-            plu.HorizontalAlignment = HorizontalAlignment.Center;
-            box.Children.Add(plu);
+            var pingu = Ui.Pingu(o.Place == 1 ? "king" : (o.Place == 2 ? "cheer" : "curious"), 120);
+            pingu.HorizontalAlignment = HorizontalAlignment.Center;
+            box.Children.Add(pingu);
             box.Children.Add(GT.Windows.Views.Learn.P.M(GT.Windows.Views.Learn.P.Center(GT.Windows.Views.Learn.P.Hi(Ui.Eyebrow(L.T("You finished", "आप आए")))), 0, 8, 0, 0));
             if (o.Place <= 3)
             {
@@ -436,12 +436,11 @@ namespace GT.Windows.Views.Games
                     L.T("Time includes +" + Js.ToFixed(o.Penalty, 1) + " s for letters left wrong.",
                         "समय में गलत छोड़े अक्षरों के +" + Js.ToFixed(o.Penalty, 1) + " सेकंड जुड़े हैं।"),
                     14, FontWeights.Bold, "RedDark", wrap: true))), 0, 8, 0, 0));
-            double? fp = o.PrevBest;
-            string fx;
-            if (fp == null) fx = L.T("Your first race.", "आपकी पहली रेस।");
-            else if (o.Wpm > fp) fx = L.T($"New best race speed! +{Js.Round(o.Wpm - fp.Value)} wpm", $"नई बेस्ट रेस स्पीड! +{Js.Round(o.Wpm - fp.Value)} wpm");
-            else fx = L.T($"Your best race: {Js.Round(fp.Value)} wpm", $"आपकी बेस्ट रेस: {Js.Round(fp.Value)} wpm");
-            string foot = fx;
+            double? best = o.PrevBest;
+            string foot;
+            if (best == null) foot = L.T("Your first race.", "आपकी पहली रेस।");
+            else if (o.Wpm > best) foot = L.T($"New best race speed! +{Js.Round(o.Wpm - best.Value)} wpm", $"नई बेस्ट रेस स्पीड! +{Js.Round(o.Wpm - best.Value)} wpm");
+            else foot = L.T($"Your best race: {Js.Round(best.Value)} wpm", $"आपकी बेस्ट रेस: {Js.Round(best.Value)} wpm");
             box.Children.Add(GT.Windows.Views.Learn.P.M(GT.Windows.Views.Learn.P.Center(GT.Windows.Views.Learn.P.Hi(Ui.Text(foot, 14, FontWeights.Bold, "Muted", wrap: true))), 0, 8, 0, 0));
             box.Children.Add(GameParts.RankNote());
             var again = GT.Windows.Views.Learn.P.Btn("↻  " + L.T("Race again", "फिर से रेस"), "BtnPrimary", () => Play());
@@ -469,7 +468,7 @@ namespace GT.Windows.Views.Games
             Grid.SetColumn(makeText, 1);
             makeCar.Children.Add(makeText);
             var choose = GT.Windows.Views.Learn.P.Btn(L.T("Open garage", "गैराज खोलें"), "BtnSecondary", () => { _garage = true; Render(); });
-            Grid Row4() => new Grid
+            Grid StandingsRow() => new Grid
             {
                 ColumnDefinitions =
                 {
@@ -499,11 +498,11 @@ namespace GT.Windows.Views.Games
             head.Children.Add(GT.Windows.Views.Learn.P.M(GT.Windows.Views.Learn.P.Icon("⚑", 18, "InkStrong"), 0, 0, 8, 0));
             head.Children.Add(GT.Windows.Views.Learn.P.Hi(Ui.Text(L.T("Finish line", "फ़िनिश लाइन"), 16, FontWeights.Black, "InkStrong")));
             card.Children.Add(head);
-            var tblH = Row4();
+            var tblH = StandingsRow();
             tblH.Margin = new Thickness(8, 8, 8, 4);
-            Put(tblH, zf("WPM", 11, "Muted"), 2);
-            Put(tblH, GT.Windows.Views.Learn.P.Hi(zf(L.T("Accuracy", "शुद्धता").ToUpperInvariant(), 11, "Muted")), 3);
-            Put(tblH, GT.Windows.Views.Learn.P.Hi(zf(L.T("Time", "समय").ToUpperInvariant(), 11, "Muted")), 4);
+            Put(tblH, Cell("WPM", 11, "Muted"), 2);
+            Put(tblH, GT.Windows.Views.Learn.P.Hi(Cell(L.T("Accuracy", "शुद्धता").ToUpperInvariant(), 11, "Muted")), 3);
+            Put(tblH, GT.Windows.Views.Learn.P.Hi(Cell(L.T("Time", "समय").ToUpperInvariant(), 11, "Muted")), 4);
             card.Children.Add(tblH);
             foreach (var standing in o.Table)
             {
@@ -512,7 +511,7 @@ namespace GT.Windows.Views.Games
                 bool you = c.Kind == "you";
                 double? speed = you ? o.Wpm : (c.Wpm ?? (done ? (double?)(o.Keys / 5.0 / (standing.Ms / 60000.0)) : null));
                 double? acc = you ? o.Accuracy : c.Accuracy;
-                var row = Row4();
+                var row = StandingsRow();
                 Put(row, Medal(standing.Place, 30), 0);
                 var who = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
                 who.Children.Add(GT.Windows.Views.Learn.P.M(RaceCars.Image(c.Skin, 46), 0, 0, 8, 0));
@@ -528,9 +527,9 @@ namespace GT.Windows.Views.Games
                             L.T("pace car", "पेस कार"), 12, FontWeights.Bold, "Muted")), 8, 0, 0, 0),
                         t => t.VerticalAlignment = VerticalAlignment.Center));
                 Put(row, who, 1);
-                Put(row, zf(speed == null || speed == 0 ? "–" : Js.Round(speed.Value).ToString(), 15, "InkStrong"), 2);
-                Put(row, zf(acc == null || acc == 0 ? "–" : Js.ToFixed(acc.Value, 1) + "%", 14, "InkStrong"), 3);
-                Put(row, GT.Windows.Views.Learn.P.Hi(zf(done ? Js.ToFixed(standing.Ms / 1000.0, 1) + " s" : L.T("racing", "दौड़ रहे"), 14, "InkStrong")), 4);
+                Put(row, Cell(speed == null || speed == 0 ? "–" : Js.Round(speed.Value).ToString(), 15, "InkStrong"), 2);
+                Put(row, Cell(acc == null || acc == 0 ? "–" : Js.ToFixed(acc.Value, 1) + "%", 14, "InkStrong"), 3);
+                Put(row, GT.Windows.Views.Learn.P.Hi(Cell(done ? Js.ToFixed(standing.Ms / 1000.0, 1) + " s" : L.T("racing", "दौड़ रहे"), 14, "InkStrong")), 4);
                 card.Children.Add(new Border
                 {
                     Child = row, Padding = new Thickness(8), CornerRadius = new CornerRadius(12),
@@ -669,15 +668,15 @@ namespace GT.Windows.Views.Games
                     body.Children.Add(dock);
                     return;
                 }
-                var u = new UniformGrid3(3);
+                var grid = new ColumnGrid(3);
                 if (cars.Count > 0)
                 {
                     foreach (var c in cars)
                     {
                         var on = picked != null && picked.Value.Id == c.Id;
-                        var avg = RaceCars.CarSkin(c.Id, on ? picked.Value.Hex : c.Color);
+                        var skin = RaceCars.CarSkin(c.Id, on ? picked.Value.Hex : c.Color);
                         var sc = new StackPanel();
-                        sc.Children.Add(new Border { Background = Ui.B("Surface2"), CornerRadius = new CornerRadius(12), Child = RaceCars.Image(avg, 220) });
+                        sc.Children.Add(new Border { Background = Ui.B("Surface2"), CornerRadius = new CornerRadius(12), Child = RaceCars.Image(skin, 220) });
                         var nm = Ui.Text(c.Name, 14, FontWeights.ExtraBold, "InkStrong");
                         nm.TextTrimming = TextTrimming.CharacterEllipsis;
                         nm.Margin = new Thickness(0, 6, 0, 0);
@@ -699,17 +698,17 @@ namespace GT.Windows.Views.Games
                         {
                             openCar = c; color = on ? picked.Value.Hex : c.Color; Inner();
                         };
-                        u.Add(card);
+                        grid.Add(card);
                     }
                 }
                 else
                 {
-                    foreach (var pair in RaceCars.Skins.Where(k => k.Price == 0))
+                    foreach (var skin in RaceCars.Skins.Where(k => k.Price == 0))
                     {
-                        bool on = driving == pair.Id;
+                        bool on = driving == skin.Id;
                         var sc = new StackPanel();
-                        sc.Children.Add(RaceCars.Image(pair.Id, 150));
-                        sc.Children.Add(GT.Windows.Views.Learn.P.M(GT.Windows.Views.Learn.P.Hi(Ui.Text(L.T(pair.En, pair.Hi), 14, FontWeights.ExtraBold, "InkStrong")), 0, 6, 0, 0));
+                        sc.Children.Add(RaceCars.Image(skin.Id, 150));
+                        sc.Children.Add(GT.Windows.Views.Learn.P.M(GT.Windows.Views.Learn.P.Hi(Ui.Text(L.T(skin.En, skin.Hi), 14, FontWeights.ExtraBold, "InkStrong")), 0, 6, 0, 0));
                         var card = new Border
                         {
                             Child = sc, Padding = new Thickness(8), Margin = new Thickness(0, 0, 8, 8),
@@ -717,12 +716,12 @@ namespace GT.Windows.Views.Games
                             Cursor = System.Windows.Input.Cursors.Hand,
                             BorderBrush = Ui.B(on ? "Blue" : "Line"), Background = Ui.B(on ? "BlueSoft" : "Surface"),
                         };
-                        string id = pair.Id;
+                        string id = skin.Id;
                         card.MouseLeftButtonUp += (s, e) => { ChooseSkin(id); _garage = false; Render(); };
-                        u.Add(card);
+                        grid.Add(card);
                     }
                 }
-                body.Children.Add(u.Panel);
+                body.Children.Add(grid.Panel);
             }
             Inner();
             return dim;

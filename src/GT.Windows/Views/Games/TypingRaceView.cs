@@ -522,7 +522,7 @@ namespace GT.Windows.Views.Games
                 nm.VerticalAlignment = VerticalAlignment.Center;
                 who.Children.Add(nm);
                 if (c.Kind == "bot")
-                    who.Children.Add(GT.Windows.Views.Learn.Fluent.Also(
+                    who.Children.Add(GT.Windows.Views.Learn.ObjectExtensions.Also(
                         GT.Windows.Views.Learn.P.M(GT.Windows.Views.Learn.P.Hi(Ui.Text(
                             L.T("pace car", "पेस कार"), 12, FontWeights.Bold, "Muted")), 8, 0, 0, 0),
                         t => t.VerticalAlignment = VerticalAlignment.Center));

@@ -198,17 +198,17 @@ namespace GT.Windows.Views.Learn
             var lesson = new StackPanel();
             lesson.Children.Add(Ui.Text(t("Lesson 2 · D and K", "लेसन 2 · D और K").ToUpperInvariant(),
                 11, FontWeights.Black, "ScreenMuted"));
-            var rr = new TextBlock
+            var line = new TextBlock
             {
                 FontFamily = new FontFamily("Consolas"),
                 FontSize = 24,
                 FontWeight = FontWeights.Black,
                 Margin = new Thickness(0, 8, 0, 0),
             };
-            rr.Inlines.Add(new Run("dkdk ") { Foreground = Ui.B("Green") });
-            rr.Inlines.Add(new Run("k") { Background = Ui.B("Yellow"), Foreground = Ui.B("Screen") });
-            rr.Inlines.Add(new Run("dk kdk") { Foreground = Ui.B("ScreenMuted") });
-            lesson.Children.Add(rr);
+            line.Inlines.Add(new Run("dkdk ") { Foreground = Ui.B("Green") });
+            line.Inlines.Add(new Run("k") { Background = Ui.B("Yellow"), Foreground = Ui.B("Screen") });
+            line.Inlines.Add(new Run("dk kdk") { Foreground = Ui.B("ScreenMuted") });
+            lesson.Children.Add(line);
 
             var kb = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 16, 0, 0) };
             foreach (var ch in "ASDFGHJKL")
@@ -248,7 +248,7 @@ namespace GT.Windows.Views.Learn
         }
     }
 
-    static class Fluent
+    static class ObjectExtensions
     {
         public static T Also<T>(this T x, Action<T> a) { a(x); return x; }
     }

@@ -270,9 +270,9 @@ namespace GT.Windows.Views.Games
                     {
                         // A rising two-note chime for a finished text.
                         Beep(660, 0.10);
-                        var t5 = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(110) };
-                        t5.Tick += (s, e) => { t5.Stop(); Beep(880, 0.16); };
-                        t5.Start();
+                        var chime = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(110) };
+                        chime.Tick += (s, e) => { chime.Stop(); Beep(880, 0.16); };
+                        chime.Start();
                     }
                     Finish(t); break;
                 case StageEvent.Miss:
@@ -296,13 +296,13 @@ namespace GT.Windows.Views.Games
         private StageTick TickNow()
         {
             var share = _core.Share();
-            var sec = !_start.HasValue ? 0 : Math.Max(0, Now - _start.Value);
-            if (_doneMs.HasValue && _core.Ended && _start.HasValue) sec = Math.Max(0, Now - _start.Value);
-            var running = _doneMs.HasValue && sec < _doneMs.Value;
+            var ms = !_start.HasValue ? 0 : Math.Max(0, Now - _start.Value);
+            if (_doneMs.HasValue && _core.Ended && _start.HasValue) ms = Math.Max(0, Now - _start.Value);
+            var running = _doneMs.HasValue && ms < _doneMs.Value;
             var at = running
-                ? share + (1 - share) * Math.Min(1, Math.Max(0, sec - _rawMs) / Math.Max(1, _doneMs.Value - _rawMs))
+                ? share + (1 - share) * Math.Min(1, Math.Max(0, ms - _rawMs) / Math.Max(1, _doneMs.Value - _rawMs))
                 : _doneMs.HasValue ? 1 : share;
-            return new StageTick { Progress = at, Ms = sec, Started = _start.HasValue, DoneMs = running ? (double?)null : _doneMs };
+            return new StageTick { Progress = at, Ms = ms, Started = _start.HasValue, DoneMs = running ? (double?)null : _doneMs };
         }
 
         private void RenderClock()
@@ -426,7 +426,7 @@ namespace GT.Windows.Views.Games
         }
 
         // The chip above a line: the word's category and the SSC-frequency star.
-        private FrameworkElement Tag(Row row)
+        private FrameworkElement Tags(Row row)
         {
             Vocab.Categories.TryGetValue(row.Tag ?? "", out var cat);
             if (row.Tag == null && row.Hint == null) return null;
@@ -507,7 +507,7 @@ namespace GT.Windows.Views.Games
             var inner = new StackPanel();
             if (now != null)
             {
-                var tag = Tag(now);
+                var tag = Tags(now);
                 if (tag != null) inner.Children.Add(tag);
                 inner.Children.Add(RowBlock(now, c.Row, c, wrong, bad, 30, true));
             }
@@ -530,7 +530,7 @@ namespace GT.Windows.Views.Games
         {
             var col = new StackPanel { MaxWidth = 1024 };
             var now = c.Row < rows.Count ? rows[c.Row] : null;
-            var tag = now != null ? Tag(now) : null;
+            var tag = now != null ? Tags(now) : null;
             col.Children.Add(tag ?? (FrameworkElement)new Border());
             var first = Math.Max(0, c.Row - 1);
             Inline nowInline = null;

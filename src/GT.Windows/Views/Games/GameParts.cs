@@ -131,10 +131,10 @@ internal static class GameParts
             }
             DockPanel.SetDock(chips, Dock.Right);
             bar.Children.Add(chips);
-            var title_ = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
-            title_.Children.Add(P.Icon("🏆", 16, "YellowDark").M(right: 8));
-            title_.Children.Add(Ui.Text(title, 16, FontWeights.Black, "InkStrong").Hi());
-            bar.Children.Add(title_);
+            var heading = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
+            heading.Children.Add(P.Icon("🏆", 16, "YellowDark").M(right: 8));
+            heading.Children.Add(Ui.Text(title, 16, FontWeights.Black, "InkStrong").Hi());
+            bar.Children.Add(heading);
             body.Children.Add(bar);
             var list = new StackPanel { Margin = new Thickness(0, 12, 0, 0) };
             for (int i = 0; i < 3; i++) list.Children.Add(new Border { Height = 36, CornerRadius = new CornerRadius(12), Background = Ui.B("Surface2"), Margin = new Thickness(0, 0, 0, 8) });

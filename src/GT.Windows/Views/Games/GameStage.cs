@@ -10,7 +10,6 @@ using GT.Windows.Views.Learn;
 using Brushes = System.Windows.Media.Brushes;
 using Key = System.Windows.Input.Key;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
-using Men = System.Windows.Input.Keyboard;
 
 namespace GT.Windows.Views.Games;
 

@@ -26,7 +26,7 @@ namespace GT.Windows.Views.Games
             string keyName(string id) => id.StartsWith("char:") ? id.Substring(5) : LearnKeys.KeyName(keyboard, id);
             string keyShort(string id) => id.StartsWith("char:") ? id.Substring(5) : id == "Space" ? "␣" : keyName(id).Replace("Shift + ", "⇧");
             int bad = Engine.Score(done.Presses, done.Seconds).Item2;
-            LessonResult res = Metrics.Analyze(GameAnalysis.KeyPresses(done.Presses).Cast<Press>().ToList());
+            LessonResult res = Metrics.Analyze(GameAnalysis.KeyPresses(done.Presses));
             var wordRows = GameAnalysis.TypedWords(done.TextRows, done.Cursor, done.Presses);
             GameAnalysis.Summary summary = GameAnalysis.WordSummary(wordRows);
             double[] thirds = GameAnalysis.SpeedThirds(done.Presses, done.Seconds);
@@ -62,28 +62,28 @@ namespace GT.Windows.Views.Games
                 "लाल: गलत छोड़ा। पीला: गलती सुधारी। दबाए गए गलत बटन शब्द के ऊपर लिखे हैं (… = अक्षर छूटे)। नारंगी लाइन: यहाँ रुके। बॉक्स: अंक और चिह्न।"),
                 14, FontWeights.SemiBold, "Muted", wrap: true)), 0, 4, 0, 0));
             var wrap = new WrapPanel { Margin = new Thickness(0, 12, 0, 0) };
-            foreach (var row in wordRows.SelectMany(x => x))
+            foreach (var word in wordRows.SelectMany(x => x))
             {
                 var tile = new StackPanel { Margin = new Thickness(0, 0, 8, 6), VerticalAlignment = VerticalAlignment.Bottom };
-                var distinct = row.Misses.Distinct().ToList();
+                var distinct = word.Misses.Distinct().ToList();
                 string keys = string.Join(" ", distinct.Take(3).Select(keyShort))
-                    + (distinct.Count > 3 ? $" +{distinct.Count - 3}" : "") + (row.Cut ? " …" : "");
+                    + (distinct.Count > 3 ? $" +{distinct.Count - 3}" : "") + (word.Cut ? " …" : "");
                 var missed = Ui.Text(keys, 11, FontWeights.Black, "RedDark", wrap: false);
                 missed.MinHeight = 16;
                 missed.HorizontalAlignment = HorizontalAlignment.Center;
                 tile.Children.Add(missed);
                 // The exercise's own text, untouched.
-                var t = Ui.Text(row.Text, 16, FontWeights.ExtraBold, row.Left ? "RedDark" : "InkStrong", wrap: false);
+                var t = Ui.Text(word.Text, 16, FontWeights.ExtraBold, word.Left ? "RedDark" : "InkStrong", wrap: false);
                 if (hi) t.FontFamily = Ui.F("Hindi");
-                if (row.Slow) t.TextDecorations = new TextDecorationCollection { new TextDecoration(TextDecorationLocation.Underline, new Pen(Ui.B("Orange"), 3), 4, TextDecorationUnit.Pixel, TextDecorationUnit.Pixel) };
+                if (word.Slow) t.TextDecorations = new TextDecorationCollection { new TextDecoration(TextDecorationLocation.Underline, new Pen(Ui.B("Orange"), 3), 4, TextDecorationUnit.Pixel, TextDecorationUnit.Pixel) };
                 var pill = new Border
                 {
                     Child = t, CornerRadius = new CornerRadius(6), Padding = new Thickness(4, 4, 4, 4),
-                    Background = row.Left ? Ui.B("RedSoft") : row.Misses.Count > 0 ? Ui.B("YellowSoft") : Brushes.Transparent,
-                    BorderBrush = Ui.B("Orange"), BorderThickness = new Thickness(row.Drill ? 2 : 0)
+                    Background = word.Left ? Ui.B("RedSoft") : word.Misses.Count > 0 ? Ui.B("YellowSoft") : Brushes.Transparent,
+                    BorderBrush = Ui.B("Orange"), BorderThickness = new Thickness(word.Drill ? 2 : 0)
                 };
-                if (row.Misses.Count > 0) pill.ToolTip = L.T("Pressed: " + string.Join(", ", row.Misses.Select(keyName)),
-                    "दबाया: " + string.Join(", ", row.Misses.Select(keyName)));
+                if (word.Misses.Count > 0) pill.ToolTip = L.T("Pressed: " + string.Join(", ", word.Misses.Select(keyName)),
+                    "दबाया: " + string.Join(", ", word.Misses.Select(keyName)));
                 tile.Children.Add(pill);
                 wrap.Children.Add(tile);
             }

@@ -161,7 +161,7 @@ namespace GT.Windows.Views.Games
             this.PreviewTextInput += OnTextInput;
             this.Loaded += delegate
             {
-                Keyboard_Focus();
+                TakeFocus();
                 if (!_hooked)
                 {
                     _hooked = true;
@@ -173,7 +173,7 @@ namespace GT.Windows.Views.Games
             this.Unloaded += delegate { Stop(); };
         }
 
-        private void Keyboard_Focus()
+        private void TakeFocus()
         {
             System.Windows.Input.Keyboard.Focus(this);
         }
@@ -228,8 +228,8 @@ namespace GT.Windows.Views.Games
             this._level.Text = level.ToString();
 
             // The track has no width before its first layout.
-            FrameworkElement trow = (FrameworkElement)this._levelFill.Parent;
-            this._levelFill.Width = Math.Max(0, trow.ActualWidth > 0 ? trow.ActualWidth : 176) * Js.Round(progress * 100) / 100;
+            FrameworkElement track = (FrameworkElement)this._levelFill.Parent;
+            this._levelFill.Width = Math.Max(0, track.ActualWidth > 0 ? track.ActualWidth : 176) * Js.Round(progress * 100) / 100;
         }
 
         public static string Grouped(int n)
@@ -481,7 +481,7 @@ namespace GT.Windows.Views.Games
             {
                 SetStatus(ArcadePlay.Status.Run);
             }
-            Keyboard_Focus();
+            TakeFocus();
         }
 
         private void OnEscape()
@@ -657,10 +657,10 @@ namespace GT.Windows.Views.Games
             // Numpad digits map to the digit keys of the layout.
             if (key >= Key.NumPad0 && key <= Key.NumPad9)
             {
-                ValueTuple<string, bool>? placement = Core.Learn.LearnKeys.KeyFor(((int)key - (int)Key.NumPad0).ToString(), this.Keyboard == "mangal-inscript" ? "hindi" : "english");
-                if (placement != null)
+                ValueTuple<string, bool>? digitKey = Core.Learn.LearnKeys.KeyFor(((int)key - (int)Key.NumPad0).ToString(), this.Keyboard == "mangal-inscript" ? "hindi" : "english");
+                if (digitKey != null)
                 {
-                    return Core.Learn.LearnKeys.KeyId(placement.Value.Item1, placement.Value.Item2);
+                    return Core.Learn.LearnKeys.KeyId(digitKey.Value.Item1, digitKey.Value.Item2);
                 }
             }
             return Core.Learn.LearnKeys.KeyId(code, shift);

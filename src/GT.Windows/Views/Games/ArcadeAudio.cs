@@ -267,7 +267,7 @@ namespace GT.Windows.Views.Games
                     nAvgBytesPerSec = Rate * 2, nBlockAlign = 2, wBitsPerSample = 16 };
                 if (waveOutOpen(out IntPtr h, -1, ref fmt, IntPtr.Zero, IntPtr.Zero, 0) != 0) { _failed = true; return; }
                 int hdrSize = Marshal.SizeOf(typeof(WaveHdr));
-                var bufs = new IntPtr[Buffers]; var short1 = new short[BufSamples];
+                var bufs = new IntPtr[Buffers]; var samples = new short[BufSamples];
                 for (int i = 0; i < Buffers; i++)
                 {
                     var data = Marshal.AllocHGlobal(BufSamples * 2);
@@ -285,8 +285,8 @@ namespace GT.Windows.Views.Games
                     {
                         int f = Marshal.ReadInt32(h2, flagsOffset);
                         if ((f & 1) == 0) continue;                          // driver still has it
-                        Fill(short1);
-                        IntPtr data = Marshal.ReadIntPtr(h2); Marshal.Copy(short1, 0, data, BufSamples);
+                        Fill(samples);
+                        IntPtr data = Marshal.ReadIntPtr(h2); Marshal.Copy(samples, 0, data, BufSamples);
                         Marshal.WriteInt32(h2, flagsOffset, Marshal.ReadInt32(h2, flagsOffset) & ~1);
                         waveOutWrite(h, h2, hdrSize);
                         any = true;

@@ -124,7 +124,7 @@ namespace GT.Windows.Views.Games
 
         static readonly Dictionary<string, ImageSource> Pics = new Dictionary<string, ImageSource>();
 
-        static BitmapSource Load(string name, System.Windows.Media.PixelFormat f)
+        static BitmapSource LoadArt(string name, System.Windows.Media.PixelFormat f)
         {
             var bmp = new BitmapImage();
             bmp.BeginInit();
@@ -146,8 +146,8 @@ namespace GT.Windows.Views.Games
             try
             {
                 var view = top ? "top" : "card";
-                var art = Load(car.Id + "-" + view, PixelFormats.Bgra32);
-                var mask = Load(car.Id + "-" + view + "Mask", PixelFormats.Gray8);
+                var art = LoadArt(car.Id + "-" + view, PixelFormats.Bgra32);
+                var mask = LoadArt(car.Id + "-" + view + "Mask", PixelFormats.Gray8);
                 var w = art.PixelWidth; var h = art.PixelHeight;
                 var px = new byte[w * h * 4];
                 art.CopyPixels(px, w * 4, 0);

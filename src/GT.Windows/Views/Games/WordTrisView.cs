@@ -15,10 +15,10 @@ namespace GT.Windows.Views.Games {
 
         public WordTrisPlay Current;
 
-        /// <summary>WordTris タイピング言語。今のキーボードに従います。</summary>
+        /// <summary>The language WordTris is typed in; it follows the current keyboard.</summary>
         string Language => Practice.LanguageOf(_keyboard);
 
-        /// <summary>その言語の保存済み単語モード。なければ既定のもの。</summary>
+        /// <summary>The language's saved word mode, else its default one.</summary>
         static string ModeFor(string lang) {
             Store.GamePrefs g = Store.GetGamePrefs();
             string saved = lang == "hindi" ? g.WordtrisModeHi : g.WordtrisMode;
@@ -38,19 +38,19 @@ namespace GT.Windows.Views.Games {
         void PickKeyboard(string k) {
             _keyboard = k;
             Store.SaveGamePrefs(p => p.Keyboard = k);
-            // キーボードの言語が変わったらメニューも合わせる
+            // When the keyboard's language changes, the modes follow it
             _mode = ModeFor(Language);
             Render();
         }
 
         void Pick(string m) {
             _mode = m;
-            // ヒンディー語のモードは別に保存する
+            // Hindi modes are saved apart
             Store.SaveGamePrefs(p => { if (Language == "hindi") p.WordtrisModeHi = m; else p.WordtrisMode = m; });
             Render();
         }
 
-        /// <summary>リーダーボード見出し: モードの名前が入る</summary>
+        /// <summary>The leaderboard heading, with the mode's name in it</summary>
         string BoardTitle {
             get {
                 var m = Arcade.WordTrisModes.FirstOrDefault(x => x.Id == _mode);
@@ -74,15 +74,15 @@ namespace GT.Windows.Views.Games {
                 WordTrisState s = play.Game;
                 double acc = Arcade.AccuracyOf(s);
                 Skill.Record("wordtris", s.Level);
-                (Best prev, bool became) = Store.RecordBest("wordtris", mode, kb, s.Points, acc);
-                if (became && prev != null) Confetti.Play(true);
+                (Best prev, bool isBest) = Store.RecordBest("wordtris", mode, kb, s.Points, acc);
+                if (isBest && prev != null) Confetti.Play(true);
                 var o = new ArcadeOutcome {
                     Points = s.Points,
                     Level = s.Level,
                     Accuracy = acc,
                     Played = s.T,
                     Prev = prev,
-                    IsBest = became,
+                    IsBest = isBest,
                     Extra = {
                         (L.T("Words cleared", "साफ़ किए शब्द"), s.Cleared.ToString()),
                         (L.T("Best streak", "बेस्ट स्ट्रीक"), "×" + s.BestStreak),

@@ -13,7 +13,7 @@ namespace GT.Windows.Views.Games
 {
     public class VocabRacerView : UserControl
     {
-        // ===== shop (selections persist between rounds) =====
+        // ===== setup (selections persist between rounds) =====
         private string _keyboard = "qwerty";
         private int _time = 60;
         private string _layout = "stack";
@@ -230,17 +230,17 @@ namespace GT.Windows.Views.Games
                 page.Children.Add(GameParts.Header("cool", "Vocab Racer",
                     L.T("Race the clock while you learn exam words: one-word substitutions, idioms, synonyms and more.",
                         "घड़ी से रेस लगाइए और परीक्षा के शब्द सीखिए: एक शब्द, मुहावरे, पर्यायवाची और भी बहुत कुछ।")));
-                var shop = new StackPanel();
-                shop.Children.Add(GameParts.Label(L.T("Keyboard", "कीबोर्ड")));
-                shop.Children.Add(GameParts.KeyboardChips(_keyboard, k =>
+                var setup = new StackPanel();
+                setup.Children.Add(GameParts.Label(L.T("Keyboard", "कीबोर्ड")));
+                setup.Children.Add(GameParts.KeyboardChips(_keyboard, k =>
                 {
                     if (_phase == "loading") return;   // the round being built is for this keyboard
                     _keyboard = k;
                     Store.SaveGamePrefs(p => p.Keyboard = k);
                     Render();
                 }));
-                shop.Children.Add(P.M(GameParts.Label(L.T("Words", "शब्द")), 0, 8, 0, 8));
-                shop.Children.Add(GameParts.MultiChips(Kinds,
+                setup.Children.Add(P.M(GameParts.Label(L.T("Words", "शब्द")), 0, 8, 0, 8));
+                setup.Children.Add(GameParts.MultiChips(Kinds,
                     Vocab.WordKinds[Language].Select(k => (k.Item1, L.T(k.Item2, k.Item3))),
                     v =>
                     {
@@ -252,16 +252,16 @@ namespace GT.Windows.Views.Games
                         });
                         Render();
                     }, L.T("All (mixed)", "सभी (मिले-जुले)")));
-                shop.Children.Add(P.M(Ui.Text(L.T("Pick one or more.", "एक या ज़्यादा चुनिए।"), 12, FontWeights.Bold, "Muted", true), 0, 0, 0, 8));
-                shop.Children.Add(P.M(GameParts.Label(L.T("Time", "समय")), 0, 8, 0, 8));
-                shop.Children.Add(GameParts.Chips(_time, Vocab.Times.Select(s => (s, TimeLabel(s))), v =>
+                setup.Children.Add(P.M(Ui.Text(L.T("Pick one or more.", "एक या ज़्यादा चुनिए।"), 12, FontWeights.Bold, "Muted", true), 0, 0, 0, 8));
+                setup.Children.Add(P.M(GameParts.Label(L.T("Time", "समय")), 0, 8, 0, 8));
+                setup.Children.Add(GameParts.Chips(_time, Vocab.Times.Select(s => (s, TimeLabel(s))), v =>
                 {
                     _time = v;
                     Store.SaveGamePrefs(p => p.VocabTime = v);
                     Render();
                 }));
-                shop.Children.Add(P.M(GameParts.Label(L.T("Lines", "लाइनें")), 0, 8, 0, 8));
-                shop.Children.Add(GameParts.Chips(_layout, new[]
+                setup.Children.Add(P.M(GameParts.Label(L.T("Lines", "लाइनें")), 0, 8, 0, 8));
+                setup.Children.Add(GameParts.Chips(_layout, new[]
                 {
                     ("stack", L.T("Three lines", "तीन लाइनें")),
                     ("line", L.T("One long line", "एक लंबी लाइन"))
@@ -272,10 +272,10 @@ namespace GT.Windows.Views.Games
                     Render();
                 }));
                 var best = Store.GetBest("vocab", Mode, _keyboard);
-                shop.Children.Add(GameParts.StartRow(
+                setup.Children.Add(GameParts.StartRow(
                     best != null ? L.T("Your best: " + Js.Round(best.Score) + " wpm", "आपका बेस्ट: " + Js.Round(best.Score) + " wpm") : L.T("No best yet.", "अभी कोई बेस्ट नहीं।"),
                     () => _ = Play(), _phase == "loading"));
-                var card = Ui.Card(shop, new Thickness(20));
+                var card = Ui.Card(setup, new Thickness(20));
                 card.Margin = new Thickness(0, 24, 0, 0);
                 page.Children.Add(card);
             }

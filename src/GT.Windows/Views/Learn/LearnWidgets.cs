@@ -45,7 +45,7 @@ namespace GT.Windows.Views.Learn
                 _handsImg.Freeze();
             }
             canvas.Children.Add(new Image { Source = _handsImg, Width = H.W, Height = H.H, Opacity = ghost ? .62 : 1 });
-            var night = ((SolidColorBrush)Ui.B("Yellow")).Color;
+            var highlight = ((SolidColorBrush)Ui.B("Yellow")).Color;
             foreach (var (key, id) in Parts)
             {
                 var sh = H.Shapes[key];
@@ -54,7 +54,7 @@ namespace GT.Windows.Views.Learn
                 bool on = fs.Contains(id);
                 canvas.Children.Add(new Ellipse
                 {
-                    Width = r * 2, Height = r * 2, Fill = new SolidColorBrush(on ? night : Tip[id]),
+                    Width = r * 2, Height = r * 2, Fill = new SolidColorBrush(on ? highlight : Tip[id]),
                     Opacity = on ? .9 : .55, Clip = g,
                 });
                 var around = g.Clone();
@@ -74,8 +74,8 @@ namespace GT.Windows.Views.Learn
                 grad.GradientStops.Add(new GradientStop(Color.FromArgb(0, 255, 255, 255), 1));
                 canvas.Children.Add(new Path
                 {
-                    Data = g, Fill = new SolidColorBrush(Color.FromArgb(128, night.R, night.G, night.B)),
-                    Stroke = new SolidColorBrush(night), StrokeThickness = 7, StrokeLineJoin = PenLineJoin.Round,
+                    Data = g, Fill = new SolidColorBrush(Color.FromArgb(128, highlight.R, highlight.G, highlight.B)),
+                    Stroke = new SolidColorBrush(highlight), StrokeThickness = 7, StrokeLineJoin = PenLineJoin.Round,
                     OpacityMask = grad,
                 });
             }
@@ -136,12 +136,12 @@ namespace GT.Windows.Views.Learn
                 Width = 400, Height = 210,
                 Fill = new LinearGradientBrush(((SolidColorBrush)Ui.B(bg)).Color, ((SolidColorBrush)Ui.B(bg2)).Color, new Point(0, 0), new Point(1, 1)),
             });
-            void X(double cx, double cy, double r)
+            void Circle(double cx, double cy, double r)
             {
                 var e = new Ellipse { Width = r * 2, Height = r * 2, Fill = Ui.B("ScreenInk"), Opacity = .08 };
                 Canvas.SetLeft(e, cx - r); Canvas.SetTop(e, cy - r); c.Children.Add(e);
             }
-            X(370, 20, 80); X(10, 210, 70);
+            Circle(370, 20, 80); Circle(10, 210, 70);
             int[] off = { 0, 11, 25 };
             for (int row = 0; row < 3; row++)
             {
@@ -190,16 +190,16 @@ namespace GT.Windows.Views.Learn
         /// <summary>The character a key types, with its key name (and Shift mark) beneath.</summary>
         public static Border KeyCap(string keyboard, string id, double size = 18)
         {
-            var (on, hi, shift) = LearnKeys.KeyCap(keyboard, id);
+            var (ch, label, shift) = LearnKeys.KeyCap(keyboard, id);
             var stack = new StackPanel();
             stack.Children.Add(new TextBlock
             {
-                Text = on, FontFamily = Ui.F("Hindi"), FontSize = size, FontWeight = FontWeights.Black,
+                Text = ch, FontFamily = Ui.F("Hindi"), FontSize = size, FontWeight = FontWeights.Black,
                 Foreground = Ui.B("InkStrong"), HorizontalAlignment = HorizontalAlignment.Center,
             });
             stack.Children.Add(new TextBlock
             {
-                Text = shift ? "⇧ " + hi : hi, FontSize = 10, FontWeight = FontWeights.Black,
+                Text = shift ? "⇧ " + label : label, FontSize = 10, FontWeight = FontWeights.Black,
                 Foreground = Ui.B("Muted"), HorizontalAlignment = HorizontalAlignment.Center,
             });
             return new Border

@@ -47,8 +47,8 @@ namespace GT.Windows.Views.Learn
             var today = DateTime.ParseExact(Progress.IndiaDay(), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var days = Enumerable.Range(0, 14)
                 .Select(i => today.AddDays(i - 13).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture))
-                .Select(d => (d, ms: progress.Days.TryGetValue(d, out var v) ? v : 0.0)).ToList();
-            double dayMax = Math.Max(30, days.Max(d => d.ms));
+                .Select(d => (d, xp: progress.Days.TryGetValue(d, out var v) ? v : 0.0)).ToList();
+            double dayMax = Math.Max(30, days.Max(d => d.xp));
             var trend = lessons.Where(l => s.Best.TryGetValue(l.Id, out var v) && v[0] > 0).Select(l => (l, wpm: s.Best[l.Id][0])).ToList();
             double trendMax = Math.Max(10, trend.Count > 0 ? trend.Max(r => r.wpm) : 0);
 
@@ -100,9 +100,9 @@ namespace GT.Windows.Views.Learn
                     VerticalAlignment = VerticalAlignment.Bottom,
                     Margin = new Thickness(2, 0, 2, 0),
                     CornerRadius = new CornerRadius(4, 4, 0, 0),
-                    Background = Ui.B(d.ms > 0 ? "Primary" : "Surface2"),
-                    Height = Math.Max(4, d.ms / dayMax * 100) * 1.28,
-                    ToolTip = d.d + ": " + P.N(d.ms) + " XP"
+                    Background = Ui.B(d.xp > 0 ? "Primary" : "Surface2"),
+                    Height = Math.Max(4, d.xp / dayMax * 100) * 1.28,
+                    ToolTip = d.d + ": " + P.N(d.xp) + " XP"
                 });
             }
             tp.Children.Add(bars);

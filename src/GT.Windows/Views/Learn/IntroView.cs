@@ -20,8 +20,8 @@ namespace GT.Windows.Views.Learn
 
         private int _i;
         private readonly List<string> _pressed = new List<string>();
-        private readonly List<(string face, string[] h, Func<UIElement> content)> _slides
-            = new List<(string face, string[] h, Func<UIElement> content)>();
+        private readonly List<(string face, string[] title, Func<UIElement> content)> _slides
+            = new List<(string face, string[] title, Func<UIElement> content)>();
 
         public IntroView(Course c, string nextHref)
         {
@@ -226,7 +226,7 @@ namespace GT.Windows.Views.Learn
 
         private void Render()
         {
-            var (face, h, content) = _slides[_i];
+            var (face, title, content) = _slides[_i];
             var grid = new Grid();
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             grid.RowDefinitions.Add(new RowDefinition());
@@ -254,7 +254,7 @@ namespace GT.Windows.Views.Learn
 
             var body = new StackPanel { MaxWidth = 768, Margin = new Thickness(16, 24, 16, 24), VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
             if (face != null) body.Children.Add(Ui.Pingu(Done ? "joy" : face, 110));
-            body.Children.Add(P.M(P.Center(P.Hi(Ui.Text(t(h[0], h[1]), 30, FontWeights.Black, "InkStrong", true))), 0, 12, 0, 16));
+            body.Children.Add(P.M(P.Center(P.Hi(Ui.Text(t(title[0], title[1]), 30, FontWeights.Black, "InkStrong", true))), 0, 12, 0, 16));
             UIElement col = content();
             if (col is FrameworkElement fe) fe.HorizontalAlignment = HorizontalAlignment.Center;
             body.Children.Add(col);

@@ -89,7 +89,7 @@ namespace GT.Core.Tests
         [InlineData("mangal-inscript")]
         [InlineData("kruti-dev")]
         [InlineData("mangal-remington")]
-        public void InscriptKeysLessonAsksOnlyForTheKeysTaughtSoFar(string course)
+        public void HindiKeysLessonAsksOnlyForTheKeysTaughtSoFar(string course)
         {
             Course c = Courses.ById(course);
             var taught = new List<string>();

@@ -191,7 +191,7 @@ namespace GT.Core.Tests
                 new DiffOp { Kind = OpKind.Wrong, Reason = "Wrong / misspelt word", Original = "the,", Typed = "teh" },
             };
             LetterSlip slip = Assert.Single(Insights.LetterSlips(ops, false));
-            Assert.Equal(("swap", "ei", "ie"), (slip.Edit.T, slip.Edit.Want, slip.Edit.Got));
+            Assert.Equal(("swap", "ei", "ie"), (slip.Edit.Kind, slip.Edit.Want, slip.Edit.Got));
             Assert.Equal(2, slip.Count);
             RepeatedWord word = Assert.Single(Insights.RepeatedWords(ops, false));
             Assert.Equal(("the", 2), (word.Word, word.Count));

@@ -38,7 +38,7 @@ namespace GT.Core.Scoring
     /// <summary>One character edit between a wanted word and the typed one.</summary>
     public class CharEdit
     {
-        public string T;
+        public string Kind;
         public string Want;
         public string Got;
     }

@@ -24,8 +24,8 @@ namespace GT.Core.Scoring
                     continue;
                 foreach (CharEdit edit in Insights.CharEdits(op.Original, op.Typed))
                 {
-                    if (edit.T == "ins") continue;
-                    if (edit.T == "sub" && edit.Want.ToLowerInvariant() == edit.Got.ToLowerInvariant())
+                    if (edit.Kind == "ins") continue;
+                    if (edit.Kind == "sub" && edit.Want.ToLowerInvariant() == edit.Got.ToLowerInvariant())
                     {
                         // The letter was right: Shift was missed, or pressed when it should not have been.
                         var key = LearnKeys.KeyFor(edit.Want, language);

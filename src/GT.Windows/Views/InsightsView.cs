@@ -341,11 +341,11 @@ namespace GT.Windows.Views
         {
             Func<string, string> q = x => "“" + x + "”";
             CharEdit e = s.Edit;
-            if (e.T == "sub")
+            if (e.Kind == "sub")
                 return L.T(q(e.Got) + " typed for " + q(e.Want), q(e.Want) + " की जगह " + q(e.Got));
-            if (e.T == "swap")
+            if (e.Kind == "swap")
                 return L.T(q(e.Want) + " typed as " + q(e.Got), q(e.Want) + " उलटा " + q(e.Got));
-            if (e.T == "del")
+            if (e.Kind == "del")
                 return L.T(q(e.Want) + " left out", q(e.Want) + " छूटा");
             return L.T("Extra " + q(e.Got), "अतिरिक्त " + q(e.Got));
         }

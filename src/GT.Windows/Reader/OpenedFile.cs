@@ -111,8 +111,8 @@ namespace GT.Windows.Reader
                 {
                     var error = Pdfium.FPDF_GetLastError();
                     Free();
-                    throw new OwnFileError(error == 4 ? "password"
-                        : error == 3 || error == 2 ? "broken" : "load");
+                    throw new OwnFileError(error == Pdfium.ErrPassword ? "password"
+                        : error == Pdfium.ErrFormat || error == Pdfium.ErrFile ? "broken" : "load");
                 }
                 Pages = Pdfium.FPDF_GetPageCount(_doc);
                 if (Pages < 1) { Free(); throw new OwnFileError("empty"); }
@@ -138,7 +138,7 @@ namespace GT.Windows.Reader
                     stop.ThrowIfCancellationRequested();
                     if (on != null) on.Report(new ReadProgress("read", n - first + 1, count));
 
-                    PageLines type;
+                    PageLines layer;
                     Box area;
                     double coverage, width, height;
                     lock (Pdfium.Lock)
@@ -149,7 +149,7 @@ namespace GT.Windows.Reader
                         {
                             width = Pdfium.FPDF_GetPageWidthF(page);
                             height = Pdfium.FPDF_GetPageHeightF(page);
-                            type = TextLayer(page, width, height);
+                            layer = TextLayer(page, width, height);
                             var tuple = PictureArea(page, width, height);
                             area = tuple.Item1;
                             coverage = tuple.Item2;
@@ -157,14 +157,14 @@ namespace GT.Windows.Reader
                         finally { Pdfium.FPDF_ClosePage(page); }
                     }
 
-                    var raw = string.Join(" ", type.Lines.Select(l => l.Text));
-                    var body = PageText.CleanPages(new[] { type });
+                    var raw = string.Join(" ", layer.Lines.Select(l => l.Text));
+                    var body = PageText.CleanPages(new[] { layer });
                     bool starved = body.Text.Length < 200 && coverage > 0.05;
                     bool hindi = Devanagari.IsMatch(raw);
 
                     if (!starved && !hindi)
                     {
-                        if (type.Lines.Count > 0) kept.Add(type);
+                        if (layer.Lines.Count > 0) kept.Add(layer);
                         continue;
                     }
                     if (ocrPages >= MaxOcrPages) { skipped++; continue; }
@@ -172,16 +172,16 @@ namespace GT.Windows.Reader
                     if (on != null) on.Report(new ReadProgress("look", n - first + 1, count));
 
                     var picture = Draw(n - 1, starved ? area : null, width, height);
-                    var page2 = ocr.Read(picture, hindi ? "hindi" : prefer);
-                    prefer = page2.Language;
-                    kept.Add(page2);
-                    doubtful.AddRange(page2.Doubtful);
-                    extraDropped.AddRange(page2.Noise);
+                    var scanned = ocr.Read(picture, hindi ? "hindi" : prefer);
+                    prefer = scanned.Language;
+                    kept.Add(scanned);
+                    doubtful.AddRange(scanned.Doubtful);
+                    extraDropped.AddRange(scanned.Noise);
 
                     if (starved)
                     {
-                        extraDropped.AddRange(type.Lines.Select(l => l.Text));
-                        var picked = type.Lines.Where(l => !body.Dropped.Contains(l.Text)).ToList();
+                        extraDropped.AddRange(layer.Lines.Select(l => l.Text));
+                        var picked = layer.Lines.Where(l => !body.Dropped.Contains(l.Text)).ToList();
                         if (footer == "" && picked.Count > 0) footer = picked[picked.Count - 1].Text;
                     }
                     if (pictures.Count < MaxOcrPages) pictures.Add(picture.Preview());
@@ -258,8 +258,8 @@ namespace GT.Windows.Reader
                 {
                     var obj = Pdfium.FPDFFormObj_GetObject(form, (uint)i);
                     var kind = Pdfium.FPDFPageObj_GetType(obj);
-                    if (kind == 3) return true;
-                    if (kind == 5 && depth < 8 && HasImage(obj, depth + 1)) return true;
+                    if (kind == Pdfium.ObjImage) return true;
+                    if (kind == Pdfium.ObjForm && depth < 8 && HasImage(obj, depth + 1)) return true;
                 }
                 return false;
             }
@@ -289,7 +289,7 @@ namespace GT.Windows.Reader
             {
                 var obj = Pdfium.FPDFPage_GetObject(page, i);
                 var kind = Pdfium.FPDFPageObj_GetType(obj);
-                if (kind == 3 || (kind == 5 && HasImage(obj, 0))) Add(obj);
+                if (kind == Pdfium.ObjImage || (kind == Pdfium.ObjForm && HasImage(obj, 0))) Add(obj);
             }
             return Tuple.Create(box, box == null ? 0 : (box.X1 - box.X0) * (box.Y1 - box.Y0) / (width * height));
         }

@@ -175,7 +175,7 @@ namespace GT.Windows.Views
                     Points = recent.Where(h => h.Language == x.Item1)
                         .Select(h => new TrendPoint { At = When(h), Value = h.NetWpm, Accuracy = h.Accuracy }).ToList() })
                 .Where(x => x.Points.Count > 0).ToList();
-            DateTime? reach = history.Count < 300 ? (DateTime?)null : When(history[history.Count - 1]);
+            DateTime? reach = history.Count < Store.HistoryKeep ? (DateTime?)null : When(history[history.Count - 1]);
             if (series.Count > 0) _col.Children.Add(Progress(series, reach, "test"));
 
             var head = Ui.H2(L.T("All your tests", "आपके सभी टेस्ट"));

@@ -1121,7 +1121,7 @@ public class PracticeView : UserControl
         col.Children.Add(top);
         if (d.Kruti) col.Children.Add(Note(L.T("This was Kruti Dev text. We turned it into Hindi; you can type it on any Hindi keyboard.", "यह कृतिदेव टेक्स्ट था। हमने इसे हिंदी में बदल दिया; आप इसे किसी भी हिंदी कीबोर्ड पर टाइप कर सकते हैं।"), "info"));
         if (d.Skipped > 0) col.Children.Add(Note(L.T($"{d.Skipped} scanned pages were left out (10 at once). Add them as another text.", $"{d.Skipped} स्कैन पेज छोड़े गए (एक बार में 10)। उन्हें अलग टेक्स्ट के रूप में जोड़ें।"), "warn"));
-        if (d.Cut || p.Cut) col.Children.Add(Note(L.T("Only the first " + Num(60000) + " characters are kept.", "सिर्फ़ पहले " + Num(60000) + " अक्षर रखे गए हैं।"), "warn"));
+        if (d.Cut || p.Cut) col.Children.Add(Note(L.T("Only the first " + Num(OwnText.MaxChars) + " characters are kept.", "सिर्फ़ पहले " + Num(OwnText.MaxChars) + " अक्षर रखे गए हैं।"), "warn"));
 
         var head = new Grid();
         head.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });

@@ -98,7 +98,7 @@ namespace GT.Windows.Views
         private void Font(int step)
         {
             var s = Store.Prefs;
-            s.FontSize = step == 0 ? 18 : Math.Max(14, Math.Min(28, s.FontSize + step));
+            s.FontSize = step == 0 ? TypingScreenView.FontDefault : Math.Max(TypingScreenView.FontMin, Math.Min(TypingScreenView.FontMax, s.FontSize + step));
             Store.SavePrefs();
             Render();
         }
@@ -157,7 +157,7 @@ namespace GT.Windows.Views
             // practice settings
             var panel = new StackPanel();
             panel.Children.Add(new TextBlock { Text = "Practice settings (ours, not in the real exam)", FontWeight = FontWeights.Bold, FontSize = 13 });
-            if (s.CancelsInARow >= 3)
+            if (s.CancelsInARow >= Store.NudgeAfter)
             {
                 var hint = new Border { Background = Brushes.White, BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(0xd4, 0xd4, 0xd4)), BorderThickness = new Thickness(1), Padding = new Thickness(10, 6, 10, 6), Margin = new Thickness(0, 8, 0, 0) };
                 hint.Child = Ui.Rich("**Restarting a lot?** That's fine, everyone has bad starts. " + (r.Warmup != null ? "Take the warm-up first to settle your fingers, or try a shorter test (1 or 2 minutes, picked on the exam page)." : "Try a shorter test first (1 or 2 minutes, picked on the exam page), then come back to the full one."), 13);

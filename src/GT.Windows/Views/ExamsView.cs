@@ -241,7 +241,7 @@ namespace GT.Windows.Views
                     FontWeight = FontWeights.SemiBold,
                     GroupName = "kb",
                 };
-                string kk = k; rb.Checked += (s, e) => { _keyboard = kk; BuildKeyboards(); };
+                rb.Checked += (s, e) => { _keyboard = k; BuildKeyboards(); };
                 row.Children.Add(rb);
             }
             _keyboards.Children.Add(row);

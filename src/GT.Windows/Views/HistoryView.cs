@@ -687,9 +687,8 @@ namespace GT.Windows.Views
             var ranges = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
             foreach (var r in GT.Core.Scoring.Trends.Ranges)
             {
-                int rr = r;
                 ranges.Children.Add(Pill(L.T($"Past {r} days", $"पिछले {r} दिन"),
-                    range == rr, () => { _range = rr; _day = null; Render(); }));
+                    range == r, () => { _range = r; _day = null; Render(); }));
             }
             DockPanel.SetDock(ranges, Dock.Right);
             head.Children.Add(ranges);

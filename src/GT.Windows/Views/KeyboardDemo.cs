@@ -318,7 +318,7 @@ public class KeyboardDemo : UserControl
         var mods = _shiftHeld || _shiftLock || _litShift != null;
         var lockedShifts = new List<string>();
         if (_shiftLock) { lockedShifts.Add("ShiftLeft"); lockedShifts.Add("ShiftRight"); }
-        var kbd = (FrameworkElement)LearnWidgets.Keyboard(_layout, _lit, _litShift, mods: mods, onTap: Tap, locked: lockedShifts);
+        var kbd = LearnWidgets.Keyboard(_layout, _lit, _litShift, mods: mods, onTap: Tap, locked: lockedShifts);
         // The layout fills the frameless box.
         if (kbd is Border bd) { bd.CornerRadius = new(0); bd.BorderThickness = new(0); bd.Padding = new(14); }
         _keys.Content = kbd;
@@ -334,8 +334,7 @@ public class KeyboardDemo : UserControl
                 Cursor = Cursors.Hand,
                 Child = Ui.Text(name, 14, FontWeights.Black, on ? "Bg" : "Ink")
             };
-            var layoutId = id;
-            chip.MouseLeftButtonUp += (s, e) => PickLayout(layoutId);
+            chip.MouseLeftButtonUp += (s, e) => PickLayout(id);
             _chips.Children.Add(chip);
         }
     }

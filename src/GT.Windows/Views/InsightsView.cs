@@ -98,7 +98,7 @@ namespace GT.Windows.Views
             ScoringProfile profile, string basis, string savedId)
         {
             RawAttempt raw = c.Raw;
-            ExamVariant exam = c.Variant;
+            ExamVariant variant = c.Variant;
             bool hindi = Labels.Devanagari(raw.Language);
             bool kruti = a.KrutiRaw;
             string unit = r.Marks != null ? L.T("marks", "अंक") : "WPM";
@@ -117,8 +117,8 @@ namespace GT.Windows.Views
             body.Children.Add(Block(r.Qualified ? L.T("Your margin", "आपकी गुंजाइश")
                 : L.T("What it would take to qualify", "पास होने के लिए क्या चाहिए था"), neededHost));
             body.Children.Add(Block(L.T("What your mistakes cost", "आपकी गलतियों की कीमत"), costsHost));
-            RescoreFn score = Insights.MakeScorer(exam, profile, basis);
-            double minutes = Math.Max(basis == "duration" ? exam.DurationSec : raw.ElapsedSec, 1) / 60.0;
+            RescoreFn score = Insights.MakeScorer(variant, profile, basis);
+            double minutes = Math.Max(basis == "duration" ? variant.DurationSec : raw.ElapsedSec, 1) / 60.0;
             List<DiffOp> ops = a.Ops;
             Task.Run(() => Insights.NeededFor(raw, ops, score, minutes)).ContinueWith(t =>
             {
@@ -165,7 +165,7 @@ namespace GT.Windows.Views
             SpeedOverTime sp = Insights.SpeedOverTimeOf(timeline == null ? null : timeline.Select(x => (double)x).ToList(), raw.ElapsedSec, raw.RawKeys ?? GT.Core.Text.Js.CodePointCount(raw.Typed), 5);
             body.Children.Add(Block(L.T("Your speed through the test", "पूरे टेस्ट में आपकी स्पीड"), Speed(sp, raw.Timeline != null)));
             body.Children.Add(Block(L.T("Correcting as you type", "टाइप करते हुए सुधार"),
-                Line(CorrectionText(Insights.CorrectionOf(raw, ops, GT.Core.Typing.ResolvedUi.For(exam).Backspace)), "InkStrong")));
+                Line(CorrectionText(Insights.CorrectionOf(raw, ops, GT.Core.Typing.ResolvedUi.For(variant).Backspace)), "InkStrong")));
             body.Children.Add(Block(L.T("Your last 5 tests of this exam", "इस परीक्षा के आपके पिछले 5 टेस्ट"), Trend(c, a, savedId)));
 
             return body;
@@ -273,7 +273,7 @@ namespace GT.Windows.Views
         {
             if (slips.Count == 0)
                 return Line(L.T("No matra mix-ups in this test.", "इस टेस्ट में मात्रा की कोई गड़बड़ी नहीं।"), "PrimaryDark");
-            string legacyMap = keyboard == "mangal-inscript" ? "Inscript"
+            string keyLayout = keyboard == "mangal-inscript" ? "Inscript"
                 : keyboard == "krutidev" || keyboard == "mangal-remington" ? "Remington" : null;
             var stackPanel = new StackPanel();
             foreach (MatraSlip s in slips)
@@ -299,7 +299,7 @@ namespace GT.Windows.Views
                 }
                 cardPanel.Children.Add(examples);
 
-                if (legacyMap != null)
+                if (keyLayout != null)
                 {
                     var keys = Insights.FamilyChars[s.Family]
                         .Select(ch => new { Ch = ch, Key = Insights.HindiKey(ch, keyboard) })
@@ -308,7 +308,7 @@ namespace GT.Windows.Views
                     {
                         var keyText = new TextBlock { FontFamily = Ui.F("Hindi"), FontSize = 12, FontWeight = FontWeights.Bold,
                             Foreground = Ui.B("Muted"), Margin = new Thickness(0, 4, 0, 0), TextWrapping = TextWrapping.Wrap };
-                        keyText.Inlines.Add(new Run(legacyMap + " " + L.T("keys", "कुंजियाँ") + ": "));
+                        keyText.Inlines.Add(new Run(keyLayout + " " + L.T("keys", "कुंजियाँ") + ": "));
                         for (int i = 0; i < keys.Count; i++)
                         {
                             if (i > 0) keyText.Inlines.Add(new Run(" · "));
@@ -317,7 +317,7 @@ namespace GT.Windows.Views
                             keyText.Inlines.Add(new Run(keys[i].Key) { FontFamily = new FontFamily("Consolas"),
                                 Foreground = Ui.B("InkStrong"), Background = Ui.B("Surface2") });
                         }
-                        if (s.Family == "i" && legacyMap == "Remington")
+                        if (s.Family == "i" && keyLayout == "Remington")
                             keyText.Inlines.Add(new Run(L.T(" (ि is pressed before the letter)", " (ि अक्षर से पहले दबती है)")));
                         cardPanel.Children.Add(keyText);
                     }
@@ -451,9 +451,9 @@ namespace GT.Windows.Views
                 grid.Children.Add(cell);
             }
             stackPanel.Children.Add(grid);
-            var s2 = Line(sentence, "InkStrong");
-            s2.Margin = new Thickness(0, 12, 0, 0);
-            stackPanel.Children.Add(s2);
+            var verdict = Line(sentence, "InkStrong");
+            verdict.Margin = new Thickness(0, 12, 0, 0);
+            stackPanel.Children.Add(verdict);
             if (s.Stalls > 0)
             {
                 var tb = Line(L.T(string.Format("{0} {1} you made no progress for {2} s or more ({3} s in all): stopping to look at the passage, or deleting.", s.Stalls, s.Stalls == 1 ? "time" : "times", 5, s.StallSec),
@@ -461,10 +461,10 @@ namespace GT.Windows.Views
                 tb.Margin = new Thickness(0, 6, 0, 0);
                 stackPanel.Children.Add(tb);
             }
-            var tb2 = Ui.Text(L.T("Speed here is the text added ÷ 5 per minute, mistakes included, time on the bottom. Paused time is left out.",
+            var note = Ui.Text(L.T("Speed here is the text added ÷ 5 per minute, mistakes included, time on the bottom. Paused time is left out.",
                 "यहाँ स्पीड = हर मिनट जुड़ा टेक्स्ट ÷ 5, गलतियों समेत, नीचे समय। रोका गया समय नहीं गिना।"), 12, FontWeights.SemiBold, "Muted", true);
-            tb2.Margin = new Thickness(0, 6, 0, 0);
-            stackPanel.Children.Add(tb2);
+            note.Margin = new Thickness(0, 6, 0, 0);
+            stackPanel.Children.Add(note);
             return stackPanel;
         }
 
@@ -485,8 +485,8 @@ namespace GT.Windows.Views
 
         static UIElement Trend(ResultContext c, Analysis a, string savedId)
         {
-            ExamVariant exam = c.Variant;
-            FormulaResult r = Formulas.Evaluate(a, exam.Profiles[0], exam, exam.SpeedBasis, "en");
+            ExamVariant variant = c.Variant;
+            FormulaResult r = Formulas.Evaluate(a, variant.Profiles[0], variant, variant.SpeedBasis, "en");
             DateTime until = c.ReviewDate ?? DateTime.MaxValue;
             var points = Store.History().Where(h => h.ExamSlug == c.Exam.Slug && h.Language == c.Raw.Language && h.Id != savedId
                     && DateTime.TryParse(h.Date, null, System.Globalization.DateTimeStyles.RoundtripKind, out var t)

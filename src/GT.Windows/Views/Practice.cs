@@ -266,10 +266,10 @@ public class PracticeView : UserControl
             label.VerticalAlignment = VerticalAlignment.Center;
             banner.Children.Add(label);
             var buttons = new StackPanel { Orientation = Orientation.Horizontal, Margin = new(12, 0, 0, 0) };
-            var u2 = _unfinished;
+            var paused = _unfinished;
             buttons.Children.Add(Small(Ui.Button(L.T("Continue", "जारी रखें"), "BtnPrimary", delegate
             {
-                Begin(_c.With(x => { x.OsInscript = u2.OsInscript; x.Helpers = u2.Helpers; }), u2.Passage, u2);
+                Begin(_c.With(x => { x.OsInscript = paused.OsInscript; x.Helpers = paused.Helpers; }), paused.Passage, paused);
             })));
             var discard = Small(Ui.Button(L.T("Discard", "हटाएँ"), "BtnSecondary", delegate { Store.ClearUnfinished("practice", "custom"); Render(); }));
             discard.Margin = new(8, 0, 0, 0);
@@ -520,15 +520,15 @@ public class PracticeView : UserControl
     UIElement TimeSection()
     {
         var stack = new StackPanel();
-        var custom = Practice.Durations.Contains(_c.DurationMin) && !_customTime;
+        var preset = Practice.Durations.Contains(_c.DurationMin) && !_customTime;
         var options = Practice.Durations.Select(d => (d, FmtDuration(d))).Concat(new[] { (-1.0, L.T("Custom", "अपना समय")) });
-        stack.Children.Add(Chips(custom ? _c.DurationMin : -1.0, options, v =>
+        stack.Children.Add(Chips(preset ? _c.DurationMin : -1.0, options, v =>
         {
             if (v == -1) { _customTime = true; Render(); return; }
             _customTime = false;
             SetConfig(_c.With(x => x.DurationMin = v));
         }));
-        if (_customTime || !custom)
+        if (_customTime || !preset)
         {
             var row = new WrapPanel { Margin = new(0, 12, 0, 0) };
             var total = (long)Js.Round(_c.DurationMin * 60);
@@ -875,10 +875,10 @@ public class PracticeView : UserControl
             var cell = new StackPanel();
             foreach (var (t, s, w, c) in new[] { (ic, 20.0, FontWeights.Bold, color), (name, 14.0, FontWeights.Black, "InkStrong"), (under, 11.0, FontWeights.SemiBold, "Muted") })
             {
-                var t2 = Ui.Text(t, s, w, c, t == under);
-                t2.HorizontalAlignment = HorizontalAlignment.Center;
-                t2.TextAlignment = TextAlignment.Center;
-                cell.Children.Add(t2);
+                var block = Ui.Text(t, s, w, c, t == under);
+                block.HorizontalAlignment = HorizontalAlignment.Center;
+                block.TextAlignment = TextAlignment.Center;
+                cell.Children.Add(block);
             }
             kinds.Children.Add(new Border { CornerRadius = new(12), BorderThickness = new(2), BorderBrush = Ui.B("Line"), Background = Brushes.White, Padding = new(8, 12, 8, 12), Margin = new(4), Child = cell });
         }
@@ -1224,11 +1224,11 @@ public class PracticeView : UserControl
             if (missing.Count > 0)
             {
                 var panel = new StackPanel();
-                var row2 = new WrapPanel();
-                row2.Children.Add(Ui.Text(L.T("Your keyboard can't type: ", "आपका कीबोर्ड ये नहीं टाइप कर सकता: "), 14, FontWeights.Bold, "InkStrong"));
+                var missingRow = new WrapPanel();
+                missingRow.Children.Add(Ui.Text(L.T("Your keyboard can't type: ", "आपका कीबोर्ड ये नहीं टाइप कर सकता: "), 14, FontWeights.Bold, "InkStrong"));
                 foreach (var (c, _) in missing.Take(12))
-                    row2.Children.Add(new Border { BorderBrush = Ui.B("Line"), BorderThickness = new(2), CornerRadius = new(4), Background = Brushes.White, Padding = new(6, 0, 6, 0), Margin = new(2, 0, 2, 2), Child = new TextBlock { Text = c, FontFamily = Ui.F("Hindi"), FontSize = 14 } });
-                panel.Children.Add(row2);
+                    missingRow.Children.Add(new Border { BorderBrush = Ui.B("Line"), BorderThickness = new(2), CornerRadius = new(4), Background = Brushes.White, Padding = new(6, 0, 6, 0), Margin = new(2, 0, 2, 2), Child = new TextBlock { Text = c, FontFamily = Ui.F("Hindi"), FontSize = 14 } });
+                panel.Children.Add(missingRow);
                 var chars = missing.Select(x => x.Item1).ToList();
                 var cut = Link(L.T("Remove the words that have them", "इनवाले शब्द हटाएँ"), () => area.Text = OwnText.WithoutWords(now.Text, chars), "Blue");
                 cut.TextDecorations = TextDecorations.Underline;
@@ -1360,10 +1360,10 @@ public class PracticeView : UserControl
             t.FontFamily = Ui.F("Hindi");
             t.TextTrimming = TextTrimming.CharacterEllipsis;
             row.Children.Add(t);
-            var out_ = Link(L.T("Put back", "वापस लाएँ"), () => { d.Text = line + " " + d.Text; d.Dropped.Remove(line); Render(); }, "Blue");
-            out_.Margin = new(8, 0, 0, 0);
-            Grid.SetColumn(out_, 1);
-            row.Children.Add(out_);
+            var putBack = Link(L.T("Put back", "वापस लाएँ"), () => { d.Text = line + " " + d.Text; d.Dropped.Remove(line); Render(); }, "Blue");
+            putBack.Margin = new(8, 0, 0, 0);
+            Grid.SetColumn(putBack, 1);
+            row.Children.Add(putBack);
             box.Children.Add(row);
         }
         return new Border { CornerRadius = new(12), BorderThickness = new(2), BorderBrush = Ui.B("Line"), Padding = new(12, 8, 12, 8), Margin = new(0, 0, 0, 12), Child = expander };
@@ -1433,13 +1433,13 @@ public class PracticeView : UserControl
         if (Practice.LanguageOf(_c.Keyboard) != chosen.Language) col.Children.Add(PickKeyboard(chosen.Language));
 
         // The text is shorter than the exam's passage.
-        var ruleX = Rule;
-        if (ruleX != null)
+        var examRule = Rule;
+        if (examRule != null)
         {
             var words = PartUnit == "words" ? Words(chosen.Text) : Js.CodePointCount(chosen.Text);
             if (words < PartSize)
             {
-                var limitText = ruleX.ShortName + ": " + Unit(ruleX.Variant.Passage.Size, ruleX.Variant.Passage.Unit);
+                var limitText = examRule.ShortName + ": " + Unit(examRule.Variant.Passage.Size, examRule.Variant.Passage.Unit);
                 col.Children.Add(Note(L.T("This text is shorter than the exam's passage (" + limitText + "). You may finish before the time is over, and the exam's rules can count the missing part against you.", "यह टेक्स्ट परीक्षा के पैसेज से छोटा है (" + limitText + ")। समय से पहले ख़त्म हो सकता है, और परीक्षा के नियम बाकी हिस्से को गलती गिन सकते हैं।"), "warn"));
             }
         }

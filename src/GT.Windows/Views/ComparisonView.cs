@@ -16,7 +16,7 @@ namespace GT.Windows.Views
     {
         private static System.Speech.Synthesis.SpeechSynthesizer _voice;
 
-        private static (string Bg, string Fg, bool Strike) Cls(OpKind k) => k switch
+        private static (string Bg, string Fg, bool Strike) Marking(OpKind k) => k switch
         {
             OpKind.Wrong => ("RedSoft", "Red", false),
             OpKind.Transposed => ("YellowSoft", "Orange", false),
@@ -27,7 +27,7 @@ namespace GT.Windows.Views
 
         private static Inline Word(string text, OpKind k, bool hindi)
         {
-            var (bg, fg, strike) = Cls(k);
+            var (bg, fg, strike) = Marking(k);
             var tb = new TextBlock { Text = text, FontSize = 16, Padding = new Thickness(2, 0, 2, 0), FontFamily = Ui.F(hindi ? "Hindi" : "Sans") };
             if (bg != null)
             {
@@ -42,7 +42,7 @@ namespace GT.Windows.Views
 
         private static Border Legend(string text, OpKind k)
         {
-            var (bg, fg, strike) = Cls(k);
+            var (bg, fg, strike) = Marking(k);
             var tb = Ui.Text(text, 12, FontWeights.Bold, fg, true);
             if (strike) tb.TextDecorations = TextDecorations.Strikethrough;
             return new Border { Background = Ui.B(bg), CornerRadius = new CornerRadius(4), Padding = new Thickness(8, 2, 8, 2), Margin = new Thickness(0, 0, 8, 0), Child = tb };
@@ -75,11 +75,11 @@ namespace GT.Windows.Views
 
         public static UIElement Build(List<DiffOp> ops, bool hindi)
         {
-            var inks = new List<Inline>();
+            var passage = new List<Inline>();
             var typed = new List<Inline>();
             foreach (var o in ops)
             {
-                if (o.Original != null) inks.Add(Word(o.Original, o.Kind == OpKind.Extra ? OpKind.Same : o.Kind, hindi));
+                if (o.Original != null) passage.Add(Word(o.Original, o.Kind == OpKind.Extra ? OpKind.Same : o.Kind, hindi));
                 if (o.Typed != null) typed.Add(Word(o.Typed, o.Kind, hindi));
             }
 
@@ -107,7 +107,7 @@ namespace GT.Windows.Views
             var grid = new Grid();
             grid.ColumnDefinitions.Add(new ColumnDefinition());
             grid.ColumnDefinitions.Add(new ColumnDefinition());
-            grid.Children.Add(Side(L.T("Original passage (attempted part)", "मूल पैसेज (जितना टाइप किया)"), inks, 0));
+            grid.Children.Add(Side(L.T("Original passage (attempted part)", "मूल पैसेज (जितना टाइप किया)"), passage, 0));
             grid.Children.Add(Side(L.T("What you typed", "आपने क्या टाइप किया"), typed, 1));
             panel.Children.Add(grid);
 

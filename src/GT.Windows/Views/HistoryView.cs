@@ -788,10 +788,10 @@ namespace GT.Windows.Views
                 string arrow = diff > 0 ? "↑" : diff < 0 ? "↓" : "–";
                 string color = neutral || diff == 0 ? "Muted"
                     : (diff > 0) != lower ? "GreenDark" : "RedDark";
-                string value2 = Js.ToJsString(Math.Abs(diff)) + (unit == "%" ? "%" : unit != "" ? " " + unit : "");
+                string amount = Js.ToJsString(Math.Abs(diff)) + (unit == "%" ? "%" : unit != "" ? " " + unit : "");
                 s.Children.Add(Ui.Text(diff != 0
-                    ? $"{arrow} " + L.T($"{value2} {(diff > 0 ? (lower ? "slower" : "more") : (lower ? "faster" : "less"))} than the {range} days before",
-                        $"पिछले {range} दिनों से {value2} {(diff > 0 ? (lower ? "धीमा" : "ज़्यादा") : (lower ? "तेज़" : "कम"))}")
+                    ? $"{arrow} " + L.T($"{amount} {(diff > 0 ? (lower ? "slower" : "more") : (lower ? "faster" : "less"))} than the {range} days before",
+                        $"पिछले {range} दिनों से {amount} {(diff > 0 ? (lower ? "धीमा" : "ज़्यादा") : (lower ? "तेज़" : "कम"))}")
                     : $"{arrow} " + L.T($"Same as the {range} days before", $"पिछले {range} दिनों जितना ही"),
                     12, FontWeights.Bold, color, true));
             }
@@ -971,8 +971,8 @@ namespace GT.Windows.Views
             RuleSource src = null;
             if (cfg.Rules != "standard")
             {
-                try { var iv = Practice.RuleSources(await Services.Api.Exams());
-                      src = Practice.FindSource(iv, cfg.Rules); }
+                try { var sources = Practice.RuleSources(await Services.Api.Exams());
+                      src = Practice.FindSource(sources, cfg.Rules); }
                 catch (Exception) { }
             }
             return Practice.Build(cfg, src).Item1;

@@ -397,7 +397,7 @@ namespace GT.Windows.Views
                 new[] { ("ShiftLeft", 9, "Shift") }.Concat(Layouts.KeyRows[3].Select(c => (c, 4, (string)null))).Concat(new[] { ("ShiftRight", 11, "Shift") }).ToList(),
                 new List<(string, int, string)> { ("ControlLeft", 6, "Ctrl"), ("AltLeft", 6, "Alt"), ("Space", 36, "Space"), ("AltRight", 6, "Alt"), ("ControlRight", 6, "Ctrl") },
             };
-            var kam = (Color)ColorConverter.ConvertFromString("#ff4b4b");
+            var red = (Color)ColorConverter.ConvertFromString("#ff4b4b");
             Color white = Colors.White;
             foreach (List<(string Code, int Width, string Label)> row in rows)
             {
@@ -419,9 +419,9 @@ namespace GT.Windows.Views
                         double strength = errors.Max <= 0 ? 0 : (double)count / errors.Max;
                         double w = 0.25 + strength * 0.65;
                         cell.Background = new SolidColorBrush(Color.FromRgb(
-                            (byte)(kam.R * w + white.R * (1 - w)),
-                            (byte)(kam.G * w + white.G * (1 - w)),
-                            (byte)(kam.B * w + white.B * (1 - w))));
+                            (byte)(red.R * w + white.R * (1 - w)),
+                            (byte)(red.G * w + white.G * (1 - w)),
+                            (byte)(red.B * w + white.B * (1 - w))));
                     }
                     else
                         cell.Background = row[i].Label == null ? Brushes.White : Ui.B("Surface2");

@@ -185,9 +185,9 @@ namespace GT.Windows.Views
                 var row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 10, 0, 0) };
                 var go = new Button { Content = "Resume the test", Style = Ui.S("ResumeStart"), Margin = new Thickness(0, 0, 12, 0) };
                 go.Click += (_, __) => r.ResumeSaved(unfinished);
-                var dis = new Button { Content = "Discard it", Style = Ui.S("LinkButton") };
-                dis.Click += (_, __) => { Store.ClearUnfinished(r.Exam.Slug, r.Variant.Id); Render(); };
-                row.Children.Add(go); row.Children.Add(dis);
+                var discard = new Button { Content = "Discard it", Style = Ui.S("LinkButton") };
+                discard.Click += (_, __) => { Store.ClearUnfinished(r.Exam.Slug, r.Variant.Id); Render(); };
+                row.Children.Add(go); row.Children.Add(discard);
                 box.Children.Add(row);
                 content.Children.Add(new Border { Child = box, BorderBrush = Ui.B("ExBlueTcs"), BorderThickness = new Thickness(2), Padding = new Thickness(16), Margin = new Thickness(0, 20, 0, 0) });
             }

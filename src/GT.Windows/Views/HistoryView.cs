@@ -175,7 +175,7 @@ namespace GT.Windows.Views
                     Points = recent.Where(h => h.Language == x.Item1)
                         .Select(h => new TrendPoint { At = When(h), Value = h.NetWpm, Accuracy = h.Accuracy }).ToList() })
                 .Where(x => x.Points.Count > 0).ToList();
-            DateTime? reach = history.Count < 300 ? (DateTime?)null : When(history[history.Count - 1]);
+            DateTime? reach = history.Count < Store.HistoryKeep ? (DateTime?)null : When(history[history.Count - 1]);
             if (series.Count > 0) _col.Children.Add(Progress(series, reach, "test"));
 
             var head = Ui.H2(L.T("All your tests", "आपके सभी टेस्ट"));
@@ -687,9 +687,8 @@ namespace GT.Windows.Views
             var ranges = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
             foreach (var r in GT.Core.Scoring.Trends.Ranges)
             {
-                int rr = r;
                 ranges.Children.Add(Pill(L.T($"Past {r} days", $"पिछले {r} दिन"),
-                    range == rr, () => { _range = rr; _day = null; Render(); }));
+                    range == r, () => { _range = r; _day = null; Render(); }));
             }
             DockPanel.SetDock(ranges, Dock.Right);
             head.Children.Add(ranges);
@@ -789,10 +788,10 @@ namespace GT.Windows.Views
                 string arrow = diff > 0 ? "↑" : diff < 0 ? "↓" : "–";
                 string color = neutral || diff == 0 ? "Muted"
                     : (diff > 0) != lower ? "GreenDark" : "RedDark";
-                string value2 = Js.ToJsString(Math.Abs(diff)) + (unit == "%" ? "%" : unit != "" ? " " + unit : "");
+                string amount = Js.ToJsString(Math.Abs(diff)) + (unit == "%" ? "%" : unit != "" ? " " + unit : "");
                 s.Children.Add(Ui.Text(diff != 0
-                    ? $"{arrow} " + L.T($"{value2} {(diff > 0 ? (lower ? "slower" : "more") : (lower ? "faster" : "less"))} than the {range} days before",
-                        $"पिछले {range} दिनों से {value2} {(diff > 0 ? (lower ? "धीमा" : "ज़्यादा") : (lower ? "तेज़" : "कम"))}")
+                    ? $"{arrow} " + L.T($"{amount} {(diff > 0 ? (lower ? "slower" : "more") : (lower ? "faster" : "less"))} than the {range} days before",
+                        $"पिछले {range} दिनों से {amount} {(diff > 0 ? (lower ? "धीमा" : "ज़्यादा") : (lower ? "तेज़" : "कम"))}")
                     : $"{arrow} " + L.T($"Same as the {range} days before", $"पिछले {range} दिनों जितना ही"),
                     12, FontWeights.Bold, color, true));
             }
@@ -972,8 +971,8 @@ namespace GT.Windows.Views
             RuleSource src = null;
             if (cfg.Rules != "standard")
             {
-                try { var iv = Practice.RuleSources(await Services.Api.Exams());
-                      src = Practice.FindSource(iv, cfg.Rules); }
+                try { var sources = Practice.RuleSources(await Services.Api.Exams());
+                      src = Practice.FindSource(sources, cfg.Rules); }
                 catch (Exception) { }
             }
             return Practice.Build(cfg, src).Item1;

@@ -259,9 +259,9 @@ namespace GT.Windows.Views
             return new Border { Width = size, Height = size, CornerRadius = new CornerRadius(size / 2), BorderThickness = new Thickness(2), BorderBrush = Ui.B("Line"), Background = Brushes.White, Child = t, ToolTip = body };
         }
 
-        sealed class Ellipse80 : Border
+        sealed class RoundPhoto : Border
         {
-            public Ellipse80(ImageSource src)
+            public RoundPhoto(ImageSource src)
             {
                 CornerRadius = new CornerRadius(40);
                 BorderThickness = new Thickness(2);
@@ -844,7 +844,7 @@ namespace GT.Windows.Views
             pathText.Children.Add(Ui.Eyebrow(T("Your path", "आपका रास्ता"))); pathText.Children.Add(Ui.Text(T("From the first key to exam speed", "पहले बटन से परीक्षा की स्पीड तक"), 15, FontWeights.Black, "InkStrong", wrap: true)); headRow.Children.Add(pathText);
             path.Children.Add(headRow);
 
-            var steps = new[]
+            var steps = new (int Level, string En, string Hi, string NoteEn, string NoteHi, Color From, Color To, string Pose)[]
             {
                 (1, "Foundation", "बुनियाद", "Every key, finger by finger", "हर बटन, उंगली दर उंगली", C("#2b97dd"), C("#1c6fb0"), "curious"),
                 (2, "Eyes off", "बिना देखे", "No keyboard on screen. Type from memory.", "स्क्रीन पर कीबोर्ड नहीं। याद से टाइप करें।", C("#2f80ed"), C("#1f66c9"), "cool"),
@@ -863,16 +863,16 @@ namespace GT.Windows.Views
                 row.ColumnDefinitions.Add(new ColumnDefinition());
                 row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
                 var badge = new Border { Width = 40, Height = 40, CornerRadius = new CornerRadius(20), Background = new SolidColorBrush(Color.FromArgb(64, 255, 255, 255)), VerticalAlignment = VerticalAlignment.Center };
-                badge.Child = new TextBlock { Text = s.Item1.ToString(), FontSize = 18, FontWeight = FontWeights.Black, Foreground = Brushes.White, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+                badge.Child = new TextBlock { Text = s.Level.ToString(), FontSize = 18, FontWeight = FontWeights.Black, Foreground = Brushes.White, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
                 row.Children.Add(badge);
                 var mid = new StackPanel { Margin = new Thickness(12, 0, 8, 0), VerticalAlignment = VerticalAlignment.Center };
-                mid.Children.Add(new TextBlock { Text = T($"LEVEL {s.Item1}", $"लेवल {s.Item1}"), FontSize = 11, FontWeight = FontWeights.Black, Foreground = new SolidColorBrush(Color.FromArgb(204, 255, 255, 255)) });
-                mid.Children.Add(new TextBlock { Text = T(s.Item2, s.Item3), FontSize = 18, FontWeight = FontWeights.Black, Foreground = Brushes.White, FontFamily = HindiFont });
-                mid.Children.Add(new TextBlock { Text = T(s.Item4, s.Item5), FontSize = 12, FontWeight = FontWeights.Bold, Foreground = new SolidColorBrush(Color.FromArgb(230, 255, 255, 255)), FontFamily = HindiFont, TextWrapping = TextWrapping.Wrap });
+                mid.Children.Add(new TextBlock { Text = T($"LEVEL {s.Level}", $"लेवल {s.Level}"), FontSize = 11, FontWeight = FontWeights.Black, Foreground = new SolidColorBrush(Color.FromArgb(204, 255, 255, 255)) });
+                mid.Children.Add(new TextBlock { Text = T(s.En, s.Hi), FontSize = 18, FontWeight = FontWeights.Black, Foreground = Brushes.White, FontFamily = HindiFont });
+                mid.Children.Add(new TextBlock { Text = T(s.NoteEn, s.NoteHi), FontSize = 12, FontWeight = FontWeights.Bold, Foreground = new SolidColorBrush(Color.FromArgb(230, 255, 255, 255)), FontFamily = HindiFont, TextWrapping = TextWrapping.Wrap });
                 Grid.SetColumn(mid, 1); row.Children.Add(mid);
-                var pingu = Ui.Pingu(s.Rest.Item1, 58);
+                var pingu = Ui.Pingu(s.Pose, 58);
                 Grid.SetColumn(pingu, 2); row.Children.Add(pingu);
-                var badgeCard = new Border { CornerRadius = new CornerRadius(16), BorderThickness = new Thickness(0, 0, 0, 4), BorderBrush = new SolidColorBrush(Color.FromArgb(51, 0, 0, 0)), Background = new LinearGradientBrush(s.Item6, s.Item7, 0), Padding = new Thickness(12, 8, 4, 8), Margin = new Thickness(0, 0, 0, 12), Cursor = Cursors.Hand, Child = row };
+                var badgeCard = new Border { CornerRadius = new CornerRadius(16), BorderThickness = new Thickness(0, 0, 0, 4), BorderBrush = new SolidColorBrush(Color.FromArgb(51, 0, 0, 0)), Background = new LinearGradientBrush(s.From, s.To, 0), Padding = new Thickness(12, 8, 4, 8), Margin = new Thickness(0, 0, 0, 12), Cursor = Cursors.Hand, Child = row };
                 badgeCard.MouseLeftButtonUp += (_, _) => Nav.Go("/learn");
                 stack.Children.Add(badgeCard);
             }
@@ -1142,7 +1142,7 @@ namespace GT.Windows.Views
                         Child = new TextBlock { Text = string.IsNullOrEmpty(it.Name) ? "?" : it.Name.Substring(0, 1), FontSize = 28, FontWeight = FontWeights.Black, Foreground = Ui.B("Muted"), HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center } });
                     if (!string.IsNullOrEmpty(it.Img) && it.Img.StartsWith("https://", StringComparison.Ordinal))
                     {
-                        try { photo.Children.Add(new Ellipse80(new System.Windows.Media.Imaging.BitmapImage(new Uri(it.Img)))); } catch { }
+                        try { photo.Children.Add(new RoundPhoto(new System.Windows.Media.Imaging.BitmapImage(new Uri(it.Img)))); } catch { }
                     }
                     var emblem = Emblem(it.Mark ?? it.Exam, 30);
                     emblem.HorizontalAlignment = HorizontalAlignment.Right; emblem.VerticalAlignment = VerticalAlignment.Bottom; emblem.Margin = new Thickness(0, 0, -4, -4);
@@ -1231,7 +1231,7 @@ namespace GT.Windows.Views
             for (int i = 0; i < Compare.Length; i++)
             {
                 var (f, g, o) = Compare[i];
-                Row(Ui.Text(T(f.Item1, f.Item2), 14, FontWeights.Bold, "Ink", wrap: true), Cell(g, "PrimaryDark"), Cell(o, "Muted"), false, i == Compare.Length - 1);
+                Row(Ui.Text(T(f.En, f.Hi), 14, FontWeights.Bold, "Ink", wrap: true), Cell(g, "PrimaryDark"), Cell(o, "Muted"), false, i == Compare.Length - 1);
             }
             var box = new Border { Style = Ui.S("Card"), Child = table, Margin = new Thickness(0, 24, 0, 0) };
             col.Children.Add(box);

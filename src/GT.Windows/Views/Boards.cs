@@ -85,10 +85,10 @@ namespace GT.Windows.Views
             string[] crownBrush = { "YellowDark", "Muted", "Orange" };
             var rank = e.Rank >= 1 && e.Rank <= 3
                 ? P.Icon("♛", 18, crownBrush[e.Rank - 1])
-                : (UIElement)Ui.Text(e.Rank.ToString(), 14, FontWeights.Black, "Muted");
-            ((TextBlock)rank).HorizontalAlignment = HorizontalAlignment.Center;
-            ((TextBlock)rank).VerticalAlignment = VerticalAlignment.Center;
-            ((TextBlock)rank).ToolTip = "#" + e.Rank;
+                : Ui.Text(e.Rank.ToString(), 14, FontWeights.Black, "Muted");
+            rank.HorizontalAlignment = HorizontalAlignment.Center;
+            rank.VerticalAlignment = VerticalAlignment.Center;
+            rank.ToolTip = "#" + e.Rank;
             grid.Children.Add(rank);
 
             // Name — click opens their profile on the website.
@@ -535,9 +535,9 @@ namespace GT.Windows.Views
             {
                 (L.T("Net wpm", "नेट wpm"), m => F(m.Net)),
                 (L.T("Accuracy", "शुद्धता"), m => F(m.Accuracy, "0.0") + "%"),
-                (L.T("Full", "पूरी"), m => tg(m.Full)),
-                (L.T("Half", "आधी"), m => tg(m.Half)),
-                (L.T("Backspaces", "बैकस्पेस"), m => tg(m.Backspaces)),
+                (L.T("Full", "पूरी"), m => Count(m.Full)),
+                (L.T("Half", "आधी"), m => Count(m.Half)),
+                (L.T("Backspaces", "बैकस्पेस"), m => Count(m.Backspaces)),
             };
 
             var grid = new Grid();
@@ -640,7 +640,7 @@ namespace GT.Windows.Views
             return panel;
         }
 
-        internal static string tg(double v) => F(v, v % 1 != 0 ? "0.0" : "0");
+        internal static string Count(double v) => F(v, v % 1 != 0 ? "0.0" : "0");
         private static string F(double v, string fmt = "0.00") => v.ToString(fmt, CultureInfo.InvariantCulture);
         private static TextBlock T(string text, double size, FontWeight weight, string brush)
             => P.Hi(Ui.Text(text, size, weight, brush, true));
@@ -653,6 +653,6 @@ namespace GT.Windows.Views
 
     internal static class Extensions
     {
-        public static TInApp Also<TInApp>(this TInApp x, Action<TInApp> f) { f(x); return x; }
+        public static T Also<T>(this T x, Action<T> f) { f(x); return x; }
     }
 }

@@ -463,13 +463,13 @@ namespace GT.Windows.Views
                 }
                 stack.Children.Add(chips);
             }
-            int fromH = _info!.From, limit = _info.Attempts; string webHour(int h) => HourShort(h);
+            int fromH = _info!.From, limit = _info.Attempts;
             stack.Children.Add(T(L.T("Questions and answers", "सवाल-जवाब"), 24, FontWeights.Black, "InkStrong"));
             stack.Children.Add(P.Faq(new[] {
                 (L.T("What is the live typing test?", "लाइव टाइपिंग टेस्ट क्या है?"),
                     L.T($"Everyone types the same new passage on the same exam rules, and signed-in students get a rank on that day's leaderboard.", $"सब एक ही नया पैसेज एक ही परीक्षा के नियमों पर टाइप करते हैं, और साइन इन किए छात्रों को उस दिन के लीडरबोर्ड पर रैंक मिलती है।")),
                 (L.T("When is it open, and how many tries do I get?", "यह कब खुलता है और कितनी कोशिशें मिलती हैं?"),
-                    L.T($"Every day from {webHour(fromH)} to {webHour(_info.To)} (India time). You get up to {limit} ranked tries and your best one counts. Starting a test uses one try.", $"हर दिन {webHour(fromH)} से {webHour(_info.To)} (भारतीय समय)। रैंक के लिए {limit} कोशिशें तक, सबसे अच्छी गिनी जाती है। टेस्ट शुरू करते ही एक कोशिश गिनी जाती है।")),
+                    L.T($"Every day from {HourShort(fromH)} to {HourShort(_info.To)} (India time). You get up to {limit} ranked tries and your best one counts. Starting a test uses one try.", $"हर दिन {HourShort(fromH)} से {HourShort(_info.To)} (भारतीय समय)। रैंक के लिए {limit} कोशिशें तक, सबसे अच्छी गिनी जाती है। टेस्ट शुरू करते ही एक कोशिश गिनी जाती है।")),
                 (L.T("Is it free? Do I need an account?", "क्या यह मुफ़्त है? अकाउंट चाहिए?"),
                     L.T("It is free. You can type without an account, but only signed-in students are ranked.", "यह मुफ़्त है। बिना अकाउंट के भी टाइप कर सकते हैं, पर रैंक सिर्फ़ साइन इन किए छात्रों को मिलती है।")) }));
             return stack;

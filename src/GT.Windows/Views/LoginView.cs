@@ -297,11 +297,10 @@ namespace GT.Windows.Views {
         }
 
         StackPanel _errorHost;
-        StackPanel FindErrorHost() => _errorHost;
 
         void ShowError(string err) {
             if (_col.Children.Count > 0) {
-                var host = FindErrorHost();
+                var host = _errorHost;
                 if (host != null) {
                     host.Children.Clear();
                     host.Children.Add(ErrorBox(AuthText(err)));

@@ -514,7 +514,7 @@ namespace GT.Windows.Views
             var tk = _open;
             var column = Ui.Column(768);
             var back = P.Btn("←  " + L.T("All my questions", "मेरे सभी सवाल"), "BtnGhost",
-                async () => { _open = null; var t = await Services.Api.MyTickets(); _tickets = t; Rerender(); });
+                async () => { _open = null; _tickets = await Services.Api.MyTickets(); Rerender(); });
             back.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             column.Children.Add(back);
             {

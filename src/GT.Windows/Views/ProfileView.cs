@@ -354,10 +354,10 @@ namespace GT.Windows.Views
                     if (!s.Current)
                     {
                         var id = s.Id;
-                        var in_ = new Button { Style = Ui.S("BtnGhost"), Content = L.T("Sign out", "साइन आउट") };
-                        in_.Click += async (_, _) => { if (await Api.RevokeSession(id)) { var v = await Api.Sessions(); _sessions = v; Render(); } };
-                        Grid.SetColumn(in_, 1);
-                        row.Children.Add(in_);
+                        var signOut = new Button { Style = Ui.S("BtnGhost"), Content = L.T("Sign out", "साइन आउट") };
+                        signOut.Click += async (_, _) => { if (await Api.RevokeSession(id)) { _sessions = await Api.Sessions(); Render(); } };
+                        Grid.SetColumn(signOut, 1);
+                        row.Children.Add(signOut);
                     }
                     col.Children.Add(row);
                 }

@@ -10,7 +10,7 @@ namespace GT.Windows
     public static class Uploader
     {
         private const int Keep = 100;
-        private static readonly string File_ = Path.Combine(Services.DataDir, "uploads.json");
+        private static readonly string QueueFile = Path.Combine(Services.DataDir, "uploads.json");
         private static readonly object Lock = new object();
         private static System.Windows.Threading.DispatcherTimer _timer;
         private static bool _busy;
@@ -27,8 +27,8 @@ namespace GT.Windows
         {
             try
             {
-                return File.Exists(File_)
-                    ? JsonConvert.DeserializeObject<List<Item>>(File.ReadAllText(File_)) ?? new List<Item>()
+                return File.Exists(QueueFile)
+                    ? JsonConvert.DeserializeObject<List<Item>>(File.ReadAllText(QueueFile)) ?? new List<Item>()
                     : new List<Item>();
             }
             catch (Exception) { return null; }
@@ -39,11 +39,11 @@ namespace GT.Windows
             try
             {
                 Directory.CreateDirectory(Services.DataDir);
-                if (items.Count == 0) { File.Delete(File_); return true; }
+                if (items.Count == 0) { File.Delete(QueueFile); return true; }
                 // Written beside and then put in place, so a failed write leaves the queue as it was.
-                File.WriteAllText(File_ + ".tmp", JsonConvert.SerializeObject(
+                File.WriteAllText(QueueFile + ".tmp", JsonConvert.SerializeObject(
                     items.Skip(Math.Max(0, items.Count - Keep)).ToList()));
-                if (File.Exists(File_)) File.Replace(File_ + ".tmp", File_, null); else File.Move(File_ + ".tmp", File_);
+                if (File.Exists(QueueFile)) File.Replace(QueueFile + ".tmp", QueueFile, null); else File.Move(QueueFile + ".tmp", QueueFile);
                 return true;
             }
             catch (IOException) { return false; } catch (UnauthorizedAccessException) { return false; }

@@ -28,7 +28,7 @@ namespace GT.Windows
 
     /// <summary>
     /// Dev hook: open a specific screen without clicking around, and optionally type into it.
-    /// Not referenced at runtime; used to drive the app while verifying the acceptance flow.
+    /// Not used in a normal run; drives the app from the command line, to check a screen by hand.
     /// Args: --open "atemj-se-exam-2026/english/test"  --type "a b{bs}c"  [--own-file path]
     /// </summary>
     internal static class DevOpen
@@ -292,13 +292,13 @@ namespace GT.Windows
                 await Task.Delay(2500);
                 // The tallest scroller in the tree: almost every page has its own inner one
                 // inside a full-height wrapper, and a wrapper has nothing to scroll to.
-                var sv = FirstScroll(w.ExamLayer.Content as DependencyObject ?? w);
+                var sv = TallestScroll(w.ExamLayer.Content as DependencyObject ?? w);
                 sv?.ScrollToVerticalOffset(double.Parse(args[sc + 1]));
             }
         }
 
         /// <summary>The tallest ScrollViewer under <paramref name="root"/>.</summary>
-        private static ScrollViewer FirstScroll(DependencyObject root)
+        private static ScrollViewer TallestScroll(DependencyObject root)
         {
             ScrollViewer best = null;
             var todo = new System.Collections.Generic.Stack<DependencyObject>();
